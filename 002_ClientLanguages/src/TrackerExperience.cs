@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class TrackerExperience {
+	public int skillID;
+	public float startXP;
+	public float endXP;
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class TrackerHealth {
+	public float perc;
+	public int colorID;
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class UIMinimap : MonoBehaviour
+{
+    private Shader unlitShader;
+
+    private void Start()
+    {
+        
+    }
+
+}
