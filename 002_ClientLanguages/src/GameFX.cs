@@ -203,7 +203,7 @@ public class GameFX : MonoBehaviour
 			{
 				// Of the impact effects, only dust plays a hit sound.
 				case VFXType.Dust:
-					GameNetworkManager.NetPlay((int)SFXType.BulletHit, -1, 1.0f, 200, proj.end);
+					GameNetworkManager.NetPlay((int)GameSFX.Type.ImpactRico, -1, 1.0f, 200, proj.end);
 					break;
 			}
 		}

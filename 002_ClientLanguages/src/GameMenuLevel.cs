@@ -1,6 +1,7 @@
 using System;
 using UnityEngine;
 using Barebones.Networking;
+using Barebones.MasterServer;
 
 
 

@@ -1,4 +1,5 @@
 using Barebones.MasterServer;
+using Barebones.Logging;
 using Barebones.Networking;
 using Newtonsoft.Json;
 using System;
@@ -285,17 +286,17 @@ public class GameNetworkManager : NetworkManager
 
     public static void SendMessagePublic(string tx)
     {
-        GameNetworkStreamer.SendMessage(null, string.Empty, tx, (int)GameNetworkStreamer.ChatType.Server);
+        GameNetworkStreamer.SendMessage(null, string.Empty, tx, (int)GameMessageBox.Type.Public);
     }
 
     public static void SendMessageLocal(string _netID, string tx)
     {
-        GameNetworkStreamer.SendMessage(_netID, string.Empty, tx, (int)GameNetworkStreamer.ChatType.Local);
+        GameNetworkStreamer.SendMessage(_netID, string.Empty, tx, (int)GameMessageBox.Type.Local);
     }
 
     public static void SendMessageTeam(string nm, string tx)
     {
-        GameNetworkStreamer.SendMessage(null, nm, tx, (int)GameNetworkStreamer.ChatType.Player);
+        GameNetworkStreamer.SendMessage(null, nm, tx, (int)GameMessageBox.Type.Team);
     }
 
     public static void SendRemoveMission(string netID, int mUID)
@@ -871,7 +872,7 @@ public class GameNetworkManager : NetworkManager
         }
         else
         {
-            GameNetworkStreamer.SendMessage(msg.netID, string.Empty, parseMSG, (int)GameNetworkStreamer.ChatType.Local);
+            GameNetworkStreamer.SendMessage(msg.netID, string.Empty, parseMSG, (int)GameMessageBox.Type.Local);
         }
     }
 
@@ -1114,7 +1115,7 @@ public class GameNetworkManager : NetworkManager
         {
             GameItem gItem = GameController.DB.getItemByHash(item.hashID) as GameItem;
             ItemLive itemLive = item as ItemLive;
-            if (gItem.type == GameItem.ItemType.Consumable)
+            if (gItem.type == ItemType.Consumable)
             {
                 if (charLive.healthPerc != 1)
                 {

@@ -378,47 +378,47 @@ public class GameNetworkStreamer : MonoBehaviour
                 // payload cuts it short.
                 string[] stringArray = rawPairArray[y].Split(__SplitPair);
 
-                if (int.Parse(typeFlagArray[0]) == (int)NetworkMessageChars.TYPE_CHAR)
+                if (int.Parse(typeFlagArray[0]) == SerializedIDs.Char)
                 {
                     int CUID = int.Parse(typeFlagArray[1]);
 
                     switch (int.Parse(stringArray[0]))
                     {
-                        case (int)NetworkMessageChars.MOVE:
+                        case SerializedIDs.CharPositionRotationAndTime:
                             _RecievePosition(CUID, stringArray[1], timeStamp, _netmsg);
                             break;
-                        case (int)NetworkMessageChars.APPEARANCE:
+                        case SerializedIDs.CharAppearance:
                             _RecieveAppearance(CUID, stringArray[1]);
                             break;
-                        case (int)NetworkMessageChars.DMG_BAR:
+                        case SerializedIDs.CharDamageBar:
                             _RecievedDamageBar(CUID, stringArray[1]);
                             break;
-                        case (int)NetworkMessageChars.HEAD_TEXT:
+                        case SerializedIDs.CharHeadText:
                             _RecieveHeadText(CUID, stringArray[1]);
                             break;
-                        case (int)NetworkMessageChars.UPDATE:
+                        case SerializedIDs.CharPlayerData:
                             _RecievedPlayerData(CUID, stringArray[1]);
                             break;
                     }
                 }
 
-                if (int.Parse(typeFlagArray[0]) == (int)NetworkMessageChars.TYPE_ITEM)
+                if (int.Parse(typeFlagArray[0]) == SerializedIDs.Item)
                 {
                     int IUID = int.Parse(typeFlagArray[1]);
                     _RecieveItem(IUID, stringArray[0]);
                 }
 
-                if (int.Parse(typeFlagArray[0]) == (int)NetworkMessageChars.TYPE_MESSAGE)
+                if (int.Parse(typeFlagArray[0]) == SerializedIDs.Message)
                 {
                     _RecieveMessage(stringArray[0]);
                 }
                 
-                if (int.Parse(typeFlagArray[0]) == (int)NetworkMessageChars.TYPE_XPBAR)
+                if (int.Parse(typeFlagArray[0]) == SerializedIDs.BarDamage)
                 {
                     _RecieveBarDamage(stringArray[0]);
                 }
 
-                if (int.Parse(typeFlagArray[0]) == (int)NetworkMessageChars.TYPE_XPMAINBAR)
+                if (int.Parse(typeFlagArray[0]) == SerializedIDs.BarXP)
                 {
                     _RecieveBarXP(stringArray[0]);
                 }
@@ -460,7 +460,7 @@ public class GameNetworkStreamer : MonoBehaviour
                 // receiver's subject loop.
                 int count = 0;
                 StringBuilder rawString = new StringBuilder();
-                rawString.Append((int)NetworkMessageChars.TYPE_CHAR);
+                rawString.Append(SerializedIDs.Char);
                 rawString.Append(__SplitPair);
                 rawString.Append(targetCUID);
                 rawString.Append(__SplitSubject);
@@ -512,7 +512,7 @@ public class GameNetworkStreamer : MonoBehaviour
                 if (icon.isExpiring) { continue; }
 
                 StringBuilder rawString = new StringBuilder();
-                rawString.Append((int)NetworkMessageChars.TYPE_ITEM);
+                rawString.Append(SerializedIDs.Item);
                 rawString.Append(__SplitPair);
                 rawString.Append(IUID);
                 rawString.Append(__SplitSubject);
@@ -543,7 +543,7 @@ public class GameNetworkStreamer : MonoBehaviour
                 if (messageNetID != netID) { continue;}
 
                 StringBuilder rawString = new StringBuilder();
-                rawString.Append((int)NetworkMessageChars.TYPE_MESSAGE);
+                rawString.Append(SerializedIDs.Message);
                 rawString.Append(__SplitSubject);
 
                 int count = 0;
@@ -581,7 +581,7 @@ public class GameNetworkStreamer : MonoBehaviour
             {
                 TrackerBar tracker = queue[i];
                 StringBuilder rawString = new StringBuilder();
-                rawString.Append((int)NetworkMessageChars.TYPE_XPBAR);
+                rawString.Append(SerializedIDs.BarDamage);
                 rawString.Append(__SplitSubject);
                 rawString.Append(tracker.text);
                 rawString.Append(__SplitAttributes);
@@ -620,7 +620,7 @@ public class GameNetworkStreamer : MonoBehaviour
             {
                 TrackerExperience tracker = queue[i];
                 StringBuilder rawString = new StringBuilder();
-                rawString.Append((int)NetworkMessageChars.TYPE_XPMAINBAR);
+                rawString.Append(SerializedIDs.BarXP);
                 rawString.Append(__SplitSubject);
                 rawString.Append(tracker.skillID);
                 rawString.Append(__SplitAttributes);
@@ -831,7 +831,7 @@ public class GameNetworkStreamer : MonoBehaviour
             rawString.Append(__SplitAttributes);
             rawString.Append(_clientTime);
         }
-        SerializedPair pair = new SerializedPair() { ID = (int)NetworkMessageChars.MOVE, data = rawString.ToString() };
+        SerializedPair pair = new SerializedPair() { ID = SerializedIDs.CharPositionRotationAndTime, data = rawString.ToString() };
 
         foreach (KeyValuePair<string, UnitPlayer> p in GameNetworkManager.PlayersByNetID)
         {
@@ -860,7 +860,7 @@ public class GameNetworkStreamer : MonoBehaviour
         rawString.Append(Math.Round(_scale, 1));
         rawString.Append(__SplitAttributes);
         rawString.Append(_state);
-        SerializedPair pair = new SerializedPair() { ID = (int)NetworkMessageChars.APPEARANCE, data = rawString.ToString() };
+        SerializedPair pair = new SerializedPair() { ID = SerializedIDs.CharAppearance, data = rawString.ToString() };
 
         _InsertQueue(_netID, _CUID, QueueCharUpdate, pair);
     }
@@ -935,7 +935,7 @@ public class GameNetworkStreamer : MonoBehaviour
         rawString.Append(_colorID);
         rawString.Append(__SplitAttributes);
         rawString.Append(Math.Round(_scale, 1));
-        SerializedPair pair = new SerializedPair() { ID = (int)NetworkMessageChars.HEAD_TEXT, data = rawString.ToString() };
+        SerializedPair pair = new SerializedPair() { ID = SerializedIDs.CharHeadText, data = rawString.ToString() };
 
         // A null or empty netID sends to every player within range of the character.
         if (string.IsNullOrEmpty(_netID))
@@ -980,7 +980,7 @@ public class GameNetworkStreamer : MonoBehaviour
         rawString.Append(_resourceID);
         rawString.Append(__SplitAttributes);
         rawString.Append(_tileName);
-        SerializedPair pair = new SerializedPair() { ID = (int)NetworkMessageChars.UPDATE, data = rawString.ToString() };
+        SerializedPair pair = new SerializedPair() { ID = SerializedIDs.CharPlayerData, data = rawString.ToString() };
 
         // A null or empty netID broadcasts to every player. This path has no distance check.
         if (string.IsNullOrEmpty(_netID))
@@ -1005,7 +1005,7 @@ public class GameNetworkStreamer : MonoBehaviour
         rawString.Append(Math.Round(_tracker.perc, 2));
         rawString.Append(__SplitAttributes);
         rawString.Append(_tracker.colorID);
-        SerializedPair pair = new SerializedPair() { ID = (int)NetworkMessageChars.DMG_BAR, data = rawString.ToString() };
+        SerializedPair pair = new SerializedPair() { ID = SerializedIDs.CharDamageBar, data = rawString.ToString() };
 
         _InsertQueue(_netID, _CUID, QueueCharUpdate, pair);
     }

@@ -131,7 +131,7 @@ public class GameServer : MonoBehaviour {
 	}
 	public static void ApplyTransaction (Transaction trans) {
 		string username = trans.Username;
-		List<string> data = trans.IAPData;
+		List<string> data = trans.Data;
 		string iapcode = trans.IAPCode;
 		Purchasable iap = DB.GetIAP (iapcode);
 		if (iapcode != null) {

@@ -141,7 +141,7 @@ public class GameUI : MonoBehaviour
         UIMessage.ShowPayMessage(code);
     }
 
-    public void showAllBuyButtons(bool stay)
+    public void showAllBuyButtons(bool stay = false)
     {
             _PlayerIcons[UnitHuman.LocalPlayer.CUID].showBuyButton(stay);
     }

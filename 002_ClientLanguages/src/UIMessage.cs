@@ -99,13 +99,13 @@ public class UIMessage : UIWindow
         });
     }
 
-    public static void ShowPayMessage(string code, Action OK, Action cancel = null)
+    public static void ShowPayMessage(string code, Action OK = null, Action cancel = null)
     {
         string _desc = "Please review the choice below and click 'Buy!' to be taken to the payment provider (Paypal) you can adjust the quantity on the payment page.\n\nOnce the payment is completed return to the game and it will be automatically updated after a short delay.\n\n<b>Thanks so much for supporting Zombie Barricades and making the game even better!</b>";
         instance.message("Purchase!", _desc, "BUY!", OK, cancel, t: Type.Purchase, pCode: code);
     }
 
-    public static void ShowMessage(string tit, string txt, GameUISFX.Type type, Action aOK)
+    public static void ShowMessage(string tit, string txt, GameUISFX.Type type, Action aOK = null)
     {
         // In message, aOC is the completion action and aOH the hide action. Callers pass their
         // cancel action second.

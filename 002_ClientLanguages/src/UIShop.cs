@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
-using CustomMessage;
+using static CustomMessage;
 using UnityEngine;
 
 /// <summary>

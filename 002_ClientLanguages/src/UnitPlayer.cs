@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using CustomMessage;
+using static CustomMessage;
 using UnityEngine;
 using UnityEngine.Assertions;
 using UnityEngine.AI;

@@ -1,0 +1,7 @@
+public enum CharacterType
+{
+    Male,
+    Female,
+    Zombie,
+    Turret
+}

@@ -1,0 +1,8 @@
+public enum IndicatorIcon
+{
+    None,
+    QuestGiver,
+    QuestSubject,
+    Shop,
+    Hardcore
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class ItemPlacement : MonoBehaviour
+{
+    public void spawnItem()
+    {
+        throw new System.NotImplementedException();
+    }
+}

@@ -1,0 +1,7 @@
+public enum SkillType
+{
+    Neutral,
+    Melee,
+    Firearms,
+    Explosives
+}

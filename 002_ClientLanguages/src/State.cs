@@ -1,0 +1,11 @@
+public enum State
+{
+    Idle,
+    Paused,
+    Walking,
+    AttackMove,
+    Attack,
+    Grounded,
+    GettingUp,
+    Dead
+}

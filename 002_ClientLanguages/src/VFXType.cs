@@ -1,0 +1,6 @@
+public enum VFXType
+{
+    None,
+    Explosion,
+    Dust
+}

@@ -1,0 +1,16 @@
+// Stand-in for Barebones.MasterServer.MsfServer (Barebones Master Server Framework): the services of
+// the master for game servers.
+using Barebones.Networking;
+
+namespace Barebones.MasterServer
+{
+    public class MsfServer
+    {
+        public MsfServer(IClientSocket connection)
+        {
+            Profiles = new MsfProfilesServer(connection);
+        }
+
+        public MsfProfilesServer Profiles { get; private set; }
+    }
+}

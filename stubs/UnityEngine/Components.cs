@@ -1,0 +1,194 @@
+// Stand-in for UnityEngine's built-in components and assets (Unity engine: physics, audio, animation, camera,
+// CanvasGroup, vehicles, rendering assets). Headless: they keep the values they are given. Physics.Raycast hits the
+// box of each enabled Collider (extra public members center/size/bounds) on an active object whose layer is in the
+// mask; Camera is a perspective camera (extra fieldOfView) over Screen.width x Screen.height.
+using System;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+    }
+
+    public class Material : Object
+    {
+    }
+
+    public class Shader : Object
+    {
+    }
+
+    public class Sprite : Object
+    {
+    }
+
+    public class RuntimeAnimatorController : Object
+    {
+    }
+
+    public class ScriptableObject : Object
+    {
+    }
+
+    public class Animator : Behaviour
+    {
+        [NonSerialized] System.Collections.Generic.Dictionary<string, bool> bools;
+
+        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+
+        public void SetBool(string name, bool value)
+        {
+            (bools ?? (bools = new System.Collections.Generic.Dictionary<string, bool>()))[name] = value;
+        }
+
+        public bool GetBool(string name)
+        {
+            return bools != null && bools.TryGetValue(name, out bool v) && v;
+        }
+    }
+
+    public class AudioSource : Behaviour
+    {
+        public AudioClip clip { get; set; }
+        public bool loop { get; set; }
+        public float volume { get; set; } = 1f;
+        public bool isPlaying { get; private set; }
+
+        public void Play() { isPlaying = clip != null; }
+
+        public void Stop() { isPlaying = false; }
+    }
+
+    public sealed class CanvasGroup : Behaviour
+    {
+        public float alpha { get; set; } = 1f;
+        public bool interactable { get; set; } = true;
+        public bool blocksRaycasts { get; set; } = true;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled { get; set; } = true;
+        public Vector3 center { get; set; }
+        public Vector3 size { get; set; } = Vector3.one;
+
+        public Bounds bounds
+        {
+            get
+            {
+                Vector3 s = Vector3.Scale(size, transform.lossyScale);
+                return new Bounds(transform.TransformPoint(center), new Vector3(Mathf.Abs(s.x), Mathf.Abs(s.y), Mathf.Abs(s.z)));
+            }
+        }
+    }
+
+    public class WheelCollider : Collider
+    {
+        public float brakeTorque { get; set; }
+        public float motorTorque { get; set; }
+        public float steerAngle { get; set; }
+        public float rpm { get; set; }
+    }
+
+    public class Collision
+    {
+        public Collider collider { get; set; }
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 centerOfMass { get; set; }
+        public Vector3 velocity { get; set; }
+        public bool isKinematic { get; set; }
+        public float mass { get; set; } = 1f;
+    }
+
+    public class Camera : Behaviour
+    {
+        public float fieldOfView { get; set; } = 60f;
+
+        public static Camera main
+        {
+            get
+            {
+                foreach (Camera c in FindObjectsOfType<Camera>())
+                {
+                    if (c.enabled)
+                    {
+                        return c;
+                    }
+                }
+                return null;
+            }
+        }
+
+        float TanHalf { get { return (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }
+
+        float Aspect { get { return Screen.height == 0 ? 1f : (float)Screen.width / Screen.height; } }
+
+        public Ray ScreenPointToRay(Vector3 pos)
+        {
+            float nx = pos.x / Screen.width * 2f - 1f;
+            float ny = pos.y / Screen.height * 2f - 1f;
+            Vector3 local = new Vector3(nx * TanHalf * Aspect, ny * TanHalf, 1f);
+            return new Ray(transform.position, transform.rotation * local);
+        }
+
+        public Vector3 WorldToViewportPoint(Vector3 position)
+        {
+            Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+            if (Mathf.Abs(local.z) < 1e-6f)
+            {
+                return new Vector3(0.5f, 0.5f, 0f);
+            }
+            return new Vector3((local.x / (local.z * TanHalf * Aspect) + 1f) / 2f, (local.y / (local.z * TanHalf) + 1f) / 2f, local.z);
+        }
+    }
+
+    public static class Physics
+    {
+        public const int DefaultRaycastLayers = ~(1 << 2);
+
+        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+
+        public static bool Raycast(Ray ray, out RaycastHit hitInfo, float maxDistance)
+        {
+            return Cast(ray, maxDistance, DefaultRaycastLayers, out hitInfo);
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, float maxDistance, int layerMask)
+        {
+            return Cast(new Ray(origin, direction), maxDistance, layerMask, out RaycastHit hit);
+        }
+
+        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float maxDistance, int layerMask)
+        {
+            return Cast(new Ray(origin, direction), maxDistance, layerMask, out hitInfo);
+        }
+
+        static bool Cast(Ray ray, float maxDistance, int layerMask, out RaycastHit hitInfo)
+        {
+            hitInfo = default(RaycastHit);
+            float best = maxDistance;
+            bool found = false;
+            if (ray.direction == Vector3.zero)
+            {
+                return false;
+            }
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            {
+                if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0)
+                {
+                    continue;
+                }
+                if (c.bounds.IntersectRay(ray, out float d) && d <= best)
+                {
+                    best = d;
+                    found = true;
+                    hitInfo = new RaycastHit { point = ray.GetPoint(d), distance = d, collider = c };
+                }
+            }
+            return found;
+        }
+    }
+}
