@@ -17,10 +17,9 @@ namespace UnityEngine.Networking
             return readyConn.SendBytes(InternalMsgType.AddPlayer, writer.ToArray());
         }
 
-        internal static void Spawn(NetworkManager manager, NetworkConnection conn, NetworkReader reader)
+        internal static void Spawn(NetworkManager manager, NetworkReader reader)
         {
             NetworkInstanceId netId = new NetworkInstanceId((uint)reader.ReadInt32());
-            reader.ReadInt16();
             Vector3 position = reader.ReadVector3();
             GameObject player = Object.Instantiate(manager.playerPrefab, position, Quaternion.identity);
             NetworkIdentity identity = player.GetComponent<NetworkIdentity>();
@@ -29,7 +28,6 @@ namespace UnityEngine.Networking
                 identity = player.AddComponent<NetworkIdentity>();
             }
             identity.SetUp(netId, null, false, true, true);
-            conn.playerObjects.Add(player);
             NetworkBehaviour[] behaviours = player.GetComponents<NetworkBehaviour>();
             foreach (NetworkBehaviour behaviour in behaviours)
             {

@@ -68,7 +68,7 @@ namespace UnityEngine.Networking
                 }
                 catch (Exception ex)
                 {
-                    Debug.LogError(ex.ToString());
+                    Debug.LogException(ex);
                 }
             }
         }
@@ -87,7 +87,7 @@ namespace UnityEngine.Networking
                 case NetworkEventType.Data:
                     if (e.msgType == InternalMsgType.ObjectSpawn)
                     {
-                        ClientScene.Spawn(manager, e.conn, new NetworkReader(e.payload));
+                        ClientScene.Spawn(manager, new NetworkReader(e.payload));
                     }
                     else
                     {

@@ -1,14 +1,16 @@
 // Stand-in for UnityEngine.Networking.NetworkIdentity (Unity UNet): the network id and roles of a networked object.
 // isServer, isClient, isLocalPlayer and connectionToClient back NetworkBehaviour's properties; SetUp is the stand-in's own.
+using System;
+
 namespace UnityEngine.Networking
 {
     public sealed class NetworkIdentity : MonoBehaviour
     {
-        private NetworkInstanceId m_NetId;
-        private NetworkConnection m_ConnectionToClient;
-        private bool m_IsServer;
-        private bool m_IsClient;
-        private bool m_IsLocalPlayer;
+        [NonSerialized] private NetworkInstanceId m_NetId;
+        [NonSerialized] private NetworkConnection m_ConnectionToClient;
+        [NonSerialized] private bool m_IsServer;
+        [NonSerialized] private bool m_IsClient;
+        [NonSerialized] private bool m_IsLocalPlayer;
 
         public NetworkInstanceId netId
         {

@@ -1,6 +1,8 @@
 // Stand-in for UnityEngine.Networking.NetworkManager (Unity UNet): starts the server and the client and calls the virtual
 // hooks; its Update hands the messages that arrived on socket threads to the handlers on the main thread.
 // The base OnServerDisconnect destroys the connection's player objects; the other base hooks do nothing.
+using System;
+
 namespace UnityEngine.Networking
 {
     public class NetworkManager : MonoBehaviour
@@ -8,9 +10,9 @@ namespace UnityEngine.Networking
         private GameObject m_PlayerPrefab;
         private string m_NetworkAddress = "localhost";
         private int m_NetworkPort = 7777;
-        private bool serverActive;
+        [NonSerialized] private bool serverActive;
 
-        public NetworkClient client;
+        [NonSerialized] public NetworkClient client;
 
         public GameObject playerPrefab
         {
@@ -68,7 +70,7 @@ namespace UnityEngine.Networking
             }
         }
 
-        protected void Update()
+        private void Update()
         {
             if (serverActive)
             {

@@ -83,7 +83,6 @@ namespace UnityEngine.Networking
             }
             NetworkWriter writer = new NetworkWriter();
             writer.Write((int)identity.netId.Value);
-            writer.Write(playerControllerId);
             writer.Write(player.transform.position);
             return conn.SendBytes(InternalMsgType.ObjectSpawn, writer.ToArray());
         }
@@ -111,7 +110,7 @@ namespace UnityEngine.Networking
                 }
                 catch (Exception ex)
                 {
-                    Debug.LogError(ex.ToString());
+                    Debug.LogException(ex);
                 }
             }
         }

@@ -34,8 +34,6 @@ namespace UnityEngine
     {
         [NonSerialized] System.Collections.Generic.Dictionary<string, bool> bools;
 
-        public RuntimeAnimatorController runtimeAnimatorController { get; set; }
-
         public void SetBool(string name, bool value)
         {
             (bools ?? (bools = new System.Collections.Generic.Dictionary<string, bool>()))[name] = value;
@@ -55,8 +53,6 @@ namespace UnityEngine
         public bool isPlaying { get; private set; }
 
         public void Play() { isPlaying = clip != null; }
-
-        public void Stop() { isPlaying = false; }
     }
 
     public sealed class CanvasGroup : Behaviour

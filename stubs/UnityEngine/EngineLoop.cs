@@ -15,6 +15,9 @@
 //   EngineLoop.beforeUpdate               event run every frame before Start/Update (for stand-ins that poll).
 //   EngineLoop.Reset()                    destroys every object and clears coroutines, pending loads, Time, Input,
 //                                         Application.quitRequested and Application.openedURLs (for tests).
+// Instantiate copies, as Unity serializes: in scripts the public and [SerializeField] fields (Lists, arrays and
+// [Serializable] classes deeply, Dictionaries and other classes not); in types of the UnityEngine*/TMPro namespaces
+// every field that is not [NonSerialized]. References into the copied hierarchy point to the copies.
 using System;
 using System.Collections;
 using System.Collections.Concurrent;

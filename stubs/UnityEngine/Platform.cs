@@ -112,8 +112,6 @@ namespace UnityEngine
     {
         public static void Log(object message) { Console.WriteLine(message); }
 
-        public static void LogWarning(object message) { Console.Error.WriteLine("Warning: " + message); }
-
         public static void LogError(object message) { Console.Error.WriteLine("Error: " + message); }
 
         public static void LogException(Exception exception) { Console.Error.WriteLine("Exception: " + exception); }
@@ -124,20 +122,17 @@ namespace UnityEngine
         static float scaledTime;
         static float unscaled;
         static float delta;
-        static float unscaledDelta;
         internal static bool inFixedStep;
 
         public static float time { get { return scaledTime; } }
         public static float deltaTime { get { return inFixedStep ? fixedDeltaTime : delta; } }
         public static float unscaledTime { get { return unscaled; } }
-        public static float unscaledDeltaTime { get { return unscaledDelta; } }
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static int frameCount { get; private set; }
 
         internal static void Advance(float dt)
         {
-            unscaledDelta = dt;
             unscaled += dt;
             delta = dt * timeScale;
             scaledTime += delta;
@@ -146,7 +141,7 @@ namespace UnityEngine
 
         internal static void ResetState()
         {
-            scaledTime = unscaled = delta = unscaledDelta = 0f;
+            scaledTime = unscaled = delta = 0f;
             timeScale = 1f;
             fixedDeltaTime = 0.02f;
             frameCount = 0;
