@@ -1,8 +1,8 @@
 // Stand-in for echo17's EnhancedScroller (EnhancedUI.EnhancedScroller, Asset Store), headless: no
 // viewport, so ReloadData asks the delegate for every cell, in order, and keeps the cell views as
 // the scroller's active children. Cell views of the previous load are deactivated and handed out
-// again by GetCellView for the same prefab before new copies are made. NormalizedScrollPosition
-// (extra, read-only) keeps the last scrollPositionFactor.
+// again by GetCellView for the same prefab before new (parented, active) copies are made.
+// NormalizedScrollPosition (extra, read-only) keeps the last scrollPositionFactor.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -59,12 +59,14 @@ namespace EnhancedUI.EnhancedScroller
             if (cell)
             {
                 recycledCells.Remove(cell);
-                cell.gameObject.SetActive(true);
-                return cell;
             }
-            cell = Instantiate(cellPrefab);
-            cell.transform.SetParent(transform);
-            prefabOf[cell] = cellPrefab;
+            else
+            {
+                cell = Instantiate(cellPrefab);
+                cell.transform.SetParent(transform);
+                prefabOf[cell] = cellPrefab;
+            }
+            cell.gameObject.SetActive(true);
             return cell;
         }
     }
