@@ -131,6 +131,7 @@ public class GameWWW : MonoBehaviour
     public static string PublicIP;
     public static float GlobalTimeOut = 30;
     public int port = 49199;
+    public string publicIPAddress = "https://api.ipify.org";
 
     // HTTP POST
     public static GameWWW.MessageRecieved MsgRecieved;
@@ -151,7 +152,7 @@ public class GameWWW : MonoBehaviour
 
         WWW www = new WWW(string.Empty);
 
-        www = OpenURL("https://api.ipify.org", delegate
+        www = OpenURL(publicIPAddress, delegate
         {
             PublicIP = www.text;
             print("Public IP: " + PublicIP);

@@ -74,6 +74,7 @@ public class UIOptionsWindow : UIWindow {
 		displayResolution.setCurrentValue(GameOptions.instance.displayResolution);
 		displayAO.isSelected = GameOptions.instance.displayAO;
 		displayFullscreen.isSelected = GameOptions.instance.displayFullscreen;
+		displayGlow.isSelected = GameOptions.instance.displayGlow;
 
 		controlZoom.value = GameOptions.instance.controlZoom;
 		controlRotate.value = GameOptions.instance.controlRotate;

@@ -1,5 +1,7 @@
 // Stand-in for UnityEngine's built-in components and assets (Unity engine: physics, audio, animation, camera,
-// CanvasGroup, vehicles, rendering assets). Headless: they keep the values they are given. Physics.Raycast hits the
+// CanvasGroup, vehicles, rendering assets). Headless: they keep the values they are given. After Play an
+// AudioSource is playing for its clip's length, or on and on when it loops (extra public setter AudioClip.length,
+// 0 at first, so a sound ends after the frame it started in). Physics.Raycast hits the
 // box of each enabled Collider (extra public members center/size/bounds) on an active object whose layer is in the
 // mask; Camera is a perspective camera (extra fieldOfView) over Screen.width x Screen.height.
 using System;
@@ -8,6 +10,7 @@ namespace UnityEngine
 {
     public class AudioClip : Object
     {
+        public float length { get; set; }
     }
 
     public class Material : Object
@@ -50,9 +53,14 @@ namespace UnityEngine
         public AudioClip clip { get; set; }
         public bool loop { get; set; }
         public float volume { get; set; } = 1f;
-        public bool isPlaying { get; private set; }
+        [NonSerialized] float startedAt = -1f;
 
-        public void Play() { isPlaying = clip != null; }
+        public bool isPlaying
+        {
+            get { return startedAt >= 0f && clip != null && (loop || Time.unscaledTime - startedAt <= clip.length); }
+        }
+
+        public void Play() { startedAt = Time.unscaledTime; }
     }
 
     public sealed class CanvasGroup : Behaviour

@@ -1,0 +1,21 @@
+using System;
+
+namespace Example
+{
+    // The start program: `example MODE [--option value ...]`. Each mode is a class of its own.
+    public static class Program
+    {
+        public static int Main(string[] args)
+        {
+            Options options = new Options(args);
+            switch (args.Length > 0 ? args[0] : string.Empty)
+            {
+                case "client":
+                    return Client.Run(options);
+                default:
+                    Console.Error.WriteLine("usage: example client [--master IP] [--master-port PORT] [--www-port PORT] [--game-folder DIR] [--update-url URL]");
+                    return 2;
+            }
+        }
+    }
+}
