@@ -12,8 +12,13 @@ namespace Example
             {
                 case "client":
                     return Client.Run(options);
+                case "master":
+                    return Master.Run(options);
+                case "car":
+                    CarScene.Run(args);
+                    return 0;
                 default:
-                    Console.Error.WriteLine("usage: example client [--master IP] [--master-port PORT] [--www-port PORT] [--game-folder DIR] [--update-url URL]");
+                    Console.Error.WriteLine("usage: example client [--master IP] [--master-port PORT] [--www-port PORT] [--game-folder DIR] [--update-url URL] [--public-ip-url URL]\n       example master [--port PORT]\n       example car");
                     return 2;
             }
         }

@@ -13,7 +13,7 @@ using static Example.Kit;
 namespace Example
 {
     // The client's scenes, built in code as the scene files would hold them.
-    public static class Scenes
+    public static partial class Scenes
     {
         public static string MasterIp = "127.0.0.1";
         public static int MasterPort = 5000;

@@ -1,28 +1,70 @@
 using System;
+using System.Collections.Generic;
+using UnityEngine;
 
 /// <summary>
-/// Server-side checks of names, chat and purchases.
+/// Server-side checks of names, chat and purchases. The offline lists are the ones the master's
+/// Database holds; the Retrieve calls load them.
 /// </summary>
 public static class Validator
 {
+    static List<string> profanityWords = new List<string>();
+    static List<string> emailDomains = new List<string>();
+    static List<string> highRiskIPs = new List<string>();
+
     public static void RetreiveOfflineProfanityDB()
     {
-        throw new NotImplementedException();
+        profanityWords = Lowered(GameServer.DB.OfflineProfanityWords);
+        Debug.Log("Validator: " + profanityWords.Count + " profanity words loaded");
     }
 
     public static void RetreiveOfflineEmailDB()
     {
-        throw new NotImplementedException();
+        emailDomains = Lowered(GameServer.DB.OfflineEmailValidation);
+        Debug.Log("Validator: " + emailDomains.Count + " e-mail domains loaded");
     }
 
     public static void RetrieveOfflineHighRiskIPDB()
     {
-        throw new NotImplementedException();
+        highRiskIPs = Lowered(GameServer.DB.OfflineIPBlacklist);
+        Debug.Log("Validator: " + highRiskIPs.Count + " high-risk IP addresses loaded");
     }
 
+    static List<string> Lowered(List<string> list)
+    {
+        List<string> lowered = new List<string>();
+        if (list != null)
+        {
+            foreach (string s in list)
+            {
+                if (!string.IsNullOrEmpty(s))
+                {
+                    lowered.Add(s.Trim().ToLowerInvariant());
+                }
+            }
+        }
+        return lowered;
+    }
+
+    /// <summary>
+    /// True when the text holds a listed word anywhere, in any case ("CrapLord" holds "crap"), so
+    /// the caller refuses it.
+    /// </summary>
     public static bool ProfanityCheck(string text)
     {
-        throw new NotImplementedException();
+        if (string.IsNullOrEmpty(text))
+        {
+            return false;
+        }
+        string lowered = text.ToLowerInvariant();
+        foreach (string word in profanityWords)
+        {
+            if (lowered.Contains(word))
+            {
+                return true;
+            }
+        }
+        return false;
     }
 
     public static string ProfanityClean(string text)

@@ -1,5 +1,6 @@
 // Stand-in for UnityEngine's value types and math (Unity engine): Vector2, Vector3, Quaternion, Color, Bounds, Rect,
 // Mathf, Random, LayerMask, Ray, RaycastHit, with Unity's semantics (left-handed, Euler order Z, X, Y in degrees).
+// Json.NET writes Vector3 and Quaternion as their fields only, as in the game's Json.NET for Unity.
 using System;
 
 namespace UnityEngine
@@ -21,6 +22,7 @@ namespace UnityEngine
         public override string ToString() { return string.Format("({0:F1}, {1:F1})", x, y); }
     }
 
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public struct Vector3
     {
         public float x;
@@ -101,6 +103,7 @@ namespace UnityEngine
         public override string ToString() { return string.Format("({0:F1}, {1:F1}, {2:F1})", x, y, z); }
     }
 
+    [Newtonsoft.Json.JsonObject(Newtonsoft.Json.MemberSerialization.Fields)]
     public struct Quaternion
     {
         public float x;

@@ -1,6 +1,7 @@
 // Stand-in for Barebones.Networking.ClientSocketUnet (Barebones Master Server Framework): a TCP
 // client. Connect returns at once; Connected fires on the main thread once Peer is set, and
-// Disconnected when the connection of a connected socket ends.
+// Disconnected when the connection of a connected socket ends. A failed attempt is logged once until
+// the socket connects again.
 using System;
 using System.Net.Sockets;
 using System.Threading.Tasks;
@@ -10,6 +11,7 @@ namespace Barebones.Networking
     public class ClientSocketUnet : BaseClientSocket, IClientSocket
     {
         private TcpClient client;
+        private bool failing;
 
         public event Action Connected;
         public event Action Disconnected;
@@ -30,13 +32,22 @@ namespace Barebones.Networking
                 catch (Exception e)
                 {
                     attempt.Close();
-                    MsfDispatcher.Enqueue(() => UnityEngine.Debug.Log("Barebones: cannot connect to " + ip + ":" + port + ": " + e.Message));
+                    MsfDispatcher.Enqueue(() => ReportFailure(ip, port, e));
                     return;
                 }
                 TcpPeer peer = new TcpPeer(attempt);
                 MsfDispatcher.Enqueue(() => OnConnected(attempt, peer));
             });
             return this;
+        }
+
+        private void ReportFailure(string ip, int port, Exception e)
+        {
+            if (!failing)
+            {
+                failing = true;
+                UnityEngine.Debug.Log("Barebones: cannot connect to " + ip + ":" + port + ": " + e.Message);
+            }
         }
 
         private void OnConnected(TcpClient attempt, TcpPeer peer)
@@ -47,6 +58,7 @@ namespace Barebones.Networking
                 return;
             }
             peer.Closed += OnPeerClosed;
+            failing = false;
             Peer = peer;
             IsConnected = true;
             peer.Start();
