@@ -121,7 +121,7 @@ namespace Example
         {
             GameMenu menu = Add<GameMenu>("GameMenu", null);
             GameObject go = menu.gameObject;
-            menu.db = Asset<Database>("Database");
+            menu.db = DatabaseAsset.Load();
             menu.main_menu_cg = Add<CanvasGroup>("main_menu_cg", go.transform);
             menu.menu_cg = Add<CanvasGroup>("menu_cg", menu.main_menu_cg.transform);
             Transform t = menu.menu_cg.transform;
