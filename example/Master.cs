@@ -25,6 +25,8 @@ namespace Example
             GameObject master = new GameObject("MasterServer");
             master.AddComponent<MasterServerBehaviour>().Port = port;
             master.AddComponent<ProfilesModule>();
+            master.AddComponent<RoomsModule>();
+            master.AddComponent<SpawnersModule>();
             GameServer server = new GameObject("GameServer").AddComponent<GameServer>();
             typeof(GameServer).GetField("db", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(server, DatabaseAsset.Load());
         }

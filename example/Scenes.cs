@@ -26,6 +26,7 @@ namespace Example
         {
             SceneManager.RegisterScene(0, "Launcher", Launcher);
             SceneManager.RegisterScene(1, "Client", Menu);
+            SceneManager.RegisterScene(2, "Level0", Match.Level0);
         }
 
         public static void Launcher()
@@ -171,7 +172,7 @@ namespace Example
             UIButton delete = Button("buttonDelete", t, go, "Delete", "DELETE");
             c.input = Field("characterName", t, c.inputChanged);
             c.characterSelectNewGroup = new List<GameObject> { c.input.gameObject, cancel.gameObject, c.buttonCreate.gameObject };
-            c.characterLockedGroup = new List<GameObject> { unlock.gameObject };
+            c.characterLockedGroup = new List<GameObject> { unlock.gameObject, cancel.gameObject };
             c.characterSlotLockedGroup = new List<GameObject> { unlock.gameObject };
             c.characterExistsGroup = new List<GameObject> { c.buttonSelect.gameObject, rename.gameObject, delete.gameObject };
             c.characterEmptyGroup = new List<GameObject> { c.buttonCreate.gameObject };

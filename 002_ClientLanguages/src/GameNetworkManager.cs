@@ -1568,7 +1568,7 @@ public class GameNetworkManager : NetworkManager
                 {
                     slot.icon.destroyIcon();
                 }
-                slot.dropIcon(icon);
+                slot.dropIcon(icon, true);
             }
             else if (slot.icon)
             {

@@ -30,6 +30,14 @@ public class UnitHuman : UnitNetwork
     public GrenadeLive currentGrenade;
 
     /// <summary>
+    /// The look last set by setCharacter: the database entry (players' or NPCs'), its appearance
+    /// and the bar colour, 1 for a player.
+    /// </summary>
+    public int dbID = -1;
+    public int appearanceID;
+    public int barColorID;
+
+    /// <summary>
     /// The ordered facing. Identity means none, and sendUpdate then sends the body's yaw.
     /// </summary>
     public Quaternion rot = Quaternion.identity;
@@ -59,17 +67,27 @@ public class UnitHuman : UnitNetwork
 
     public virtual void init()
     {
-        throw new NotImplementedException();
+        isReady = true;
     }
 
+    /// <summary>
+    /// Registers the unit under its CUID, and a player also as a player.
+    /// </summary>
     public void setCUID(int _CUID)
     {
-        throw new NotImplementedException();
+        CUID = _CUID;
+        GameController.HumansByCUID[_CUID] = this;
+        if (this is UnitPlayer)
+        {
+            GameController.PlayersByCUID[_CUID] = this as UnitPlayer;
+        }
     }
 
     public void setCharacter(int _dbID, int _appearanceID, int _bColorID)
     {
-        throw new NotImplementedException();
+        dbID = _dbID;
+        appearanceID = _appearanceID;
+        barColorID = _bColorID;
     }
 
     #endregion
@@ -78,7 +96,7 @@ public class UnitHuman : UnitNetwork
 
     public virtual void stateChange(State _state)
     {
-        throw new NotImplementedException();
+        _updateState(_state);
     }
 
     public virtual void stateCycle()
@@ -88,12 +106,12 @@ public class UnitHuman : UnitNetwork
 
     protected void _updateState(State _state)
     {
-        throw new NotImplementedException();
+        state = _state;
     }
 
     public bool isStateIncapacitated()
     {
-        throw new NotImplementedException();
+        return state == State.Grounded || state == State.GettingUp || state == State.Dead;
     }
 
     protected bool isStateAttack()
@@ -106,9 +124,12 @@ public class UnitHuman : UnitNetwork
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// A unit on the ground or dead is a ragdoll, which the animator does not drive.
+    /// </summary>
     protected bool playAnimation()
     {
-        throw new NotImplementedException();
+        return anim && state != State.Grounded && state != State.Dead;
     }
 
     public virtual void doRagdoll(Vector3 force, int bodyPart, bool isDead = false)
@@ -161,7 +182,7 @@ public class UnitHuman : UnitNetwork
 
     public void server_cancelReload()
     {
-        throw new NotImplementedException();
+        reloadTimer = -1;
     }
 
     protected void server_rotateAndFireGrenade()
@@ -176,12 +197,12 @@ public class UnitHuman : UnitNetwork
 
     public virtual void equipWeapon(WeaponLive _weapon)
     {
-        throw new NotImplementedException();
+        currentWeapon = _weapon;
     }
 
     public virtual void equipGrenade(GrenadeLive _grenade)
     {
-        throw new NotImplementedException();
+        currentGrenade = _grenade;
     }
 
     public void client_fireWeapon(CustomMessage.ClientFireWeapon _msg)
@@ -206,6 +227,11 @@ public class UnitHuman : UnitNetwork
 
     public void applyXP(CharacterLive _killed, int _CUID)
     {
+        // Only a death pays XP; a player who leaves the match pays none.
+        if (!_killed.cont || _killed.cont.state != State.Dead)
+        {
+            return;
+        }
         throw new NotImplementedException();
     }
 
@@ -225,12 +251,22 @@ public class UnitHuman : UnitNetwork
 
     public void showIndicatorIcon(IndicatorIcon _type)
     {
-        throw new NotImplementedException();
+        destroyIndicatorIcon();
+        if (_type == IndicatorIcon.None)
+        {
+            return;
+        }
+        currentIndicatorIcon = GameUI.SpawnIndicatorIcon((int)_type, transform);
+        currentIndicatorIcon.type = _type;
     }
 
     public void destroyIndicatorIcon()
     {
-        throw new NotImplementedException();
+        if (currentIndicatorIcon)
+        {
+            Destroy(currentIndicatorIcon.gameObject);
+            currentIndicatorIcon = null;
+        }
     }
 
     public virtual void playFootstep()

@@ -13,5 +13,7 @@ namespace Barebones.MasterServer
 
     public delegate void RoomAccessCallback(RoomAccessPacket access, string error);
 
+    public delegate void RoomCreationCallback(RoomController controller, string error);
+
     public delegate ObservableServerProfile ProfileFactory(string username, IPeer clientPeer);
 }

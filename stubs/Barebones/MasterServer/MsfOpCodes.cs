@@ -14,5 +14,14 @@ namespace Barebones.MasterServer
         public const short ChangePassword = 20007;
         public const short GetProfileValues = 20010;
         public const short ProfileUpdate = 20011;
+        public const short FillServerProfile = 20012;
+        public const short ServerProfileUpdate = 20013;
+        public const short FindGames = 20020;
+        public const short RequestSpawn = 20021;
+        public const short SpawnStatusChange = 20022;
+        public const short GetFinalizationData = 20023;
+        public const short FinalizeSpawn = 20024;
+        public const short RegisterRoom = 20025;
+        public const short GetRoomAccess = 20026;
     }
 }

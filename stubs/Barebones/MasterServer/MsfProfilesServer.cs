@@ -1,6 +1,7 @@
 // Stand-in for Barebones.MasterServer.MsfProfilesServer (Barebones Master Server Framework): fills a
-// game server's copy of a user's profile from the master. A shell until the master stand-in exists.
-using System;
+// game server's copy of a user's profile from the master (the connection must belong to a game
+// server whose room is registered). From then on each property that the game server sets is sent
+// back to the master, which keeps it and passes it on to the profile's owner.
 using Barebones.Networking;
 
 namespace Barebones.MasterServer
@@ -16,7 +17,27 @@ namespace Barebones.MasterServer
 
         public void FillProfileValues(ObservableServerProfile profile, SuccessCallback callback)
         {
-            throw new NotImplementedException();
+            connection.SendMessage(MsfOpCodes.FillServerProfile, new ValuesPacket(profile.Username), (status, response) =>
+            {
+                string error = MsfAuthClient.ErrorOf(status, response);
+                if (error != null)
+                {
+                    callback(false, error);
+                    return;
+                }
+                response.Deserialize(new ValuesPacket()).ApplyTo(profile);
+                profile.DirtyProperties.Clear();
+                profile.PropertyUpdated += (key, property) => SendUpdate(profile);
+                callback(true, null);
+            });
+        }
+
+        private void SendUpdate(ObservableServerProfile profile)
+        {
+            ValuesPacket update = ValuesPacket.FromProperties(profile.DirtyProperties);
+            profile.DirtyProperties.Clear();
+            update.Values.Insert(0, profile.Username);
+            connection.SendMessage(MsfOpCodes.ServerProfileUpdate, update);
         }
     }
 }

@@ -1,6 +1,5 @@
-// Stand-in for Barebones.MasterServer.MsfRoomsClient (Barebones Master Server Framework): asks for
-// access to a room. A shell until the master stand-in exists.
-using System;
+// Stand-in for Barebones.MasterServer.MsfRoomsClient (Barebones Master Server Framework): asks the
+// master (RoomsModule) for the access to a room: its address, port and properties.
 using Barebones.Networking;
 
 namespace Barebones.MasterServer
@@ -16,7 +15,11 @@ namespace Barebones.MasterServer
 
         public void GetAccess(int roomId, RoomAccessCallback callback)
         {
-            throw new NotImplementedException();
+            connection.SendMessage(MsfOpCodes.GetRoomAccess, new ValuesPacket(roomId.ToString()), (status, response) =>
+            {
+                string error = MsfAuthClient.ErrorOf(status, response);
+                callback(error == null ? response.Deserialize(new RoomAccessPacket()) : null, error);
+            });
         }
     }
 }

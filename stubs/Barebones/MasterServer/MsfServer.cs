@@ -9,8 +9,12 @@ namespace Barebones.MasterServer
         public MsfServer(IClientSocket connection)
         {
             Profiles = new MsfProfilesServer(connection);
+            Rooms = new MsfRoomsServer(connection);
+            Spawners = new MsfSpawnersServer(connection);
         }
 
         public MsfProfilesServer Profiles { get; private set; }
+        public MsfRoomsServer Rooms { get; private set; }
+        public MsfSpawnersServer Spawners { get; private set; }
     }
 }

@@ -2,6 +2,8 @@
 // Framework): the master's module that holds the loaded profiles by username (for the master's life)
 // and makes a new one with ProfileFactory the first time a logged-in client asks for its profile.
 // Each frame the properties that server code has set are sent to the client that owns the profile.
+// A game server whose room is registered (RoomsModule) may fill a server profile by username and
+// set its properties (Msf.Server.Profiles); they are kept here and reach the owner the same way.
 using System.Collections.Generic;
 using Barebones.Networking;
 
@@ -11,6 +13,7 @@ namespace Barebones.MasterServer
     {
         private readonly Dictionary<string, ObservableServerProfile> profiles = new Dictionary<string, ObservableServerProfile>();
         private MasterServerBehaviour master;
+        private RoomsModule rooms;
 
         public Dictionary<string, ObservableServerProfile> Profiles
         {
@@ -23,6 +26,38 @@ namespace Barebones.MasterServer
         {
             this.master = master;
             master.SetHandler(MsfOpCodes.GetProfileValues, HandleGetProfileValues);
+            master.SetHandler(MsfOpCodes.FillServerProfile, HandleFillServerProfile);
+            master.SetHandler(MsfOpCodes.ServerProfileUpdate, HandleServerProfileUpdate);
+            rooms = FindObjectOfType<RoomsModule>();
+        }
+
+        private void HandleFillServerProfile(IIncommingMessage message)
+        {
+            string username = message.Deserialize(new ValuesPacket())[0];
+            if (rooms == null || !rooms.IsRoomPeer(message.Peer) || string.IsNullOrEmpty(username))
+            {
+                message.Respond("Only a game server with a room may load profiles", ResponseStatus.Failed);
+                return;
+            }
+            ObservableServerProfile profile;
+            if (!profiles.TryGetValue(username, out profile))
+            {
+                profile = ProfileFactory(username, null);
+                profiles[username] = profile;
+            }
+            message.Respond(ValuesPacket.FromProperties(profile), ResponseStatus.Success);
+        }
+
+        private void HandleServerProfileUpdate(IIncommingMessage message)
+        {
+            ValuesPacket update = message.Deserialize(new ValuesPacket());
+            ObservableServerProfile profile;
+            if (rooms == null || !rooms.IsRoomPeer(message.Peer) || update[0] == null || !profiles.TryGetValue(update[0], out profile))
+            {
+                return;
+            }
+            update.Values.RemoveAt(0);
+            update.ApplyTo(profile);
         }
 
         private void HandleGetProfileValues(IIncommingMessage message)

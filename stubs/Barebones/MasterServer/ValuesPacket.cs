@@ -1,5 +1,6 @@
 // Part of the Barebones.MasterServer stand-in (Barebones Master Server Framework), not a type of the
-// real library: a list of strings, the payload of the stand-in's auth and profile messages.
+// real library: a list of strings, the payload of the stand-in's auth, profile, matchmaking, spawn
+// and room messages (a dictionary travels as key, value, key, value...).
 using System.Collections.Generic;
 using Barebones.Networking;
 
@@ -51,6 +52,27 @@ namespace Barebones.MasterServer
                 }
             }
             return packet;
+        }
+
+        public static ValuesPacket FromDictionary(Dictionary<string, string> pairs)
+        {
+            ValuesPacket packet = new ValuesPacket();
+            foreach (KeyValuePair<string, string> pair in pairs)
+            {
+                packet.Values.Add(pair.Key);
+                packet.Values.Add(pair.Value);
+            }
+            return packet;
+        }
+
+        public Dictionary<string, string> ToDictionary()
+        {
+            Dictionary<string, string> pairs = new Dictionary<string, string>();
+            for (int i = 0; i + 1 < Values.Count; i += 2)
+            {
+                pairs[Values[i]] = Values[i + 1];
+            }
+            return pairs;
         }
 
         public void ApplyTo(ObservableProfile profile)
