@@ -50,6 +50,10 @@ namespace Example
                     if (Enum.TryParse(name, true, out KeyCode key))
                     {
                         Press(key);
+                        if (key == KeyCode.Return)
+                        {
+                            Submit();
+                        }
                     }
                     else
                     {
@@ -69,6 +73,30 @@ namespace Example
                         Press(KeyCode.Mouse0);
                     }
                     break;
+                case "clickat":
+                    ClickAt(name, rest);
+                    break;
+                case "units":
+                    foreach (UnitHuman u in UnityEngine.Object.FindObjectsOfType<UnitHuman>())
+                    {
+                        if (u.CUID != -1)
+                        {
+                            Vector3 p = u.position;
+                            Console.WriteLine("unit " + u.CUID + (u.isLocalPlayer ? " (you)" : u is UnitPlayer ? " (player)" : "") + " at " + p.x.ToString("0.0") + " " + p.z.ToString("0.0") + " " + u.state);
+                        }
+                    }
+                    foreach (ItemIcon i in GameController.ItemsByUID.Values)
+                    {
+                        if (i)
+                        {
+                            Vector3 p = i.transform.position;
+                            Console.WriteLine("item " + i.UID + " " + i.name + " at " + p.x.ToString("0.0") + " " + p.z.ToString("0.0"));
+                        }
+                    }
+                    break;
+                case "drag":
+                    Drag(name, rest);
+                    break;
                 case "screen":
                     ScreenText.Print();
                     break;
@@ -76,7 +104,7 @@ namespace Example
                     Application.Quit();
                     break;
                 default:
-                    Console.WriteLine("error: unknown command " + words[0] + " (click, type, slide, key, link, enter, exit, frames, wait, screen, quit)");
+                    Console.WriteLine("error: unknown command " + words[0] + " (click, clickat, units, drag, type, slide, key, link, enter, exit, frames, wait, screen, quit)");
                     break;
             }
         }
@@ -86,6 +114,65 @@ namespace Example
             return new PointerEventData(EventSystem.current);
         }
 
+        // Return on the focused input field runs what the scene wires to its submit.
+        static void Submit()
+        {
+            foreach (TMP_InputField field in UnityEngine.Object.FindObjectsOfType<TMP_InputField>())
+            {
+                if (field.isFocused)
+                {
+                    field.GetComponent<InputListener>()?.onSubmit?.Invoke();
+                }
+            }
+        }
+
+        // `clickat X Z [right|grenade]`: the mouse moves to where the level's ground point (X, 0, Z) is on the
+        // screen and clicks there: the left button (fire at a unit there, else turn), the right one (walk there),
+        // or the left one while G is held (throw a grenade there).
+        static void ClickAt(string x, string rest)
+        {
+            string[] more = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            System.Globalization.CultureInfo c = System.Globalization.CultureInfo.InvariantCulture;
+            if (more.Length == 0 || !float.TryParse(x, System.Globalization.NumberStyles.Float, c, out float wx)
+                || !float.TryParse(more[0], System.Globalization.NumberStyles.Float, c, out float wz) || Camera.main == null)
+            {
+                Console.WriteLine("error: clickat X Z [right|grenade]");
+                return;
+            }
+            Vector3 v = Camera.main.WorldToViewportPoint(new Vector3(wx, 0f, wz));
+            Input.mousePosition = new Vector3(v.x * Screen.width, v.y * Screen.height, 0f);
+            string how = more.Length > 1 ? more[1] : "left";
+            if (how == "grenade")
+            {
+                Press(KeyCode.G);
+            }
+            Press(how == "right" ? KeyCode.Mouse1 : KeyCode.Mouse0);
+        }
+
+        // `drag SLOT TARGET`: drags the icon in SLOT (an inventory or quick-bar slot) onto the slot TARGET, or
+        // with TARGET `ground` off the UI (the item is dropped where the mouse points in the level).
+        static void Drag(string from, string to)
+        {
+            UISlot slot = Find<UISlot>(from);
+            if (slot == null || !slot.icon)
+            {
+                Console.WriteLine(slot == null ? "error: drag SLOT TARGET|ground" : "error: " + from + " holds no icon");
+                return;
+            }
+            UIIcon icon = slot.icon;
+            IDropHandler target = to == "ground" ? null : Find<IDropHandler>(to);
+            if (to != "ground" && target == null)
+            {
+                return;
+            }
+            PointerEventData pointer = Pointer();
+            icon.OnBeginDrag(pointer);
+            target?.OnDrop(pointer);
+            EventSystem.current.pointerOverGameObject = target != null;
+            icon.OnEndDrag(pointer);
+            EventSystem.current.pointerOverGameObject = false;
+        }
+
         // The key is down in the next frame and up in the one after.
         static void Press(KeyCode key)
         {
@@ -93,10 +180,17 @@ namespace Example
             Input.SetKey(key, false);
         }
 
-        // The first visible object of that name with a T, or an error line. A CanvasGroup that does
-        // not block raycasts (on it or above it), or the raised fade cover, stops the pointer.
+        // The first visible object of that name with a T (NAME#N: the Nth), or an error line. A CanvasGroup that
+        // does not block raycasts (on it or above it), or the raised fade cover, stops the pointer.
         static T Find<T>(string name) where T : class
         {
+            int skip = 0;
+            int mark = name.LastIndexOf('#');
+            if (mark > 0 && int.TryParse(name.Substring(mark + 1), out int nth))
+            {
+                skip = nth - 1;
+                name = name.Substring(0, mark);
+            }
             string problem = "error: no active object named " + name;
             foreach (Transform t in UnityEngine.Object.FindObjectsOfType<Transform>())
             {
@@ -110,6 +204,10 @@ namespace Example
                 }
                 else if (ScreenText.Visible(t.gameObject) && Reachable(t))
                 {
+                    if (skip-- > 0)
+                    {
+                        continue;
+                    }
                     return t.GetComponent<T>();
                 }
                 else

@@ -132,10 +132,12 @@ namespace Example
 
 namespace Example
 {
-    // The listener that a scene wires to an input field's "On Value Changed" (the TMP_InputField
-    // stand-in has no UnityEvent); the `type` command calls it.
+    // The listener that a scene wires to an input field's "On Value Changed" and "On Submit" (the
+    // TMP_InputField stand-in has no UnityEvent); the `type` command calls the first, `key Return` on the
+    // focused field the second.
     public class InputListener : UnityEngine.MonoBehaviour
     {
         public System.Action onValueChanged;
+        public System.Action onSubmit;
     }
 }

@@ -59,7 +59,7 @@ namespace Example
             controller.zombie = Asset<RuntimeAnimatorController>("zombie");
             controller.prefabClientAI = Unit<UnitHuman>("ClientAI").transform;
             controller.prefabNetworkAI = Unit<UnitAI>("NetworkAI").transform;
-            controller.prefabElementCube = Prefab("ElementCube").transform;
+            controller.prefabElementCube = Prefab("ElementCube", typeof(Rigidbody)).transform;
             controller.MainDatabase = DatabaseAsset.Load();
             controller.teams = new List<Team>
             {
@@ -72,38 +72,51 @@ namespace Example
 
             new GameObject("GameNetworkStreamer").AddComponent<GameNetworkStreamer>();
             new GameObject("GameMissions").AddComponent<GameMissions>();
-            Fill(new GameObject("GameDialogue").AddComponent<GameDialogue>());
+            Scenes.Dialogue();
             Fill(new GameObject("GameLootHandler").AddComponent<GameLootHandler>());
             Fill(new GameObject("GameRespawn").AddComponent<GameRespawn>());
-            Fill(new GameObject("GameFX").AddComponent<GameFX>());
+            GameFX fx = new GameObject("GameFX").AddComponent<GameFX>();
+            fx.prefabFX = new List<Transform> { Prefab("Explosion", typeof(ParticleFX)).transform, Prefab("Dust", typeof(ParticleFX)).transform };
+            fx.prefabProjectiles = new List<Transform> { Prefab("Bullet").transform };
+            fx.prefabMuzzle = Prefab("Muzzle", typeof(ParticleFX)).transform;
+            Fill(fx);
             Fill(new GameObject("GameSFX").AddComponent<GameSFX>());
             GameResources resources = new GameObject("GameResources").AddComponent<GameResources>();
             for (int i = 0; i < 32; i++)
             {
-                resources.gameResources.Add(new ResourceHolder { sprite = Asset<Sprite>("resource" + i), material = Asset<Material>("resource" + i), prefab = Prefab("Resource" + i).transform });
+                resources.gameResources.Add(new ResourceHolder { sprite = Asset<Sprite>("resource" + i), material = Asset<Material>("resource" + i), prefab = Prefab("Resource" + i, typeof(Rigidbody)).transform });
             }
             new GameObject("CameraFollow").AddComponent<CameraFollow>();
 
             GameObject hud = UI("HUD", null, typeof(CanvasGroup));
             clientUI.Add(hud);
             Hud(hud.transform);
+            network.minimapCamera.transform.position = new Vector3(0f, 50f, 0f);
+            network.minimapCamera.transform.rotation = Quaternion.Euler(90f, 0f, 0f);
+            hud.GetComponentInChildren<GameUI>().minimapCamera = network.minimapCamera.GetComponent<Camera>();
             Windows(clientUI);
             Fill(Add<GameOptions>("GameOptions", null));
             Scenes.LevelShared();
 
-            new GameObject("GameArea").AddComponent<GameArea>().bounds = new Bounds(Vector3.zero, new Vector3(200f, 60f, 200f));
-            // NPCPlacement.init and ItemPlacement.spawnItem are shells until the units and the items issues give
-            // them bodies; their markers wait inactive until then.
+            // The ground (its top at y 0) that the mouse's ray and thrown grenades meet.
+            Collider ground = new GameObject("Ground").AddComponent<Collider>();
+            ground.center = new Vector3(0f, -0.5f, 0f);
+            ground.size = new Vector3(400f, 1f, 400f);
+            GameArea area = new GameObject("GameArea").AddComponent<GameArea>();
+            area.bounds = new Bounds(Vector3.zero, new Vector3(200f, 60f, 200f));
+            area.subGameAreas.Add(new SubGameArea { bounds = new Bounds(new Vector3(60f, 0f, 60f), new Vector3(30f, 10f, 30f)), zombieCount = 2 });
             GameObject placements = new GameObject("Placements");
-            placements.SetActive(false);
             NPCPlacement npc = new GameObject("NPCPlacement").AddComponent<NPCPlacement>();
             npc.transform.SetParent(placements.transform);
-            npc.position = new Vector3(10f, 0f, 10f);
+            npc.position = new Vector3(20f, 0f, 20f);
             npc.rotation = Quaternion.identity;
             Fill(npc);
+            Scenes.DialoguePlacements(placements.transform);
             ItemPlacement item = new GameObject("ItemPlacement").AddComponent<ItemPlacement>();
             item.transform.SetParent(placements.transform);
             item.transform.position = new Vector3(-5f, 0f, 5f);
+            item.itemID = 2210;
+            Scenes.Shop(controller.MainDatabase, resources);
         }
 
         // The player's prefab: what UnitPlayer and its base read (identity, agent, animator; CUID -1 until the
@@ -123,10 +136,17 @@ namespace Example
             unit.CUID = -1;
             unit.agent = go.GetComponent<NavMeshAgent>();
             unit.anim = go.GetComponent<Animator>();
+            // NPCs have a body that the mouse's ray can hit (the local player has none: it would be in the way).
+            if (!(unit is UnitPlayer))
+            {
+                Collider body = go.AddComponent<Collider>();
+                body.center = new Vector3(0f, 1f, 0f);
+                body.size = new Vector3(1f, 2f, 1f);
+            }
             if (unit is UnitAI ai)
             {
                 ai.prefabProxy = Prefab(name + "Proxy", typeof(MLSpace.RagdollManager)).transform;
-                ai.real_collider = go.AddComponent<Collider>();
+                ai.real_collider = go.GetComponent<Collider>();
                 ai.real_renderer = UI("renderer", go.transform);
             }
             return unit;
@@ -161,11 +181,29 @@ namespace Example
                 Fill(slot);
                 ui.equipmentSlots.Add(slot);
             }
-            ui.blipPrefab = PrefabOf<UIBlip>("Blip").transform;
-            ui.indicatorIconPrefab = PrefabOf<TDIcon>("IndicatorIcon").transform;
-            ui.playerIconPrefab = PrefabOf<UIPlayer>("PlayerIcon").transform;
+            Button("buttonBuyCredits", ui.transform, ui.gameObject, "BuyCredits", "BUY CREDITS");
+            UIBlip blip = PrefabOf<UIBlip>("Blip");
+            blip.gameObject.AddComponent<UIAnimate>();
+            foreach (string type in Enum.GetNames(typeof(UIBlip.Type)))
+            {
+                blip.types.Add(Add<Image>("blip" + type, blip.transform).transform);
+                blip.types[blip.types.Count - 1].GetComponent<Image>().sprite = Asset<Sprite>("blip" + type);
+            }
+            ui.blipPrefab = blip.transform;
+            TDIcon indicator = PrefabOf<TDIcon>("IndicatorIcon");
+            foreach (string iconName in Enum.GetNames(typeof(IndicatorIcon)))
+            {
+                Image image = Add<Image>("indicator" + iconName, indicator.transform);
+                image.sprite = Asset<Sprite>("indicator" + iconName);
+                indicator.icons.Add(image.gameObject);
+            }
+            ui.indicatorIconPrefab = indicator.transform;
+            UIPlayer tile = PrefabOf<UIPlayer>("PlayerIcon");
+            ui.playerIconPrefab = tile.transform;
             ui.textPrefab = PrefabOf<TextScrolling>("Text").transform;
-            ui.barPrefab = PrefabOf<FloatingEnergyBar>("Bar").transform;
+            FloatingEnergyBar floating = PrefabOf<FloatingEnergyBar>("Bar");
+            floating.bar.bar.sprite = Asset<Sprite>("damageBar");
+            ui.barPrefab = floating.transform;
             UIIcon icon = PrefabOf<UIIcon>("Icon");
             icon.slot = null;
             ui.iconUIPrefab = icon.transform;
@@ -173,10 +211,17 @@ namespace Example
             ui.energyBarCharacterSize = new Vector2(40f, 4f);
             ui.energyBarCubeSize = new Vector2(20f, 3f);
             Fill(ui);
+            ui.experienceBar.visible = false;
+            foreach (EnergyBar bar in new[] { ui.experienceBar, ui.wearBar, tile.barHealth, tile.barArmor })
+            {
+                bar.bar.sprite = Asset<Sprite>(bar.name);
+                bar.cg = bar.gameObject.AddComponent<CanvasGroup>();
+            }
 
             GameMessageBox box = Add<GameMessageBox>("GameMessageBox", parent);
-            box.rowPrefab = PrefabOf<GameMessageRow>("MessageRow");
+            box.rowPrefab = Prefab("MessageRow", typeof(RectTransform), typeof(TextMeshProUGUI), typeof(GameMessageRow)).GetComponent<GameMessageRow>();
             box.inputField = Add<TMP_InputField>("chatInput", box.transform);
+            box.inputField.gameObject.AddComponent<InputListener>().onSubmit = () => box.repeat(box.inputField.text);
             Fill(box);
         }
 
@@ -194,8 +239,9 @@ namespace Example
             Fill(inventory);
 
             UIMissionWindow missions = Add<UIMissionWindow>("UIMissionWindow", null);
-            missions.prefabMission = PrefabOf<UIMission>("Mission").transform;
-            missions.prefabObjective = PrefabOf<UIObjective>("Objective").transform;
+            // Missions and objectives fade in and out (UIAnimate on their CanvasGroup).
+            missions.prefabMission = Fill(Prefab("Mission", typeof(RectTransform), typeof(CanvasGroup), typeof(UIAnimate), typeof(UIMission)).GetComponent<UIMission>()).transform;
+            missions.prefabObjective = Fill(Prefab("Objective", typeof(RectTransform), typeof(CanvasGroup), typeof(UIAnimate), typeof(UIObjective)).GetComponent<UIObjective>()).transform;
             Fill(missions);
             clientUI.Add(missions.gameObject);
 
@@ -214,11 +260,11 @@ namespace Example
             Fill(loading);
 
             GameMenuLevel menu = Add<GameMenuLevel>("GameMenuLevel", null);
-            menu.canvasMain = Add<CanvasGroup>("canvasMain", menu.transform);
+            menu.canvasMain = clientUI[0].GetComponent<CanvasGroup>();
             menu.canvasBlur = Add<CanvasGroup>("canvasBlur", menu.transform);
             menu.canvasMenu = Add<CanvasGroup>("canvasMenu", menu.transform);
-            menu.menu_cg = menu.canvasMenu;
-            Transform t = menu.canvasMenu.transform;
+            menu.menu_cg = Add<CanvasGroup>("menuPanel", menu.canvasMenu.transform);
+            Transform t = menu.menu_cg.transform;
             Button("levelOptions", t, menu.gameObject, "Options", "OPTIONS");
             Button("levelExit", t, menu.gameObject, "Exit", "EXIT");
             Button("levelLogout", t, menu.gameObject, "Logout", "LOGOUT");

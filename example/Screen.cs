@@ -68,7 +68,7 @@ namespace Example
                 case Slider s:
                     return s.value.ToString("0.##");
                 case Image i:
-                    return i.enabled && i.sprite != null ? "[" + i.sprite.name + "]" : null;
+                    return i.enabled && i.sprite != null ? "[" + i.sprite.name + "]" + (i.fillAmount < 1f ? " " + Mathf.RoundToInt(i.fillAmount * 100f) + "%" : string.Empty) : null;
             }
             return null;
         }

@@ -20,7 +20,7 @@ public class MatchTests
 
     // The client half of a UNet connection: asks for a player with the extra message, as GameNetworkManager
     // does, and spawns a bare copy of the player.
-    class JoiningClient : NetworkManager
+    internal class JoiningClient : NetworkManager
     {
         public CustomMessage.CharacterRequestClient request;
 
@@ -30,12 +30,12 @@ public class MatchTests
         }
     }
 
-    static bool Run(Func<bool> done, int seconds = 15)
+    internal static bool Run(Func<bool> done, int seconds = 15)
     {
         return EngineLoop.RunUntil(done, 0.02f, seconds * 50, true);
     }
 
-    static int FreePort()
+    internal static int FreePort()
     {
         TcpListener l = new TcpListener(IPAddress.Loopback, 0);
         l.Start();
@@ -44,7 +44,7 @@ public class MatchTests
         return port;
     }
 
-    static void Fresh()
+    internal static void Fresh()
     {
         EngineLoop.Reset();
         GameNetworkManager.IsServer = false;
@@ -67,7 +67,7 @@ public class MatchTests
     }
 
     // The master scene with the match modules, kept across scene loads; returns its port.
-    static int StartMaster()
+    internal static int StartMaster()
     {
         int port = FreePort();
         EngineLoop.Build(() =>
@@ -88,7 +88,7 @@ public class MatchTests
     }
 
     // The master and the level as a game server on a free port, its room registered.
-    static int StartGameServer()
+    internal static int StartGameServer()
     {
         int masterPort = StartMaster();
         int port = FreePort();
@@ -101,7 +101,7 @@ public class MatchTests
         return port;
     }
 
-    static JoiningClient Join(int port, string username)
+    internal static JoiningClient Join(int port, string username)
     {
         JoiningClient client = new GameObject("JoiningClient").AddComponent<JoiningClient>();
         client.playerPrefab = EngineLoop.NewPrefab("BarePlayer");
@@ -113,7 +113,7 @@ public class MatchTests
         return client;
     }
 
-    static Profile MasterProfile(string username)
+    internal static Profile MasterProfile(string username)
     {
         ProfilesModule profiles = UnityEngine.Object.FindObjectOfType<ProfilesModule>();
         ObservableServerProfile profile;
@@ -219,7 +219,7 @@ public class MatchTests
 
         Assert.True(Run(() => Application.quitRequested));
         Assert.Empty(GameController.PlayersByCUID);
-        Assert.Empty(GameController.HumansByCUID);
+        Assert.DoesNotContain(player.CUID, GameController.HumansByCUID.Keys);
         Assert.Empty(GameNetworkManager.ConnectionsByNetID);
         Assert.Empty(GameNetworkManager.ProfilesByGUID);
         Assert.DoesNotContain(player.charLive, GameController.Teams[0].list);

@@ -635,9 +635,9 @@ public class GameController : MonoBehaviour
 		}
 		
 		if (GameMissions.IsMissionSubject(netID, cl))
-			return IndicatorIcon.QuestGiver;
-		if (GameMissions.IsMissionGiver(netID, cl))
 			return IndicatorIcon.QuestSubject;
+		if (GameMissions.IsMissionGiver(netID, cl))
+			return IndicatorIcon.QuestGiver;
 		if (cl.placement && cl.placement.saleItems.Count > 0) {
 			return IndicatorIcon.Shop;
 		}

@@ -69,7 +69,7 @@ public class GameDialogue : MonoBehaviour
 					if (mb == null || ob == null)
 						return;
 
-					if (!GameMissions.IsMissionFailed(mb)) // Success!
+					if (!GameMissions.IsAnyObjectiveFailed(mb)) // Success!
 					{
 						// take items off player
 						foreach (ObjectiveBase o in mb.objectives)
@@ -92,7 +92,7 @@ public class GameDialogue : MonoBehaviour
 						// any item rewards? (only counting first for now)
 						MissionReward mr = mb.rewards[0];
 						Item newItem = GameController.DB.getItemByHash(mr.itemID);
-						canAdd = charLiveFrom.addItem(newItem, mr.quantity);
+						canAdd = charLiveFrom.addItem(newItem, mr.quantity, true);
 						// With a full inventory the caches are left in place and the mission
 						// stays, so the player can claim again later.
 						if (!canAdd)
@@ -112,6 +112,7 @@ public class GameDialogue : MonoBehaviour
 								charLiveFrom.addItem(reward, _mr.quantity, false);
 							}
 							GameMissions.ObjectiveChangeState(_netID, ob, ObjectiveBase.State.Completed);
+							charLiveFrom.completedMissions.Add(mb.mID);
 						}
 					}
 

@@ -108,6 +108,7 @@ using Newtonsoft.Json;
         {
             // Unbind from events
             Msf.Client.Auth.LoggedIn -= showLogin;
+            Msf.Client.Auth.LoggedOut -= showLogin;
 
             buttonLogout.gameObject.SetActive(false);
 

@@ -544,7 +544,7 @@ public class GameMissions : MonoBehaviour
                     if (o is ObjectiveKill)
                     {
                         var ok = o as ObjectiveKill;
-                        if (ok.dbID == cl.appearanceIndex)
+                        if (ok.dbID == cl.dbID)
                         {
                             return true;
                         }

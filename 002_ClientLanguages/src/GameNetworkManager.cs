@@ -866,7 +866,7 @@ public class GameNetworkManager : NetworkManager
             SendMessageTeam(player.charLive.name, "<color=white>" + filteredMSG + "</color>");
             if (player)
             {
-                string headmessage = "\"" + msg.text.Truncate(10) + "\"";
+                string headmessage = "\"" + filteredMSG.Truncate(10) + "\"";
                 GameNetworkStreamer.SendHeadText(null, player.CUID, headmessage, 5, 1f);
             }
         }
@@ -983,7 +983,11 @@ public class GameNetworkManager : NetworkManager
         float cost = 0;
         foreach (int upgradeIndex in gItemMsg.attachments)
         {
-            cost += (invItem as Weapon).attachments[upgradeIndex].cost;
+            WeaponAttachment attachment = (invItem as Weapon).attachments[upgradeIndex];
+            if (!attachment.fitted)
+            {
+                cost += attachment.cost;
+            }
         }
         if (!AdjustCash(gItemMsg.netID, -cost))
         {

@@ -110,7 +110,7 @@ public class UISlot : UIHighlight, IDropHandler
         return;
       Item itemByHash = GameController.DB.getItemByHash(UIIcon.IconBeingDragged.itemHashID);
       // Ammo and quest items are never placed on the equipment bar.
-      if (itemByHash is AmmoLive || itemByHash is QuestLive)
+      if (itemByHash is Ammo || itemByHash is QuestItem)
         return;
       if (UIIcon.IconBeingDragged.slot.isEquipmentSlot)
         this.dropIcon(UIIcon.IconBeingDragged, false);

@@ -77,8 +77,21 @@ public static class Validator
         throw new NotImplementedException();
     }
 
+    /// <summary>
+    /// A request passes when it names a known purchasable and provider and the fraud screening
+    /// (FraudLabs Pro, by the buyer's IP and e-mail address) approves it.
+    /// </summary>
     public static void IAPCheck(CustomMessage.IAP iap, Action<bool> onChecked)
     {
-        throw new NotImplementedException();
+        if (GameServer.DB.GetIAP(iap.ID) == null || iap.provID < 0 || iap.provID >= PaymentCore.Providers.Count)
+        {
+            onChecked(false);
+            return;
+        }
+        FraudLabsPro.Order.Screen(GameServer.DB.fraudLabsAPIkey, iap.address, iap.email, delegate (string status)
+        {
+            Debug.Log("Validator: purchase " + iap.ID + " for " + iap.username + " screened " + status);
+            onChecked(status == "APPROVE");
+        });
     }
 }

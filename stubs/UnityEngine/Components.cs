@@ -3,7 +3,9 @@
 // AudioSource is playing for its clip's length, or on and on when it loops (extra public setter AudioClip.length,
 // 0 at first, so a sound ends after the frame it started in). Physics.Raycast hits the
 // box of each enabled Collider (extra public members center/size/bounds) on an active object whose layer is in the
-// mask; Camera is a perspective camera (extra fieldOfView) over Screen.width x Screen.height.
+// mask; Camera is a perspective camera (extra fieldOfView) over Screen.width x Screen.height. A Rigidbody that is
+// given a velocity and is not kinematic flies under gravity each frame until its path meets an enabled Collider
+// (not its own), where it stops.
 using System;
 
 namespace UnityEngine
@@ -101,10 +103,65 @@ namespace UnityEngine
 
     public class Rigidbody : Component
     {
+        static System.Collections.Generic.List<Rigidbody> moving = new System.Collections.Generic.List<Rigidbody>();
+
+        Vector3 v;
+
         public Vector3 centerOfMass { get; set; }
-        public Vector3 velocity { get; set; }
         public bool isKinematic { get; set; }
         public float mass { get; set; } = 1f;
+
+        public Vector3 velocity
+        {
+            get { return v; }
+            set
+            {
+                v = value;
+                if (v != Vector3.zero && !moving.Contains(this))
+                {
+                    moving.Add(this);
+                }
+            }
+        }
+
+        internal static void StepAll(float deltaTime)
+        {
+            moving.RemoveAll(b => !b || b.v == Vector3.zero);
+            foreach (Rigidbody b in moving.ToArray())
+            {
+                b.Step(deltaTime);
+            }
+        }
+
+        void Step(float deltaTime)
+        {
+            if (isKinematic || !gameObject.activeInHierarchy)
+            {
+                return;
+            }
+            Vector3 from = transform.position;
+            Vector3 to = from + v * deltaTime + Physics.gravity * (0.5f * deltaTime * deltaTime);
+            Vector3 path = to - from;
+            float best = path.magnitude;
+            bool landed = false;
+            Ray ray = new Ray(from, path);
+            foreach (Collider c in Object.FindObjectsOfType<Collider>())
+            {
+                if (c.enabled && c.transform.root != transform.root && c.bounds.IntersectRay(ray, out float d) && d <= best)
+                {
+                    best = d;
+                    landed = true;
+                }
+            }
+            if (landed)
+            {
+                transform.position = ray.GetPoint(best);
+                v = Vector3.zero;
+                return;
+            }
+            transform.position = to;
+            v += Physics.gravity * deltaTime;
+        }
     }
 
     public class Camera : Behaviour

@@ -109,6 +109,7 @@ namespace UnityEngine
             }
             Broadcast("Update");
             UnityEngine.AI.NavMeshAgent.StepAll(Time.deltaTime);
+            Rigidbody.StepAll(Time.deltaTime);
             StepCoroutines();
             Broadcast("LateUpdate");
             ProcessDestroys();
