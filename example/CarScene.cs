@@ -153,7 +153,7 @@ namespace Example
                 }
                 if (words.Length == 2 && words[0] == "frames" && int.TryParse(words[1], out int frames))
                 {
-                    int start = OnMain(() => Time.frameCount);
+                    int start = Terminal.OnMain(() => Time.frameCount);
                     while (Time.frameCount < start + frames && !Application.quitRequested)
                     {
                         Thread.Sleep(5);
@@ -165,7 +165,7 @@ namespace Example
                 }
                 else
                 {
-                    OnMain(() => { Execute(words); return 0; });
+                    Terminal.OnMain(() => { Execute(words); return 0; });
                 }
             }
             EngineLoop.Post(Application.Quit);
@@ -222,27 +222,6 @@ namespace Example
                     Console.WriteLine("error: unknown command " + words[0]);
                     break;
             }
-        }
-
-        static T OnMain<T>(Func<T> action)
-        {
-            T result = default(T);
-            using (ManualResetEventSlim done = new ManualResetEventSlim())
-            {
-                EngineLoop.Post(() =>
-                {
-                    try
-                    {
-                        result = action();
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                });
-                done.Wait();
-            }
-            return result;
         }
 
         // One line for each wheel (and the controller car's bumpers) whose values changed since the last print.

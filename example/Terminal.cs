@@ -55,7 +55,7 @@ namespace Example
             }
         }
 
-        static T OnMain<T>(Func<T> action)
+        internal static T OnMain<T>(Func<T> action)
         {
             T result = default(T);
             using (ManualResetEventSlim done = new ManualResetEventSlim())
