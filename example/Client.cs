@@ -13,6 +13,8 @@ namespace Example
             Scenes.PublicIpUrl = options.Get("public-ip-url", string.Empty);
             Scenes.GameFolder = options.Get("game-folder", null);
             Scenes.UpdateUrl = options.Get("update-url", null);
+            // The machine's device id (SystemInfo.deviceUniqueIdentifier), which admin chat commands carry.
+            UnityEngine.SystemInfo.deviceUniqueIdentifier = options.Get("device-id", null);
             Scenes.Register();
             SceneManager.LoadScene(0);
             Terminal.Run(true);

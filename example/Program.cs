@@ -20,7 +20,7 @@ namespace Example
                     CarScene.Run(args);
                     return 0;
                 default:
-                    Console.Error.WriteLine("usage: example client [--master IP] [--master-port PORT] [--www-port PORT] [--game-folder DIR] [--update-url URL] [--public-ip-url URL]\n       example master [--port PORT] [--www-port PORT] [--public-ip-url URL]\n       example game-server --port P [--master IP] [--master-port N] [--spawn-id ID] [--room-ip IP] [--room-name NAME] [--max-players N] [--map MAP] [--scene Level0]\n       example car");
+                    Console.Error.WriteLine("usage: example client [--master IP] [--master-port PORT] [--www-port PORT] [--game-folder DIR] [--update-url URL] [--public-ip-url URL] [--device-id ID]\n       example master [--port PORT] [--www-port PORT] [--public-ip-url URL]\n       example game-server --port P [--master IP] [--master-port N] [--spawn-id ID] [--room-ip IP] [--room-name NAME] [--max-players N] [--map MAP] [--scene Level0]\n       example car");
                     return 2;
             }
         }

@@ -67,14 +67,53 @@ public static class Validator
         return false;
     }
 
+    /// <summary>
+    /// Stars out every listed word, in any case ("CrapLord" gives "****Lord"). Only the match server
+    /// cleans chat, and it runs no GameServer: the words are its own Database's list.
+    /// </summary>
     public static string ProfanityClean(string text)
     {
-        throw new NotImplementedException();
+        if (string.IsNullOrEmpty(text))
+        {
+            return text;
+        }
+        foreach (string word in Lowered(GameController.DB.OfflineProfanityWords))
+        {
+            int at = text.IndexOf(word, StringComparison.OrdinalIgnoreCase);
+            while (at >= 0)
+            {
+                text = text.Substring(0, at) + new string('*', word.Length) + text.Substring(at + word.Length);
+                at = text.IndexOf(word, at + word.Length, StringComparison.OrdinalIgnoreCase);
+            }
+        }
+        return text;
     }
 
+    static readonly string MarkupCharacters = new string(new char[]
+    {
+        GameNetworkStreamer.__SplitTime, GameNetworkStreamer.__SplitPair, GameNetworkStreamer.__SplitAttributes,
+        GameNetworkStreamer.__SplitSubject, GameNetworkStreamer.__SplitChunk, '<', '>'
+    });
+
+    /// <summary>
+    /// Drops the characters that the stream's format (GameNetworkStreamer's separators) or the chat
+    /// box's rich text would read, so a line can neither split a stream entry nor restyle the box.
+    /// </summary>
     public static string CharacterClean(string text)
     {
-        throw new NotImplementedException();
+        if (string.IsNullOrEmpty(text))
+        {
+            return text;
+        }
+        System.Text.StringBuilder clean = new System.Text.StringBuilder();
+        foreach (char c in text)
+        {
+            if (MarkupCharacters.IndexOf(c) < 0 && !char.IsControl(c))
+            {
+                clean.Append(c);
+            }
+        }
+        return clean.ToString();
     }
 
     /// <summary>
