@@ -44,6 +44,8 @@ public class MenuParts
         UIOptionsWindow.OnCloseOptions = null;
         UIMessage.InputString = null;
         GameNetworkManager.IsServer = false;
+        GameClient.CurrentClientData = null;
+        GameClient.CurrentCharacter = null;
         return lastPrefs;
     }
 

@@ -42,6 +42,9 @@ public abstract class MenuSession : IDisposable
         PlayerPrefs.path = Path.Combine(Path.GetTempPath(), "accounts-" + Guid.NewGuid().ToString("N") + ".json");
         UIOptionsWindow.OnCloseOptions = null;
         UIMessage.InputString = null;
+        GameClient.CurrentClientData = null;
+        GameClient.CurrentCharacter = null;
+        GameNetworkManager.IsServer = false;
         Console.SetOut(new Tee(console, masterConsole));
 
         int port = FreePort();
