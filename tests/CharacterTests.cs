@@ -33,18 +33,9 @@ public class CharacterTests
         return EngineLoop.RunUntil(done, 0.01f, 1000, true);
     }
 
-    static int FreePort()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
-    }
-
     static Master StartMaster(string username)
     {
-        int port = FreePort();
+        int port = MatchTests.FreePort();
         EngineLoop.Build(() =>
         {
             GameObject master = new GameObject("MasterServer");

@@ -52,8 +52,8 @@ public class MenuParts
     // Builds the menu scene with no master to reach and the web listener on a free port.
     public static MenuParts Build()
     {
-        Example.Scenes.MasterPort = FreePort();
-        Example.Scenes.WwwPort = FreePort();
+        Example.Scenes.MasterPort = MatchTests.FreePort();
+        Example.Scenes.WwwPort = MatchTests.FreePort();
         EngineLoop.Build(Example.Scenes.Menu);
 
         MenuParts m = new MenuParts();
@@ -73,15 +73,6 @@ public class MenuParts
             m.selectors[s.optionsMenuMessage] = s;
         }
         return m;
-    }
-
-    static int FreePort()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
     }
 
     public void Click(string selectorMessage)

@@ -47,9 +47,9 @@ public abstract class MenuSession : IDisposable
         GameNetworkManager.IsServer = false;
         Console.SetOut(new Tee(console, masterConsole));
 
-        int port = FreePort();
+        int port = MatchTests.FreePort();
         Scenes.MasterPort = port;
-        Scenes.WwwPort = FreePort();
+        Scenes.WwwPort = MatchTests.FreePort();
         EngineLoop.Build(() =>
         {
             Scenes.Master(port);
@@ -73,15 +73,6 @@ public abstract class MenuSession : IDisposable
             }
         }
         field.SetValue(owner, handlers);
-    }
-
-    static int FreePort()
-    {
-        TcpListener l = new TcpListener(IPAddress.Loopback, 0);
-        l.Start();
-        int port = ((IPEndPoint)l.LocalEndpoint).Port;
-        l.Stop();
-        return port;
     }
 
     // A typed command, which must reach its object (the command prints no error line).
