@@ -18,6 +18,7 @@ public class PatcherTests : IDisposable
     readonly string server;
     UIUpdater launcher;
     RestartApp restarter;
+    ProcessStartInfo started;
 
     public PatcherTests()
     {
@@ -27,10 +28,16 @@ public class PatcherTests : IDisposable
         PlayerPrefs.path = Path.Combine(root, "prefs.json");
         MGProgressPatch.instance = new MGProgressPatch();
         UIUpdater.MGError = null;
+        RestartApp.startProcess = info =>
+        {
+            started = info;
+            return null;
+        };
     }
 
     public void Dispose()
     {
+        RestartApp.startProcess = Process.Start;
         EngineLoop.Reset();
         UIUpdater.MGError = null;
         Directory.Delete(root, true);
@@ -50,6 +57,7 @@ public class PatcherTests : IDisposable
             launcher = window.AddComponent<UIUpdater>();
             launcher.textUpdate = new GameObject("textUpdate", typeof(RectTransform)).AddComponent<TextMeshProUGUI>();
             launcher.restarter = restarter;
+            new GameObject("UIFade", typeof(CanvasGroup), typeof(UIFade));
         });
         EngineLoop.Frame(0.02f);
     }
@@ -119,6 +127,25 @@ public class PatcherTests : IDisposable
         Assert.Equal("added", GameFile("Data/added.txt"));
         Assert.Null(GameFile("removed.txt"));
         Assert.Equal(LanguageControll.language.UpdateDone + "1.1", launcher.textUpdate.text);
+
+        // The launcher restarts: the same program is started anew and this one quits.
+        Assert.True(EngineLoop.RunUntil(() => Application.quitRequested, 0.02f, 500));
+        Assert.Equal(Environment.ProcessPath, started.FileName);
+    }
+
+    [Fact]
+    public void AnInstalledLatestVersionNeedsNoUpdateAndNoRestart()
+    {
+        File.WriteAllText(Path.Combine(server, "versions.txt"), "1.0 -\n");
+        File.WriteAllText(Path.Combine(game, "version"), "1.0");
+        BuildLauncher();
+
+        launcher.RunFunction("UPDATE");
+        Assert.True(EngineLoop.RunUntil(() => launcher.textUpdate.text == LanguageControll.language.UpdateNR));
+        EngineLoop.RunUntil(() => false, 0.02f, 250);
+
+        Assert.False(Application.quitRequested);
+        Assert.Null(started);
     }
 
     [Theory]
@@ -146,28 +173,7 @@ public class PatcherTests : IDisposable
         Assert.Equal(LanguageControll.language.InvalidPatchFile + "1.1.zip", UIUpdater.MGError);
         Assert.Equal("1.0", GameFile("version"));
         Assert.Equal("old", GameFile("changed.txt"));
-    }
-
-    [Fact]
-    public void RestartStartsTheSameProgramAndQuits()
-    {
-        BuildLauncher();
-        ProcessStartInfo started = null;
-        Func<ProcessStartInfo, Process> start = RestartApp.startProcess;
-        RestartApp.startProcess = info =>
-        {
-            started = info;
-            return null;
-        };
-        try
-        {
-            launcher.restarter.GameWasUpdated();
-        }
-        finally
-        {
-            RestartApp.startProcess = start;
-        }
-        Assert.Equal(Environment.ProcessPath, started.FileName);
-        Assert.True(Application.quitRequested);
+        EngineLoop.RunUntil(() => false, 0.02f, 250);
+        Assert.Null(started);
     }
 }

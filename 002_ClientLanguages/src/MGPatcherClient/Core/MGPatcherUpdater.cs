@@ -6,7 +6,7 @@
 //                   lists the paths of the files it removes, one a line.
 // The patches listed after the installed version (all of them if it is not listed) are applied in order; a patch
 // whose MD5 differs, that is no sound zip or that names a path outside the game's folder is not applied. After each
-// patch the game folder's "version" file holds its version.
+// patch the game folder's "version" file holds its version; once all are applied, the launcher restarts the game.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -141,6 +141,11 @@ namespace MGPatcherClient.Core
                 yield return null;
             }
             Report(LanguageControll.language.UpdateDone + versions.CurrentVersion);
+            UIUpdater launcher = FindObjectOfType<UIUpdater>();
+            if (launcher != null)
+            {
+                launcher.restart();
+            }
         }
 
         private void Apply(ZipFile zip, string name)
