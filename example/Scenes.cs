@@ -208,6 +208,7 @@ namespace Example
             w.soundUI = Add<Slider>("soundUI", panes[0]);
             w.soundMusic = Add<Slider>("soundMusic", panes[0]);
             w.displayResolution = Toggle("displayResolution", panes[1]);
+            w.displayResolution.options.Add(new UIOptionsToggle.Option { name = "1920 x 1080 @ 60Hz", value = "1920 x 1080 @ 60Hz" });
             w.displayAO = Check("displayAO", panes[1], "Ambient occlusion");
             w.displayFullscreen = Check("displayFullscreen", panes[1], "Fullscreen");
             w.displayGlow = Check("displayGlow", panes[1], "Glow");

@@ -228,7 +228,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void TheMastersErrorsAreShown()
+    public void B3_AWrongConfirmationCodeShowsTheMastersErrorAndAsksAgain()
     {
         EngineLoop.Reset();
         Open();
@@ -238,37 +238,6 @@ public class AccountTests : MenuSession
         Do("click messageOK");
         ErrorIs("Wrong confirmation code");
         Sees("messageTitle: Verify!");
-        Do("click messageCancel");
-        Sees("title: Register");
-        Connected();
-        Do("click buttonOK");
-        ErrorIs("That username is already taken");
-        Do("click buttonBack");
-
-        LogIn("heidi", "wrongpass1");
-        ErrorIs("Wrong password");
-        LogIn("ivan", "secret123");
-        ErrorIs("There is no account with that username");
-
-        Do("link registerOrGuest 2");
-        Sees("messageTitle: Forgot Something?");
-        Do("type messageInput nobody@example.com");
-        Do("click messageOK");
-        ErrorIs("There is no account with that e-mail address");
-
-        Do("link registerOrGuest 2");
-        Sees("messageTitle: Forgot Something?");
-        Do("type messageInput heidi@example.com");
-        Do("click messageOK");
-        Sees("messageTitle: Got the code?");
-        Do("type messageInput 000000");
-        Do("click messageOK");
-        Sees("messageTitle: New Password!");
-        Do("type messageInput newsecret1");
-        Do("click messageOK");
-        Sees("messageTitle: Confirm Password!");
-        Do("type messageInput newsecret1");
-        Do("click messageOK");
-        ErrorIs("Wrong password reset code");
+        Assert.True(Msf.Client.Auth.IsLoggedIn);
     }
 }

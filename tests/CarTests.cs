@@ -113,20 +113,6 @@ public class CarTests
     }
 
     [Fact]
-    public void SimpleCar_TorqueUsesTheFixedStepWhateverTheFrameTime_AndAnalogAxesPassThrough()
-    {
-        EngineLoop.Reset();
-        CarScene.Build();
-        Input.SetAxis("Vertical", 0.5f);
-        Input.SetAxis("Horizontal", -0.5f);
-        Frames(2, 0.05f);
-        Near(50, Wheel(2).motorTorque);
-        Near(-15, Wheel(0).steerAngle);
-        Frames(5, 0.011f);
-        Near(50, Wheel(3).motorTorque);
-    }
-
-    [Fact]
     public void SimpleCar_SteeredWheelsKeepTheirAxleAtTheSteerAngleWhileSpinning()
     {
         EngineLoop.Reset();

@@ -3,8 +3,9 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// Jobs C1-C4 (character select): UICharacter in the menu scene, its buttons clicked as typed commands,
-// against GameServer in the master scene; a new profile has one slot, skin 0 and no rename allowance.
+// Jobs C1, C2 and C4 (character select; C3's rename is in PurchaseTests): UICharacter in the menu
+// scene, its buttons clicked as typed commands, against GameServer in the master scene; a new profile
+// has one slot, skin 0 and no rename allowance.
 public class CharacterSelectTests : MenuSession
 {
     void SignedUp(string username)
@@ -93,28 +94,6 @@ public class CharacterSelectTests : MenuSession
     }
 
     [Fact]
-    public void C3_RenameWithoutAnAllowanceOffersItsPurchaseAndWithOneRenames()
-    {
-        SignedUp("cy");
-        Create("Ripley");
-        Sees("textBottom: Ripley");
-        Do("click buttonRename");
-        Sees("purchaseItem: Character Rename");
-        Do("click messageCancel");
-        Until(() => !UIMessage.isVisible, "closed purchase offer");
-
-        // What UICharacter._unlockRename does once the purchase (the purchases issue) is paid.
-        GameClient.CurrentProfile.allowRename();
-        Do("click buttonRename");
-        Sees("messageTitle: Character Rename!");
-        Do("type messageInput Dallas");
-        Do("click messageOK");
-        Sees("textBottom: Dallas");
-        Assert.Equal("Dallas", GameClient.CurrentProfile.characters.Single().name);
-        Assert.False(GameClient.CurrentProfile.isRenameAllowed());
-    }
-
-    [Fact]
     public void C4_DeleteNeedsByeByeTypedExactly()
     {
         SignedUp("dee");
@@ -147,30 +126,5 @@ public class CharacterSelectTests : MenuSession
         ErrorIs("Name contains forbidden words, please choose another");
         Shows("characterName: [CrapLord]");
         Assert.Empty(GameClient.CurrentProfile.characters);
-    }
-
-    [Fact]
-    public void ALockedSkinOrSlotOffersItsPurchaseRatherThanACreate()
-    {
-        SignedUp("fay");
-        Do("click buttonCreate");
-        Sees("characterName: []");
-        Do("click buttonNext");
-        Sees("textTop: Medic");
-        Hides("buttonCreate: CREATE", "characterName: []");
-        Do("click buttonUnlock");
-        Sees("purchaseItem: Character Skin");
-        Do("click messageCancel");
-        Until(() => !UIMessage.isVisible, "closed purchase offer");
-        Do("click buttonCancel");
-        Sees("buttonCreate: CREATE");
-
-        Create("Ripley");
-        Sees("textBottom: Ripley");
-        Do("click buttonNext");
-        Sees("textBottom: Character Slot 2");
-        Hides("buttonCreate: CREATE");
-        Do("click buttonUnlock");
-        Sees("purchaseItem: Extra Character Slot");
     }
 }

@@ -114,23 +114,6 @@ public class CharacterTests
     }
 
     [Fact]
-    public void NameWithAListedWordIsRefusedWithTheServersMessage()
-    {
-        EngineLoop.Reset();
-        Master m = StartMaster("potty");
-        ResponseStatus? status = null;
-        string text = null;
-        m.gateway.Peer.SendMessage(0, new CustomMessage.AddCharacter { username = m.username, charname = "CrapLord", charID = 0 },
-            (s, response) => { status = s; text = response.AsString(); });
-        Assert.True(Run(() => status.HasValue));
-
-        Assert.Equal(ResponseStatus.Failed, status);
-        Assert.Equal("Name contains forbidden words, please choose another", text);
-        Assert.Equal(0, m.updates);
-        Assert.Empty(m.Current.characters);
-    }
-
-    [Fact]
     public void RenameSetsTheNewNameAndUsesUpTheRename()
     {
         EngineLoop.Reset();

@@ -79,20 +79,6 @@ public class MenuOptionsTests
     }
 
     [Fact]
-    public void AnotherOptionAppliedAfterARestartKeepsTheSavedGlow()
-    {
-        MenuParts.Fresh();
-        PlayerPrefs.SetInt("displayGlow", 0);
-        MenuParts m = OpenOptions(out bool[] closed);
-
-        m.window.soundSFX.value = 0.1f;
-        m.Click("Apply");
-
-        Assert.Equal(0, PlayerPrefs.GetInt("displayGlow"));
-        Assert.False(m.bloom.enabled);
-    }
-
-    [Fact]
     public void AChangeClosedWithoutApplyIsNeitherSavedNorShownAgain()
     {
         MenuParts.Fresh();

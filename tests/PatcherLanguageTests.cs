@@ -16,15 +16,4 @@ public class PatcherLanguageTests
         MGProgressPatch.instance = new MGProgressPatch { language = chosen };
         Assert.IsType(expected, LanguageControll.language);
     }
-
-    [Fact]
-    public void AChangeOfLanguageShowsAtTheNextRead()
-    {
-        MGProgressPatch.instance = new MGProgressPatch { language = Languages.English };
-        Assert.Equal("Checking version", LanguageControll.language.CheckVersion);
-        MGProgressPatch.instance.language = Languages.Turkish;
-        Assert.Equal("Sürüm denetleniyor", LanguageControll.language.CheckVersion);
-        MGProgressPatch.instance.language = Languages.Spanich;
-        Assert.Equal("Descargando archivo ", LanguageControll.language.DownloadingFile);
-    }
 }

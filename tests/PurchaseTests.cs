@@ -11,10 +11,10 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// Purchases (jobs C5, E1-E3, E5-E7, K1): the menu scene driven by typed commands against the master
-// scene in one process (MenuSession). The PayPal stand-in answers unpaid; a test marks its own
-// transaction paid (PayPal.MarkPaid) and posts the notification to the master's GameWWW listener as
-// PayPal would.
+// Purchases (jobs C5, E1-E3, E5-E7, K1) and the rename that a bought credit allows (C3): the menu
+// scene driven by typed commands against the master scene in one process (MenuSession). The PayPal
+// stand-in answers unpaid; a test marks its own transaction paid (PayPal.MarkPaid) and posts the
+// notification to the master's GameWWW listener as PayPal would.
 public class PurchaseTests : MenuSession
 {
     static readonly HttpClient http = new HttpClient();
@@ -128,6 +128,11 @@ public class PurchaseTests : MenuSession
         Until(() => !UIMessage.isVisible, "closed message");
         Do("click buttonRename");
         Sees("messageTitle: Character Rename!");
+        Do("type messageInput Dallas");
+        Do("click messageOK");
+        Sees("textBottom: Dallas");
+        Assert.Equal("Dallas", Profile.characters.Single().name);
+        Assert.False(Profile.isRenameAllowed());
     }
 
     [Fact]

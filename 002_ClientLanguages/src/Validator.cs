@@ -117,8 +117,8 @@ public static class Validator
     }
 
     /// <summary>
-    /// A request passes when it names a known purchasable and provider and the fraud screening
-    /// (FraudLabs Pro, by the buyer's IP and e-mail address) approves it.
+    /// A request passes when it names a known purchasable and provider, and neither the buyer's IP
+    /// address nor the domain of the e-mail address is on the offline lists.
     /// </summary>
     public static void IAPCheck(CustomMessage.IAP iap, Action<bool> onChecked)
     {
@@ -127,10 +127,9 @@ public static class Validator
             onChecked(false);
             return;
         }
-        FraudLabsPro.Order.Screen(GameServer.DB.fraudLabsAPIkey, iap.address, iap.email, delegate (string status)
-        {
-            Debug.Log("Validator: purchase " + iap.ID + " for " + iap.username + " screened " + status);
-            onChecked(status == "APPROVE");
-        });
+        string domain = string.IsNullOrEmpty(iap.email) ? "" : iap.email.Substring(iap.email.LastIndexOf('@') + 1);
+        bool listed = highRiskIPs.Contains((iap.address ?? "").Trim().ToLowerInvariant()) || emailDomains.Contains(domain.Trim().ToLowerInvariant());
+        Debug.Log("Validator: purchase " + iap.ID + " for " + iap.username + (listed ? " refused, a listed address" : " passed"));
+        onChecked(!listed);
     }
 }
