@@ -1,12 +1,5 @@
-using System;
-using System.Diagnostics;
-using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using System.Reflection;
 using System.Text.RegularExpressions;
-using System.Threading;
 using Barebones.MasterServer;
 using Example;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using System.Linq;
 using Example;
 using UnityEngine;
 using Xunit;
