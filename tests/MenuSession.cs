@@ -19,6 +19,9 @@ public abstract class MenuSession : IDisposable
 {
     readonly TextWriter console = Console.Out;
     readonly StringWriter masterConsole = new StringWriter();
+    // The copy goes to standard output through a writer of its own: a pool thread that writes to the
+    // console's own writer while the console is switched must not wait for this one's lock.
+    static readonly TextWriter stdout = new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true };
     protected GameObject master;
 
     public void Dispose()
@@ -45,7 +48,7 @@ public abstract class MenuSession : IDisposable
         GameClient.CurrentClientData = null;
         GameClient.CurrentCharacter = null;
         GameNetworkManager.IsServer = false;
-        Console.SetOut(new Tee(console, masterConsole));
+        Console.SetOut(new Tee(stdout, masterConsole));
 
         int port = MatchTests.FreePort();
         Scenes.MasterPort = port;

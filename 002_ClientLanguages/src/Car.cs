@@ -44,7 +44,7 @@ public class Car : MonoBehaviour
         }
     }
 
-    private void Start() => this.rigidbody.centerOfMass = this.centreOfMass.position;
+    private void Start() => this.rigidbody.centerOfMass = this.transform.InverseTransformPoint(this.centreOfMass.position);
 
     private void FixedUpdate()
     {

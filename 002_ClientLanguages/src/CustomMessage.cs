@@ -909,7 +909,8 @@ public class CustomMessage : MonoBehaviour
             mUID = reader.ReadInt32();
             name = reader.ReadString();
             txt = reader.ReadString();
-            string[] chunk = reader.ReadString().Split('|');
+            // An empty string is a mission with no objectives.
+            string[] chunk = reader.ReadString().Split(new[] { '|' }, System.StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < chunk.Length; i++)
             {
                 objectives.Add(new ObjectiveClient(chunk[i]));

@@ -57,8 +57,8 @@ public class Database : ScriptableObject {
 		JsonSerializerSettings settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
 		var sr = new StreamReader(Application.dataPath + "/../" + LocalisationDBPath);
 		string toParse = sr.ReadToEnd();
-		LocalisationDB = JsonConvert.DeserializeObject<LocalisationDB>(toParse, settings);
 		sr.Close();
+		LocalisationDB = JsonConvert.DeserializeObject<LocalisationDB>(toParse, settings);
 		
 		Debug.Log("Localisation DB loaded!");
 	}
@@ -81,8 +81,8 @@ public class Database : ScriptableObject {
 		JsonSerializerSettings settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
 		var sr = new StreamReader(Application.dataPath + "/../" + MissionDBPath);
 		string toParse = sr.ReadToEnd();
-		MissionDB = JsonConvert.DeserializeObject<MissionDB>(toParse, settings);
 		sr.Close();
+		MissionDB = JsonConvert.DeserializeObject<MissionDB>(toParse, settings);
 		
 		Debug.Log("Mission DB loaded!");
 	}
@@ -440,6 +440,27 @@ public class Profile{
 
 	public int getCharacterCount(CharacterLive cl){
 		return characters.Count;
+	}
+}
+
+/// <summary>
+/// A profile that comes over the network names its types (TypeNameHandling.All). Only the game's
+/// own types, and lists and dictionaries of them, are made from it.
+/// </summary>
+public class ProfileBinder : Newtonsoft.Json.Serialization.DefaultSerializationBinder {
+	public override Type BindToType(string assemblyName, string typeName){
+		Type type = base.BindToType(assemblyName, typeName);
+		if(!isProfileType(type)){
+			throw new JsonSerializationException("Type " + typeName + " is not part of a profile");
+		}
+		return type;
+	}
+
+	static bool isProfileType(Type type){
+		if(type.IsGenericType){
+			return type.Assembly == typeof(List<>).Assembly && Array.TrueForAll(type.GetGenericArguments(), isProfileType);
+		}
+		return type.IsPrimitive || type == typeof(string) || type.Assembly == typeof(Profile).Assembly || type.Assembly == typeof(Vector3).Assembly;
 	}
 }
 
@@ -821,11 +842,13 @@ public class CharacterLive : Character{
 				}
 				return true; //there is space on an exisiting - all added
 			} else {
+				// The amount left over is counted in test mode too, so the test needs no more new
+				// stacks than the real add.
+				int spaceRemaining = spaceInPerItem - currenctItem.amount;
 				if(!test){
-					int spaceRemaining = spaceInPerItem - currenctItem.amount;
 					currenctItem.amount = spaceInPerItem;
-					amount -= spaceRemaining;
 				}
+				amount -= spaceRemaining;
 			}
 		}
 		//if amount still has a value either add a new inv item with total if its still less or more space than 5
@@ -1085,7 +1108,7 @@ public class CharacterLive : Character{
 
 	public bool adjustElement(int oID, float a){
 		ElementLive e = liveElements[oID];
-		if(e.quantity-a < 0){
+		if(e.quantity+a < 0){
 			return false;
 		}
 

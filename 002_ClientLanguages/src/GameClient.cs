@@ -193,7 +193,8 @@ public class GameClient : MonoBehaviour {
 			{
 				UILoading.Show("Finding game...");
 
-				if(games.Count == 0)
+				// With no game that has a free slot a server is created.
+				if(!games.Exists(game => game.OnlinePlayers < game.MaxPlayers))
 				{
 					UILoading.Show("Creating server...");
 
@@ -239,11 +240,23 @@ public class GameClient : MonoBehaviour {
 
 	IEnumerator WaitForServerToBeFinalized(SpawnRequestController request)
 	{
-		// wait until the status of request is Finalized
+		// wait until the status of request is Finalized, or the spawn is aborted
 		while (request.Status != SpawnStatus.Finalized)
+		{
+			if (request.Status == SpawnStatus.Aborted)
+			{
+				UILoading.Hide(()=>{ UIMessage.ShowMessage("Ooops!", "The game server could not be started", GameUISFX.Type.WindowOpen); });
+				yield break;
+			}
 			yield return null;
+		}
 		
 		request.GetFinalizationData((data, error) => {
+			if(!string.IsNullOrEmpty(error))
+			{
+				UILoading.Hide(()=>{ UIMessage.ShowMessage("Ooops!", error, GameUISFX.Type.WindowOpen); });
+				return;
+			}
 			var roomId = int.Parse(data[MsfDictKeys.RoomId]);
 			GetRoomAccess(roomId);
 		});	
@@ -255,6 +268,12 @@ public class GameClient : MonoBehaviour {
 		// room server, this also puts use into a queue if it's full
 		Msf.Client.Rooms.GetAccess(roomId, (access, error) =>
 		{
+			if(access == null)
+			{
+				UILoading.Hide(()=>{ UIMessage.ShowMessage("Ooops!", error, GameUISFX.Type.WindowOpen); });
+				return;
+			}
+
 			// If it has scene name set, it means that it's a lobby room, it doesn't have
 			// a game server running. We can just load the scene.
 			if(access.Properties.ContainsKey(MsfDictKeys.SceneName))

@@ -137,8 +137,10 @@ public class GameController : MonoBehaviour
 		var b = 0;
 		foreach (var e in PlayersByCUID)
 			b += e.Value.charLive.lvl;
-		// Integer division truncates: levels 3 and 4 give 7/2 = 3. With no players registered, a
-		// is 0 and this throws DivideByZeroException.
+		// Integer division truncates: levels 3 and 4 give 7/2 = 3. With no players registered the
+		// average stays as it was.
+		if (a == 0)
+			return;
 		AveragePlayerLevel = b / a;
 	}
 
@@ -399,7 +401,7 @@ public class GameController : MonoBehaviour
 		}
 		var v3 = Player.cont.position + UnityEngine.Random.insideUnitSphere * 5;
 		v3.y = Player.cont.position.y;
-		spawnItem(item, v3, 1.25f, Player.cont.teamID);
+		spawnItem(item, v3, -1f, 1.25f, Player.cont.teamID);
 	}
 
     void SpawnTestItems2()

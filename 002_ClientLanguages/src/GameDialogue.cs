@@ -90,9 +90,12 @@ public class GameDialogue : MonoBehaviour
 
 						bool canAdd = true;
 						// any item rewards? (only counting first for now)
-						MissionReward mr = mb.rewards[0];
-						Item newItem = GameController.DB.getItemByHash(mr.itemID);
-						canAdd = charLiveFrom.addItem(newItem, mr.quantity, true);
+						if (mb.rewards.Count > 0)
+						{
+							MissionReward mr = mb.rewards[0];
+							Item newItem = GameController.DB.getItemByHash(mr.itemID);
+							canAdd = charLiveFrom.addItem(newItem, mr.quantity, true);
+						}
 						// With a full inventory the caches are left in place and the mission
 						// stays, so the player can claim again later.
 						if (!canAdd)
@@ -301,8 +304,11 @@ public class GameDialogue : MonoBehaviour
 
 	int getMissionID(string _netID)
 	{
-		int i = -1;
-		_cachedMissionID.TryGetValue(_netID, out i);
+		int i;
+		if (!_cachedMissionID.TryGetValue(_netID, out i))
+		{
+			return -1;
+		}
 		return i;
 	}
 

@@ -76,7 +76,7 @@ public class GameLootHandler : MonoBehaviour {
 		tally += chanceOfNothingScaled;		
 
 		// Grab a random chance
-		float choice = Random.Range(-1, tally) + 1;
+		float choice = Random.Range(0, tally);
 
 		// Add the chance to the original tallied value, but don't store it
 		tally = 0;

@@ -285,11 +285,15 @@ using Newtonsoft.Json;
 
                 if (!string.IsNullOrEmpty(error))
                 {
-                    UIMessage.instance.message("Ooops!", error, "OK!", null, null);
+                    UILoading.Hide(() =>
+                    {
+                        UIMessage.instance.message("Ooops!", error, "OK!", null, null);
+                    });
 
                     return;
                 }
 
+                Msf.Client.Connection.Disconnected -= onDisconnect;
                 onDisconnect = () => //Action
                 {
                     UIMessage.ShowMessage("Ooops!", "You have been logged out", GameUISFX.Type.Error, () =>
@@ -322,6 +326,8 @@ using Newtonsoft.Json;
                     return;
                 }
 
+                // The handler of an earlier log-in goes before this one's is set.
+                Msf.Client.Connection.Disconnected -= onDisconnect;
                 onDisconnect = () => //Action
                 {
                
@@ -441,7 +447,7 @@ using Newtonsoft.Json;
                     return;
                 }
 
-                var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All };
+                var settings = new JsonSerializerSettings { TypeNameHandling = TypeNameHandling.All, SerializationBinder = new ProfileBinder() };
 
                 GameClient.CurrentProfile = JsonConvert.DeserializeObject<Profile>(serializedProfile, settings);
 

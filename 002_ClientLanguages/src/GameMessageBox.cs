@@ -57,7 +57,8 @@ using Barebones.Logging;
 
         public void repeat(string tx)
         {
-             if (instance.inputField.text.ToUpper().Contains("ADMIN"))
+             // An admin command is a line whose first word is ADMIN, as the server reads it.
+             if (instance.inputField.text.ToUpper().Split(' ')[0] == "ADMIN")
             {
                 GameNetworkManager.SendMessage(UnitHuman.LocalPlayer, inputField.text, true);
             } else

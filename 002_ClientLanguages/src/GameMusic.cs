@@ -80,8 +80,8 @@ public class GameMusic : MonoBehaviour
         }
     }
     /// <summary>
-    /// Ignored on the server. Asking for the clip already playing does nothing. Otherwise the
-    /// current track fades to 0 before Update swaps in the new one.
+    /// Ignored on the server. Asking for the clip already playing, or already about to be swapped
+    /// in, does nothing. Otherwise the current track fades to 0 before Update swaps in the new one.
     /// </summary>
     void play (int index)
     {
@@ -90,7 +90,7 @@ public class GameMusic : MonoBehaviour
 
         //if music is the same, skip and continue playing
         var newTrack = music[index];
-        if (newTrack == source.clip) return;
+        if (newTrack == (nextTrack ?? source.clip)) return;
 
         nextTrack = newTrack;
         _desiredVolume = 0;
@@ -121,7 +121,8 @@ public class GameMusic : MonoBehaviour
     }
 
     /// <summary>
-    /// Applies only while Playing. A fade in progress picks up maxVolume when the track swaps.
+    /// Applies at once while Playing, and as the target of a fade-in. A fade-out picks up
+    /// maxVolume when the track swaps.
     /// </summary>
     public void refreshVolume()
     {
@@ -129,6 +130,10 @@ public class GameMusic : MonoBehaviour
         {
             volume = maxVolume;
         }   
+        if (state == State.FadeIn)
+        {
+            _desiredVolume = maxVolume;
+        }
     }
 
     

@@ -814,6 +814,10 @@ public class GameNetworkManager : NetworkManager
             return;
         }
         Item item = player.charLive.getItemByUID(msg.itemUID);
+        if (item == null)
+        {
+            return;
+        }
         player.charLive.removeItem(item);
         if (player.currentWeapon == item)
         {
@@ -853,13 +857,13 @@ public class GameNetworkManager : NetworkManager
     public void Server_OnRecievedChatMessage(NetworkMessage netmsg)
     {
         CustomMessage.Message msg = netmsg.ReadMessage<CustomMessage.Message>();
-        string parseMSG = Server_ParseForCommands(msg.text, msg.uid);
-        string filteredMSG = Validator.CharacterClean(msg.text);
         UnitPlayer player;
         if (!IsSenderOf(msg.netID, netmsg.conn) || !PlayersByNetID.TryGetValue(msg.netID, out player))
         {
             return;
         }
+        string parseMSG = Server_ParseForCommands(msg.text, msg.uid);
+        string filteredMSG = Validator.CharacterClean(msg.text);
         if (string.IsNullOrEmpty(parseMSG))
         {
             filteredMSG = Validator.ProfanityClean(filteredMSG);
@@ -1011,6 +1015,12 @@ public class GameNetworkManager : NetworkManager
             print("Game Server: Buy Failed for ID: " + (gItemMsg.ID));
             return;
         }
+        // Only an item on the tender's sale list is sold.
+        UnitHuman tender;
+        if (!GameController.HumansByCUID.TryGetValue(gItemMsg.index2, out tender) || !tender.charLive.placement || !tender.charLive.placement.saleItems.Contains(gItemMsg.index1))
+        {
+            return;
+        }
         Item gItem = GameController.DB.getItemByHash(gItemMsg.index1);
         if (GetCash(gItemMsg.ID) < gItem.cost)
         {
@@ -1041,16 +1051,19 @@ public class GameNetworkManager : NetworkManager
         if (charLive.equippedSubItemHashID != -1)
         {
             GrenadeLive item = charLive.getFirstItem(charLive.equippedSubItemHashID) as GrenadeLive;
+            // A missing grenade is forgotten, and the stored weapon below is still restored.
             if (item == null)
             {
                 charLive.equippedSubItemHashID = -1;
-                return;
             }
-            CustomMessage.StringTwoIntsAndAFloat cMsg = new CustomMessage.StringTwoIntsAndAFloat() { ID = charLive.cont.CUID.ToString(), index1 = item.hashID };
-            charLive.equippedSubItemHashID = item.hashID;
-            charLive.cont.equipGrenade(item);
-            ConnectionsByNetID[netID].Send(335, cMsg);
-            SendGrenadeAmmo(netID);
+            else
+            {
+                CustomMessage.StringTwoIntsAndAFloat cMsg = new CustomMessage.StringTwoIntsAndAFloat() { ID = charLive.cont.CUID.ToString(), index1 = item.hashID };
+                charLive.equippedSubItemHashID = item.hashID;
+                charLive.cont.equipGrenade(item);
+                ConnectionsByNetID[netID].Send(335, cMsg);
+                SendGrenadeAmmo(netID);
+            }
         }
         if (charLive.equippedWeaponHashID != -1)
         {
@@ -1224,8 +1237,10 @@ public class GameNetworkManager : NetworkManager
             print("Game Server: Move Inventory Request Failed for ID: " + (msg.netID));
             return;
         }
+        // The items of the two slots change places, so none is lost on an occupied or the same slot.
+        int toHash = charLive.inventoryHashs[msg.toIndex];
         charLive.inventoryHashs[msg.toIndex] = charLive.inventoryHashs[msg.fromIndex];
-        charLive.inventoryHashs[msg.fromIndex] = -1;
+        charLive.inventoryHashs[msg.fromIndex] = toHash;
         UpdateProfile(msg.netID);
 
         CustomMessage.InventorySet resp = _GetInventoryFor(charLive);
@@ -1702,7 +1717,8 @@ public class GameNetworkManager : NetworkManager
         }
         else
         {
-            GameNetworkStreamer.SendHeadText(null, tPlayer.CUID, "-" + printCash, (int)HeadType.Damage, 1f);
+            // A negative amount is formatted with its own minus sign.
+            GameNetworkStreamer.SendHeadText(null, tPlayer.CUID, printCash, (int)HeadType.Damage, 1f);
         }
         NetPlay(14, -1, 1f, 150f, tPlayer.position);
         return true;
@@ -1722,7 +1738,7 @@ public class GameNetworkManager : NetworkManager
                 return;
             }
             string json = serverProfile.GetProperty<ObservableString>(0).Value;
-            JsonSerializerSettings settings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All };
+            JsonSerializerSettings settings = new JsonSerializerSettings() { TypeNameHandling = TypeNameHandling.All, SerializationBinder = new ProfileBinder() };
             Profile profile = JsonConvert.DeserializeObject<Profile>(json, settings);
             if (client_cr.isGuest)
             {

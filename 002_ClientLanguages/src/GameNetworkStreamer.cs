@@ -590,12 +590,6 @@ public class GameNetworkStreamer : MonoBehaviour
                 rawString.Append(tracker.startFill);
                 rawString.Append(__SplitAttributes);
                 rawString.Append(tracker.endFill);
-
-                if (i < queue.Count - 1)
-                {
-                    rawString.Append(__SplitSubject);
-                }
-
                 messagesPackage.Add(rawString.ToString());
             }
 
@@ -1058,6 +1052,7 @@ public class GameNetworkStreamer : MonoBehaviour
         {
             trackersQueue = new List<TrackerBar>();
             trackersQueue.Add(new TrackerBar() { ID = _ID, text = _text, startFill = _startFill, endFill = _endFill, colorID = _colorID });
+            QueueTrackersBarDamage.Add(_netID, trackersQueue);
         }
     }
     

@@ -176,6 +176,10 @@ public class GameServer : MonoBehaviour {
 				case OpCodes.CharacterRename:
 				// We will use extension method for deserialization
 				var renameCharMessage = message.Deserialize(new CustomMessage.RenameCharacter());				
+					if (Validator.ProfanityCheck(renameCharMessage.charname)) {
+						message.Respond("Name contains forbidden words, please choose another", ResponseStatus.Failed);
+						return;
+					}
 				RenameCharacterInProfile (renameCharMessage.username, renameCharMessage.charname, renameCharMessage.index);						
 					break;
 				case OpCodes.CharacterDelete:

@@ -64,6 +64,8 @@ public class GameUI : MonoBehaviour
 	void Awake() 
     { 
 		inst = this; 
+		// The icons of an earlier HUD went with it.
+		_PlayerIcons.Clear();
     }
 
     public static void Init()               { instance.init();                          }
@@ -295,7 +297,7 @@ public class GameUI : MonoBehaviour
 
     public void ifKeyPressed(KeyCode key, int slotID)
     {
-        if (Input.GetKey(key))
+        if (Input.GetKeyDown(key))
         {
             if(equipmentSlots[slotID].icon)
                 equipmentSlots[slotID].icon.use();

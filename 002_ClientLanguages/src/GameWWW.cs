@@ -104,6 +104,11 @@ public class GameWWW : MonoBehaviour
                         MsgRecieved(msg, context);
                     }
                 }
+                else
+                {
+                    // Nothing to process: the request is answered at once.
+                    context.Response.Close();
+                }
             }
         }
     }
@@ -145,6 +150,11 @@ public class GameWWW : MonoBehaviour
         inst = this;  
     }
 
+    void OnDestroy()
+    {
+        server.StopListening();
+    }
+
     void Start()
     {
         string[] prefixes = new string[]{ string.Format("http://*:{0}/", port)};
@@ -163,6 +173,11 @@ public class GameWWW : MonoBehaviour
     IEnumerator HandleWWW(WWW www, System.Action callback)
     {
         yield return www;
+        // The error is known only once the request is done.
+        if (!string.IsNullOrEmpty(www.error))
+        {
+            print("WWW error: " + www.error);
+        }
         if (callback != null)
             callback();
     }
@@ -182,7 +197,7 @@ public class GameWWW : MonoBehaviour
     //used for in-game communications like slotaction, chat etc
     public static WWW MsgSend(string _msg,string _dest = "127.0.0.1", int _port = 49199, System.Action callback = null)
     {
-        var data = System.Text.Encoding.ASCII.GetBytes(_msg);
+        var data = System.Text.Encoding.UTF8.GetBytes(_msg);
         WWW www = new WWW(string.Format("http://"+_dest+":{0}/", _port), data);
         instance.StartCoroutine(instance.HandleWWW(www, callback));
         if (!string.IsNullOrEmpty(www.error))
@@ -195,7 +210,7 @@ public class GameWWW : MonoBehaviour
     //used to send POST notifications via URL rather than localhost
     public static WWW MsgSendURL(string _msg, string _dest = "http://google.com", System.Action callback = null)
     {
-        var data = System.Text.Encoding.ASCII.GetBytes(_msg);
+        var data = System.Text.Encoding.UTF8.GetBytes(_msg);
         WWW www = new WWW(string.Format(_dest), data);
         instance.StartCoroutine(instance.HandleWWW(www, callback));
         if (!string.IsNullOrEmpty(www.error))

@@ -79,13 +79,14 @@ public class UIFade : MonoBehaviour
     /// </summary>
     private void Update()
     {
-        // The Lerp only approaches the target, so alpha is snapped within 0.005. The callback runs
-        // once and is then cleared.
+        // The Lerp only approaches the target, so alpha is snapped within 0.005. The callback is
+        // cleared before it runs once, so a fade that it starts keeps its own callback.
         if (cg.alpha.IsApprox(desiredAlpha, 0.005f)) {
             cg.alpha = desiredAlpha;
             if (actionOn != null) {
-                actionOn();
+                Action done = actionOn;
                 actionOn = null;
+                done();
             }
         }
         else {

@@ -147,7 +147,7 @@ public class UIIcon : UIHighlight, IDragHandler, IBeginDragHandler, IEndDragHand
     public void refresh()
     {
         tx.text = itemQuantity.ToString();
-        if (itemQuantity <= 1) tx.enabled = false;
+        tx.enabled = itemQuantity > 1;
     }
 
     public void destroyIcon()

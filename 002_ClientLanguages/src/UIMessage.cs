@@ -74,7 +74,7 @@ public class UIMessage : UIWindow
 
         if (!isVisible) return;
 
-        if (Input.GetKeyDown(KeyCode.Return)) RunFunction("OK");
+        if (Input.GetKeyDown(KeyCode.Return) && !button.isDisabled) RunFunction("OK");
         if (Input.GetKeyDown(KeyCode.Escape)) RunFunction("Hide");
 
     }

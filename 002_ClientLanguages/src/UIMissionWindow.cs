@@ -6,8 +6,8 @@ using TMPro;
 public class UIMissionWindow : MonoBehaviour
 {
 	/// <summary>
-	/// Static so the registries outlive the window. Missions are keyed by mission UID, and
-	/// objectives by mission UID and then objective UID.
+	/// Static, and cleared when a new window wakes, since the panels go with the old window.
+	/// Missions are keyed by mission UID, and objectives by mission UID and then objective UID.
 	/// </summary>
 	public static Dictionary<int, UIMission> Missions = new Dictionary<int, UIMission>();
 	public static Dictionary<int, Dictionary<int, UIObjective>> Objectives = new Dictionary<int, Dictionary<int, UIObjective>>();
@@ -26,6 +26,8 @@ public class UIMissionWindow : MonoBehaviour
 	void Awake ()
 	{
 		inst = this;
+		Missions.Clear();
+		Objectives.Clear();
 	}
 
 	public static void AddMission(CustomMessage.MissionClient m)

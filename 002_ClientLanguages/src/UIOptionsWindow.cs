@@ -112,6 +112,13 @@ public class UIOptionsWindow : UIWindow {
 			supportedResolutions.Add(res);
 		}
 
+		// With none of at least 1024x768 the current resolution is the one choice.
+		if (supportedResolutions.Count == 0)
+		{
+			string current = Screen.currentResolution.ToString();
+			supportedResolutions.Add(new UIOptionsToggle.Option() { name = current, value = current });
+		}
+
 		displayResolution.options = supportedResolutions;
 		// Shows the first entry for now. getPreferences later selects the saved value.
 		displayResolution.selectOption(0);

@@ -325,8 +325,10 @@ public class UIShop : MonoBehaviour
 
     public void addAttachment(WeaponAttachment a)
     {
-        // transformIndex selects the child of the preview model that shows this attachment.
-        this.currentItem.GetChild(a.transformIndex).gameObject.SetActive(true);
+        // transformIndex selects the child of the preview model that shows this attachment; -1
+        // marks one that has none.
+        if (a.transformIndex != -1)
+            this.currentItem.GetChild(a.transformIndex).gameObject.SetActive(true);
         this.addToUpgradeCost(a.cost);
         a.fitted = true;
         this.buttonBuyUpgrade.isDisabled = this.ShopData.getSerializedWeapon(this.currentWeapon.hashID) == null || (double) this.upgradeCost > (double) ShopData.dollars;
@@ -334,12 +336,13 @@ public class UIShop : MonoBehaviour
 
     public void removeAttachment(WeaponAttachment a)
     {
-        this.currentItem.GetChild(a.transformIndex).gameObject.SetActive(false);
+        if (a.transformIndex != -1)
+            this.currentItem.GetChild(a.transformIndex).gameObject.SetActive(false);
         this.addToUpgradeCost(-a.cost);
         a.fitted = false;
-        // Removing an attachment can only lower the total, so here the button is disabled only
-        // when nothing is left to pay for.
-        this.buttonBuyUpgrade.isDisabled = this.ShopData.getSerializedWeapon(this.currentWeapon.hashID) == null || (double) this.upgradeCost == 0.0;
+        // The button stays disabled when nothing is left to pay for, or the total is still more
+        // than the dollars.
+        this.buttonBuyUpgrade.isDisabled = this.ShopData.getSerializedWeapon(this.currentWeapon.hashID) == null || (double) this.upgradeCost == 0.0 || (double) this.upgradeCost > (double) ShopData.dollars;
     }
 
     private void _setAttachments()

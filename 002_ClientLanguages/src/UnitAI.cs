@@ -102,7 +102,7 @@ public class UnitAI : UnitHuman {
 
     public override void doGetup() {
         setPosition(proxy_ragdoll.rootTransform.position.OnlyXZ(-1));
-        proxy_ragdoll.rootTransform.localPosition = Vector3.zero;
+        // despawnProxy reads the ragdoll root where it lies, then resets it.
         despawnProxy();
 
         sendUpdate();

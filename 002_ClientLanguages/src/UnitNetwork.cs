@@ -53,7 +53,7 @@ public class UnitNetwork : NetworkBehaviour
     {
         _lastPosition = position;
         _lastRotation = rotation;
-        _lastRotationTime = Network.time;
+        _lastRotationTime = Time.unscaledTime;
     }
 
     protected virtual void Update()
@@ -176,8 +176,9 @@ public class UnitNetwork : NetworkBehaviour
 
         // extrapolation
 
-        // Sets rotation to the extrapolated rotation - should need to extrapolate far into the future
-        if (_rotation.isApprox(_lastRotation, 25f))
+        // Sets rotation to the extrapolated rotation - should need to extrapolate far into the future.
+        // A second update in the same frame has no time span to extrapolate over.
+        if (_rotation.isApprox(_lastRotation, 25f) && Time.unscaledTime > _lastRotationTime)
         {
             _newRotation = _predictRotation(_lastRotationTime, _lastRotation, Time.unscaledTime, _rotation, Time.unscaledTime + secsDelay);
         }

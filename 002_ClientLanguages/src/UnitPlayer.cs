@@ -356,8 +356,7 @@ public class UnitPlayer : UnitHuman
                 if (Input.GetMouseButton(0))
                 {
                     destroyReticle();
-                    // targetCUID keeps the last unit hovered, because getMousePosition overwrites
-                    // it only when a UnitHuman is hit.
+                    // targetCUID is the unit under the mouse, set by getMousePosition.
                     if (clientData.targetCUID != -1)
                     {
                         clientData.type = InputType.Fire;
@@ -423,7 +422,8 @@ public class UnitPlayer : UnitHuman
             {
                 clientData.position = hit.point;
                 // The hit object is tested for UnitHuman, but the CUID is read from its root's
-                // UnitHuman.
+                // UnitHuman. Anything else leaves no target.
+                clientData.targetCUID = -1;
                 if (hit.transform.GetComponent<UnitHuman>())
                 {
                     UnitHuman x = hit.transform.root.GetComponent<UnitHuman>();
