@@ -221,6 +221,21 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
+    public void B4_AGuestsLogInThatFailsShowsTheErrorAndTheLoadingScreenGoes()
+    {
+        EngineLoop.Reset();
+        Open();
+        Do("link registerOrGuest 1");
+        Sees("messageTitle: Welcome!");
+        UnityEngine.Object.Destroy(master);
+        Until(() => !Msf.Connection.IsConnected, "the master gone");
+
+        Do("click messageOK");
+        Sees("messageText: Not connected");
+        Assert.False(UILoading.isVisible);
+    }
+
+    [Fact]
     public void B3_AWrongConfirmationCodeShowsTheMastersErrorAndAsksAgain()
     {
         EngineLoop.Reset();

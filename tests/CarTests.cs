@@ -49,6 +49,10 @@ public class CarTests
         Input.SetKey(KeyCode.UpArrow, true);
         Input.SetKey(KeyCode.RightArrow, true);
         Frames(3);
+        // The centre of mass is the CentreOfMass child's point in the car's own space.
+        Vector3 centre = CarScene.Car.GetComponent<Rigidbody>().centerOfMass;
+        Near(-0.2, centre.y);
+        Near(0.1, centre.z);
         // Rear wheels are powered (5000 × the 0.02 step), front wheels steer (maxTurn 30).
         Near(100, Wheel(2).motorTorque);
         Near(100, Wheel(3).motorTorque);

@@ -145,6 +145,16 @@ public class DialogueTests
         Assert.Equal("A Word for the Guard", added.name);
         UIMissionWindow.AddMission(added);
         Assert.Equal("Speak to the guard", UIMissionWindow.Objectives[added.mUID][0].tx.text);
+        // The window that the level's next load makes shows the mission anew.
+        UIMissionWindow old = UIMissionWindow.instance;
+        Object.Destroy(old.gameObject);
+        EngineLoop.Frame(0.02f);
+        UIMissionWindow window = new GameObject("UIMissionWindow").AddComponent<UIMissionWindow>();
+        window.prefabMission = old.prefabMission;
+        window.prefabObjective = old.prefabObjective;
+        window.parentMission = new GameObject("parentMission").transform;
+        UIMissionWindow.AddMission(added);
+        Assert.True(UIMissionWindow.Objectives[added.mUID][0]);
         // A taken mission is not offered again, and it opens the one that needs it.
         Assert.Equal(new List<string> { "14", "15", "RESET", "END" }, Refs(Say(trader, "MISSIONS")));
 
@@ -159,6 +169,32 @@ public class DialogueTests
         Assert.Empty(player.charLive.liveMissions);
         Assert.Contains(1, player.charLive.completedMissions);
         Assert.Equal(new List<string> { "14", "15", "RESET", "END" }, Refs(Say(trader, "MISSIONS")));
+
+        // With no offer shown since, ACCEPT takes no mission.
+        Say(trader, "RESET");
+        Say(trader, "ACCEPT");
+        Assert.Empty(player.charLive.liveMissions);
+    }
+
+    [Fact]
+    public void G7_G8_AMissionWithNoObjectivesReachesThePlayer_AndOneWithNoRewardsIsCompleted()
+    {
+        EngineLoop.Reset();
+        Start("Guest-71006");
+        UnitHuman guard = Npc(3);
+        GameController.DB.MissionDB.List[0].Missions.Add(new MissionBase { mID = 51, name = "Wait" });
+
+        GameMissions.AddMission(player.netID, 51);
+        Assert.True(MatchTests.Run(() => added != null));
+        Assert.Equal("Wait", added.name);
+        Assert.Empty(added.objectives);
+
+        GameMissions.AddMission(player.netID, 1, 1);
+        player.charLive.liveMissions.Find(m => m.mID == 1).rewards.Clear();
+        Assert.Equal(Text(13), Say(guard, "").dialog);
+        Assert.Equal(Text(11), Say(guard, "REWARD").dialog);
+        Assert.Contains(1, player.charLive.completedMissions);
+        Assert.Equal(51, Assert.Single(player.charLive.liveMissions).mID);
     }
 
     [Fact]

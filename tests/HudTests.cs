@@ -128,6 +128,41 @@ public class HudTests
     }
 
     [Fact]
+    public void G3_G13_AGroundClickAfterHoveringAUnitTurns_AHeldQuickBarKeyUsesOnce_AndTwoMovesInAFrameKeepATurn()
+    {
+        EngineLoop.Reset();
+        UnitPlayer local = EnterMatch();
+        Assert.True(MatchTests.Run(() => GameUI.instance.equipmentSlots[1].icon != null));
+        UnitHuman trader = null;
+        Assert.True(MatchTests.Run(() => (trader = GameController.HumansByCUID.Values.FirstOrDefault(h => h.position.isNear(new Vector3(-8f, 0f, 6f), 0.5f))) != null));
+
+        // The pipe bomb on the second quick-bar slot, its key held for a second: one use, one equip back.
+        int equips = 0;
+        GameNetworkManager.instance.client.RegisterHandler(335, m => { equips++; GameNetworkManager.instance.Client_EquipGrenade(m); });
+        Input.SetKey(KeyCode.Alpha2, true);
+        MatchTests.Run(() => false, 1);
+        Input.SetKey(KeyCode.Alpha2, false);
+        MatchTests.Run(() => false, 1);
+        Assert.Equal(1, equips);
+
+        // The mouse on the trader, then a click on the ground away from it: the player turns there and
+        // does not go to the trader.
+        Vector3 start = local.position;
+        Vector3 v = Camera.main.WorldToViewportPoint(trader.position);
+        Input.mousePosition = new Vector3(v.x * UnityEngine.Screen.width, v.y * UnityEngine.Screen.height, 0f);
+        MatchTests.Run(() => false, 1);
+        Example.Commands.Execute("clickat 8 -6");
+        Assert.False(MatchTests.Run(() => !local.position.isNear(start, 1f), 3));
+
+        // Two moves of a unit in one frame leave it a whole rotation.
+        float turn = trader.rotation.eulerAngles.y;
+        trader.recieveMovement(trader.position, turn + 5f, State.Idle, 0);
+        trader.recieveMovement(trader.position, turn + 10f, State.Idle, 0);
+        MatchTests.Run(() => false, 1);
+        Assert.False(float.IsNaN(trader.rotation.w));
+    }
+
+    [Fact]
     public void G16_AnAdminCommandActsOnlyFromAnAllowedDevice()
     {
         EngineLoop.Reset();

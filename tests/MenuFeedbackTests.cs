@@ -72,7 +72,16 @@ public class MenuFeedbackTests
         Assert.False(UIMessage.isVisible);
         Assert.Equal(new[] { "ok" }, ran);
 
+        // Return does not press a disabled OK button.
         UIMessage.ShowMessage("Title", "Body", GameUISFX.Type.Error, () => ran.Add("ok"), () => ran.Add("cancel"));
+        UIMessage.DisableButton();
+        Input.SetKey(KeyCode.Return, true);
+        MenuParts.Frames(1);
+        Input.SetKey(KeyCode.Return, false);
+        MenuParts.Seconds(1f);
+        Assert.True(UIMessage.isVisible);
+        Assert.Equal(new[] { "ok" }, ran);
+
         Input.SetKey(KeyCode.Escape, true);
         MenuParts.Frames(1);
         Input.SetKey(KeyCode.Escape, false);
@@ -109,6 +118,15 @@ public class MenuFeedbackTests
         MenuParts.Seconds(2f);
         Assert.True(covered);
         Assert.Equal(1f, fade.alpha);
+
+        // A fade started by a fade's callback runs its own callback.
+        bool shown = false;
+        UIFade.Show(() => UIFade.Hide(() => UIFade.Show(() => shown = true)));
+        MenuParts.Seconds(6f);
+        Assert.True(shown);
+        Assert.Equal(0f, fade.alpha);
+        UIFade.Hide(null);
+        MenuParts.Seconds(2f);
 
         UILoading.Show("Logging in...");
         MenuParts.Seconds(1f);

@@ -79,6 +79,24 @@ public class MenuOptionsTests
     }
 
     [Fact]
+    public void ADisplayWithNoResolutionOfAtLeast1024x768OffersItsCurrentOne()
+    {
+        MenuParts.Fresh();
+        Resolution[] all = Screen.resolutions;
+        Screen.resolutions = new[] { new Resolution { width = 800, height = 600, refreshRate = 60 } };
+        Screen.SetResolution(800, 600, true);
+        try
+        {
+            MenuParts m = OpenOptions(out bool[] closed);
+            Assert.Equal("800 x 600 @ 60Hz", m.window.displayResolution.label.text);
+        }
+        finally
+        {
+            Screen.resolutions = all;
+        }
+    }
+
+    [Fact]
     public void AChangeClosedWithoutApplyIsNeitherSavedNorShownAgain()
     {
         MenuParts.Fresh();
@@ -139,5 +157,12 @@ public class MenuOptionsTests
         Assert.True(EngineLoop.RunUntil(() => m.music.state == GameMusic.State.Playing, 0.02f, 5000));
         Assert.Same(m.music.music[2], source.clip);
         Assert.Equal(0.6f, source.volume, 2);
+
+        // Asked back for the playing track while fading out to another, the playing one stays.
+        GameMusic.Play(0);
+        MenuParts.Seconds(1f);
+        GameMusic.Play(2);
+        Assert.True(EngineLoop.RunUntil(() => m.music.state == GameMusic.State.Playing, 0.02f, 5000));
+        Assert.Same(m.music.music[2], source.clip);
     }
 }

@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Barebones.MasterServer;
 using Barebones.Networking;
 using Example;
@@ -178,6 +179,16 @@ public class PurchaseTests : MenuSession
         Frames(50);
         Assert.False(UIMessage.isVisible);
         Assert.Equal(1, Profile.slots);
+
+        // A request without a body is answered at once, and a message's text arrives whole.
+        Assert.True(http.GetAsync("http://127.0.0.1:" + wwwPort + "/", new CancellationTokenSource(5000).Token).Result.IsSuccessStatusCode);
+        string heard = null;
+        GameWWW.MessageRecieved notified = GameWWW.MsgRecieved;
+        GameWWW.MsgRecieved = (msg, context) => { heard = msg; context.Response.Close(); };
+        GameWWW.MsgSend("Grüße, 世界", "127.0.0.1", wwwPort);
+        Until(() => heard != null, "the message");
+        GameWWW.MsgRecieved = notified;
+        Assert.Equal("Grüße, 世界", heard);
     }
 
     [Fact]

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
@@ -8,7 +9,7 @@ using Xunit;
 // server in this process and a UNet client sends the messages that the game's UI sends.
 public class ShopTests
 {
-    const int Pistol = 4301, Machete = 4439, Shotgun = 5120, Food = 2658, PipeBomb = 1315, TraderCUID = 999;
+    const int Pistol = 4301, Machete = 4439, Shotgun = 5120, Rounds = 4267, Food = 2658, PipeBomb = 1315, TraderCUID = 999;
 
     MatchTests.JoiningClient client;
     UnitPlayer player;
@@ -115,14 +116,17 @@ public class ShopTests
         Assert.NotNull(player.charLive.getFirstItem(Food));
         Assert.True(Run(() => MatchTests.MasterProfile("Guest-70002").cash == 80f));
 
-        int count = player.charLive.inventory.Count;
+        // Rounds, which the trader does not sell, are not sold either.
+        int count = player.charLive.inventory.Count, rounds = player.charLive.getFirstItem(Rounds).amount;
         Send(511, new CustomMessage.StringTwoIntsAndAFloat { ID = netID, index1 = Shotgun, index2 = TraderCUID });
+        Send(511, new CustomMessage.StringTwoIntsAndAFloat { ID = netID, index1 = Rounds, index2 = TraderCUID });
         Send(300, new StringMessage(netID));
         inventory = null;
         Assert.True(Run(() => inventory != null));
         Assert.Equal(80f, Cash);
         Assert.Equal(count, player.charLive.inventory.Count);
         Assert.Null(player.charLive.getFirstItem(Shotgun));
+        Assert.Equal(rounds, player.charLive.getFirstItem(Rounds).amount);
     }
 
     [Fact]
@@ -180,6 +184,14 @@ public class ShopTests
         Send(311, new CustomMessage.InventoryMove { netID = netID, fromIndex = 7 });
         Assert.True(Run(() => cl.quickBarHashs[7] == -1));
 
+        // Onto an occupied slot the two items change places.
+        int pistol = cl.getFirstItem(Pistol).UID, pistolSlot = SlotOf(Pistol);
+        inventory = null;
+        Send(302, new CustomMessage.InventoryMove { netID = netID, fromIndex = pistolSlot, toIndex = 5 });
+        Assert.True(Run(() => inventory != null));
+        Assert.Equal(pistol, cl.inventoryHashs[5]);
+        Assert.Equal(machete, cl.inventoryHashs[pistolSlot]);
+
         // Use: the machete becomes the weapon, the pipe bomb the grenade, and food heals and is eaten.
         Send(330, new CustomMessage.StringTwoIntsAndAFloat { ID = netID, index1 = machete });
         Assert.True(Run(() => player.currentWeapon != null && player.currentWeapon.hashID == Machete));
@@ -222,6 +234,16 @@ public class ShopTests
         WeaponLive back = (WeaponLive)cl.getFirstItem(Pistol);
         Assert.True(back.attachments[0].fitted);
         Assert.Contains(back.UID, cl.inventoryHashs);
+
+        // With the pack full, four tins still go into two stacks of three (five a stack).
+        GameController.AddItem(cl, Food, 6);
+        cl.getAllItems(Food).ForEach(tin => tin.amount = 3);
+        while (cl.inventory.Count < cl.inventorySlots)
+        {
+            GameController.AddItem(cl, Machete);
+        }
+        GameController.SpawnItem(Food, player.position).server_amount = 4;
+        Assert.True(Run(() => cl.getAllItems(Food).Sum(tin => tin.amount) == 10));
     }
 
     [Fact]

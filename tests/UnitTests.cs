@@ -79,14 +79,12 @@ public class UnitTests
         Assert.True(pistol.magazine < 12);
         Assert.True(player.charLive.getSkillExperience(SkillType.Firearms) > xp);
         Assert.DoesNotContain(zombie.charLive, GameController.Teams[0].enemies);
-        // Each NPC a player kills rolls for loot, which may come up empty: a few more kills drop some.
-        GameArea area = GameController.GameAreas[0];
-        for (int i = 0; i < 12 && GameController.ItemsByUID.Count == items; i++)
-        {
-            GameController.RefreshZombies();
-            area.NPC[0].cont.takeDamage(10000f, player.charLive);
-        }
+        // Each NPC a player kills rolls for loot, which with no chance of nothing is never empty.
         Assert.Equal(items + 1, GameController.ItemsByUID.Count);
+        for (int i = 0; i < 100; i++)
+        {
+            Assert.NotNull(GameLootHandler.GetLoot(player.charLive, zombie.charLive.lvl));
+        }
         // The body goes after a while.
         Assert.True(MatchTests.Run(() => !GameController.HumansByCUID.ContainsKey(zombie.CUID)));
     }
@@ -158,12 +156,17 @@ public class UnitTests
         Assert.True(MatchTests.Run(() => player.charLive.healthPerc < 1f));
         Assert.True(zombie.position.isNear(player.position, GameController.MeleeRange + 0.5f));
 
-        // Knocked down, it lies on the ground as a ragdoll, gets up and goes for the player again.
+        // Knocked down, it lies on the ground as a ragdoll, gets up where the ragdoll lies and goes for the
+        // player again.
         zombie.doRagdoll(Vector3.up * 5f, 0);
         Assert.True(MatchTests.Run(() => zombie.state == State.Grounded));
         Assert.False(zombie.real_collider.enabled);
+        Transform root = Object.FindObjectOfType<MLSpace.RagdollManager>().rootTransform;
+        root.position = zombie.position + new Vector3(2f, 0f, 0f);
+        Vector3 lying = root.position.OnlyXZ();
+        Assert.True(MatchTests.Run(() => zombie.real_collider.enabled, 20));
+        Assert.True(zombie.position.isNear(lying, 0.3f));
         Assert.True(MatchTests.Run(() => zombie.state == State.Attack || zombie.state == State.AttackMove, 20));
-        Assert.True(zombie.real_collider.enabled);
 
         // The zombies of the level's sub-area are there, counted.
         GameArea area = GameController.GameAreas[0];

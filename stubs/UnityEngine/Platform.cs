@@ -2,7 +2,7 @@
 // Screen, Resolution, SystemInfo, Network, the attributes, the yield instructions and small enums.
 // Extra public members for the driver: Application.dataPath/quitRequested/openedURLs settable or readable,
 // Input.SetKey/SetMouseButton/SetAxis/mousePosition setter, PlayerPrefs.path, SystemInfo.deviceUniqueIdentifier setter,
-// Screen.width/height.
+// Screen.width/height/resolutions.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -341,18 +341,12 @@ namespace UnityEngine
             get { return new Resolution { width = width, height = height, refreshRate = 60 }; }
         }
 
-        public static Resolution[] resolutions
+        public static Resolution[] resolutions { get; set; } =
         {
-            get
-            {
-                return new[]
-                {
-                    new Resolution { width = 1280, height = 720, refreshRate = 60 },
-                    new Resolution { width = 1600, height = 900, refreshRate = 60 },
-                    new Resolution { width = 1920, height = 1080, refreshRate = 60 }
-                };
-            }
-        }
+            new Resolution { width = 1280, height = 720, refreshRate = 60 },
+            new Resolution { width = 1600, height = 900, refreshRate = 60 },
+            new Resolution { width = 1920, height = 1080, refreshRate = 60 }
+        };
 
         public static void SetResolution(int width, int height, bool fullscreen)
         {
