@@ -150,11 +150,6 @@ public class GameWWW : MonoBehaviour
         inst = this;  
     }
 
-    void OnDestroy()
-    {
-        server.StopListening();
-    }
-
     void Start()
     {
         string[] prefixes = new string[]{ string.Format("http://*:{0}/", port)};
@@ -173,11 +168,6 @@ public class GameWWW : MonoBehaviour
     IEnumerator HandleWWW(WWW www, System.Action callback)
     {
         yield return www;
-        // The error is known only once the request is done.
-        if (!string.IsNullOrEmpty(www.error))
-        {
-            print("WWW error: " + www.error);
-        }
         if (callback != null)
             callback();
     }
