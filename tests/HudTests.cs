@@ -6,9 +6,10 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Chat, admin commands, the HUD and the in-level menu (jobs G15, G16, G17, G21). The server-side tests run
-// the level as a game server here with UNet clients whose stream goes to the level's own receiver; the
-// client-side tests play from the menu here against a match server that the master's spawner starts.
+// Chat, admin commands, the HUD, the in-level menu and the client's own input (jobs G3, G13, G15, G16, G17,
+// G21). The server-side tests run the level as a game server here with UNet clients whose stream goes to the
+// level's own receiver; the client-side tests play from the menu here against a match server that the
+// master's spawner starts.
 public class HudTests
 {
     static UnitPlayer EnterMatch()
