@@ -125,8 +125,6 @@ public class MenuFeedbackTests
         MenuParts.Seconds(6f);
         Assert.True(shown);
         Assert.Equal(0f, fade.alpha);
-        UIFade.Hide(null);
-        MenuParts.Seconds(2f);
 
         UILoading.Show("Logging in...");
         MenuParts.Seconds(1f);

@@ -167,6 +167,7 @@ public class UnitTests
         Assert.True(MatchTests.Run(() => zombie.real_collider.enabled, 20));
         Assert.True(zombie.position.isNear(lying, 0.3f));
         Assert.True(MatchTests.Run(() => zombie.state == State.Attack || zombie.state == State.AttackMove, 20));
+        Assert.True(zombie.real_collider.enabled);
 
         // The zombies of the level's sub-area are there, counted.
         GameArea area = GameController.GameAreas[0];
