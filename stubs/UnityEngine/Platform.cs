@@ -229,9 +229,9 @@ namespace UnityEngine
             {
                 for (DirectoryInfo d = new DirectoryInfo(start); d != null; d = d.Parent)
                 {
-                    if (Directory.Exists(Path.Combine(d.FullName, "002_ClientLanguages")))
+                    if (Directory.Exists(Path.Combine(d.FullName, "Assets")))
                     {
-                        return Path.Combine(d.FullName, "002_ClientLanguages", "Assets").Replace('\\', '/');
+                        return Path.Combine(d.FullName, "Assets").Replace('\\', '/');
                     }
                 }
             }
