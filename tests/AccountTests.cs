@@ -5,13 +5,13 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// Jobs B1-B8 (accounts): the menu scene (Example.Scenes.Menu) driven by the typed commands
+// Accounts: the menu scene (Example.Scenes.Menu) driven by the typed commands
 // (Example.Commands) against a master scene (Example.Scenes.Master) in the same process; what the
 // user sees is the screen's text (Example.ScreenText) and the master's console.
 public class AccountTests : MenuSession
 {
     [Fact]
-    public void B1_RegisterMakesTheAccountAndLogsInToIt()
+    public void RegisterMakesTheAccountAndLogsInToIt()
     {
         EngineLoop.Reset();
         Open();
@@ -24,7 +24,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B1_RegistrationChecksThePasswordsAndTheEmailBeforeAskingTheMaster()
+    public void RegistrationChecksThePasswordsAndTheEmailBeforeAskingTheMaster()
     {
         EngineLoop.Reset();
         Open();
@@ -46,7 +46,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B2_LogInShowsCharacterSelectWithTheProfileTheMasterMade()
+    public void LogInShowsCharacterSelectWithTheProfileTheMasterMade()
     {
         EngineLoop.Reset();
         Open();
@@ -71,7 +71,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B3_AnUnverifiedAccountConfirmsWithTheCodeFromTheMastersConsole()
+    public void AnUnverifiedAccountConfirmsWithTheCodeFromTheMastersConsole()
     {
         EngineLoop.Reset();
         Open();
@@ -95,7 +95,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B4_AGuestReachesTheMainMenu()
+    public void AGuestReachesTheMainMenu()
     {
         EngineLoop.Reset();
         Open();
@@ -112,7 +112,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B5_TheResetCodeFromTheMastersConsoleSetsANewPassword()
+    public void TheResetCodeFromTheMastersConsoleSetsANewPassword()
     {
         EngineLoop.Reset();
         Open();
@@ -147,7 +147,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B6_LogOutReturnsToTheLoginWindow()
+    public void LogOutReturnsToTheLoginWindow()
     {
         EngineLoop.Reset();
         Open();
@@ -163,7 +163,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B7_EnterPressesTheWindowsButtonAndEscapeStepsBackToQuit()
+    public void EnterPressesTheWindowsButtonAndEscapeStepsBackToQuit()
     {
         EngineLoop.Reset();
         Open();
@@ -194,7 +194,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B7_ExitQuitsTheGame()
+    public void ExitQuitsTheGame()
     {
         EngineLoop.Reset();
         Open();
@@ -207,7 +207,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B8_LosingTheMasterShowsTheLoggedOutMessageAndTheLoginWindow()
+    public void LosingTheMasterShowsTheLoggedOutMessageAndTheLoginWindow()
     {
         EngineLoop.Reset();
         Open();
@@ -221,7 +221,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B4_AGuestsLogInThatFailsShowsTheErrorAndTheLoadingScreenGoes()
+    public void AGuestsLogInThatFailsShowsTheErrorAndTheLoadingScreenGoes()
     {
         EngineLoop.Reset();
         Open();
@@ -236,7 +236,7 @@ public class AccountTests : MenuSession
     }
 
     [Fact]
-    public void B3_AWrongConfirmationCodeShowsTheMastersErrorAndAsksAgain()
+    public void AWrongConfirmationCodeShowsTheMastersErrorAndAsksAgain()
     {
         EngineLoop.Reset();
         Open();

@@ -3,7 +3,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// Jobs H1 (Car with WheelColliders) and H2 (CarController with WheelController axles), driven in the car scene.
+// Car (with WheelColliders) and CarController (with WheelController axles), driven in the car scene.
 public class CarTests
 {
     static void Frames(int n, float deltaTime = 0.02f)
@@ -42,7 +42,7 @@ public class CarTests
     }
 
     [Fact]
-    public void H1_ForwardSteerAndBrakeKeysSetTheSimpleCarsWheels()
+    public void ForwardSteerAndBrakeKeysSetTheSimpleCarsWheels()
     {
         EngineLoop.Reset();
         CarScene.Build();
@@ -81,7 +81,7 @@ public class CarTests
     }
 
     [Fact]
-    public void H2_ForwardSteerAndBrakeKeysSetTheControllerCarsWheels()
+    public void ForwardSteerAndBrakeKeysSetTheControllerCarsWheels()
     {
         EngineLoop.Reset();
         CarScene.Build();

@@ -2,7 +2,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// Jobs C1, C2 and C4 (character select; C3's rename is in PurchaseTests): UICharacter in the menu
+// Character select (the rename is in PurchaseTests): UICharacter in the menu
 // scene, its buttons clicked as typed commands, against GameServer in the master scene; a new profile
 // has one slot, skin 0 and no rename allowance.
 public class CharacterSelectTests : MenuSession
@@ -44,7 +44,7 @@ public class CharacterSelectTests : MenuSession
     }
 
     [Fact]
-    public void C1_BrowseTheSkinsAndTheSlotsAndSelectACharacter()
+    public void BrowseTheSkinsAndTheSlotsAndSelectACharacter()
     {
         SignedUp("ada");
         Do("click buttonCreate");
@@ -73,7 +73,7 @@ public class CharacterSelectTests : MenuSession
     }
 
     [Fact]
-    public void C2_CreateSendsTheNameAndSkinAndTheProfileUpdateShowsTheCharacter()
+    public void CreateSendsTheNameAndSkinAndTheProfileUpdateShowsTheCharacter()
     {
         SignedUp("bea");
         Do("click buttonCreate");
@@ -93,7 +93,7 @@ public class CharacterSelectTests : MenuSession
     }
 
     [Fact]
-    public void C4_DeleteNeedsByeByeTypedExactly()
+    public void DeleteNeedsByeByeTypedExactly()
     {
         SignedUp("dee");
         Create("Ripley");

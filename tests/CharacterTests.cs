@@ -6,7 +6,7 @@ using Newtonsoft.Json;
 using UnityEngine;
 using Xunit;
 
-// Characters on the master side (jobs F1-F3): a master scene (MasterServerBehaviour, ProfilesModule,
+// Characters on the master side: a master scene (MasterServerBehaviour, ProfilesModule,
 // GameServer with the Database from Assets/Database/Database.json), a logged-in client with its
 // profile, and a gateway connection to GameServer like GameClient's, sending what GameMenu sends.
 public class CharacterTests

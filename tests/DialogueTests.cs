@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Dialogue and missions in the match (jobs G6, G7, G8, I1, I2): the level runs as a game server in this process
+// Dialogue and missions in the match, and their databases: the level runs as a game server in this process
 // with its trader (charID 1) and guard (charID 3), a guest joins over UNet and answers with 411 as the client does.
 public class DialogueTests
 {
@@ -76,7 +76,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void G6_ClickingTheTraderWalksThePlayerThereAndOpensItsDialogue()
+    public void ClickingTheTraderWalksThePlayerThereAndOpensItsDialogue()
     {
         EngineLoop.Reset();
         Start("Guest-71001");
@@ -94,7 +94,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void G6_TheGuardRefusesWhoLacksItsMissionOrItsItemAndAnAnswerShowsOnlyWithWhatItNeeds()
+    public void TheGuardRefusesWhoLacksItsMissionOrItsItemAndAnAnswerShowsOnlyWithWhatItNeeds()
     {
         EngineLoop.Reset();
         Start("Guest-71002");
@@ -119,7 +119,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void G7_G8_ThePlayerTakesTheTradersMissionSpeaksToTheGuardAndIsPaid()
+    public void ThePlayerTakesTheTradersMissionSpeaksToTheGuardAndIsPaid()
     {
         EngineLoop.Reset();
         Start("Guest-71003");
@@ -177,7 +177,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void G7_G8_AMissionWithNoObjectivesReachesThePlayer_AndOneWithNoRewardsIsCompleted()
+    public void AMissionWithNoObjectivesReachesThePlayer_AndOneWithNoRewardsIsCompleted()
     {
         EngineLoop.Reset();
         Start("Guest-71006");
@@ -198,7 +198,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void G8_CollectingAndKillingCompleteObjectivesAndAFullPackOrAFailureWithholdsThePay()
+    public void CollectingAndKillingCompleteObjectivesAndAFullPackOrAFailureWithholdsThePay()
     {
         EngineLoop.Reset();
         Start("Guest-71004");
@@ -252,7 +252,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void G8_ABossToKillMarksItsCharacter()
+    public void ABossToKillMarksItsCharacter()
     {
         EngineLoop.Reset();
         Start("Guest-71005");
@@ -269,7 +269,7 @@ public class DialogueTests
     }
 
     [Fact]
-    public void I1_I2_TheMissionAndDialogueDatabasesLoadFromTheirFilesAndAreWrittenWhenMissing()
+    public void TheMissionAndDialogueDatabasesLoadFromTheirFilesAndAreWrittenWhenMissing()
     {
         EngineLoop.Reset();
         Database shipped = DatabaseAsset.Load();

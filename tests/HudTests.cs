@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// Chat, admin commands, the HUD, the in-level menu and the client's own input (jobs G3, G13, G15, G16, G17,
-// G21). The server-side tests run the level as a game server here with UNet clients whose stream goes to the
+// Chat, admin commands, the HUD, the in-level menu and the client's own input. The
+// server-side tests run the level as a game server here with UNet clients whose stream goes to the
 // level's own receiver; the client-side tests play from the menu here against a match server that the
 // master's spawner starts.
 public class HudTests
@@ -64,7 +64,7 @@ public class HudTests
     }
 
     [Fact]
-    public void G15_AChatLineReachesTheOtherPlayerCleanedOfForbiddenWordsAndStreamCharacters()
+    public void AChatLineReachesTheOtherPlayerCleanedOfForbiddenWordsAndStreamCharacters()
     {
         EngineLoop.Reset();
         MatchTests.Fresh();
@@ -88,7 +88,7 @@ public class HudTests
     }
 
     [Fact]
-    public void G17_TheJoinedPlayersHudShowsItsTileAmmoAndMinimapBlip()
+    public void TheJoinedPlayersHudShowsItsTileAmmoAndMinimapBlip()
     {
         EngineLoop.Reset();
         UnitPlayer local = EnterMatch();
@@ -108,7 +108,7 @@ public class HudTests
     }
 
     [Fact]
-    public void G21_ThePauseMenuOpensTheOptionsComesBackAndLogsOut()
+    public void ThePauseMenuOpensTheOptionsComesBackAndLogsOut()
     {
         EngineLoop.Reset();
         EnterMatch();
@@ -129,7 +129,7 @@ public class HudTests
     }
 
     [Fact]
-    public void G3_G13_AGroundClickAfterHoveringAUnitTurns_AHeldQuickBarKeyUsesOnce_AndTwoMovesInAFrameKeepATurn()
+    public void AGroundClickAfterHoveringAUnitTurns_AHeldQuickBarKeyUsesOnce_AndTwoMovesInAFrameKeepATurn()
     {
         EngineLoop.Reset();
         UnitPlayer local = EnterMatch();
@@ -164,7 +164,7 @@ public class HudTests
     }
 
     [Fact]
-    public void G16_AnAdminCommandActsOnlyFromAnAllowedDevice()
+    public void AnAdminCommandActsOnlyFromAnAllowedDevice()
     {
         EngineLoop.Reset();
         UnitPlayer local = EnterMatch();
@@ -194,7 +194,7 @@ public class HudTests
     }
 
     [Fact]
-    public void G17_TheHudFollowsTheHealthAndXPThatTheServerStreams()
+    public void TheHudFollowsTheHealthAndXPThatTheServerStreams()
     {
         EngineLoop.Reset();
         MatchTests.Fresh();

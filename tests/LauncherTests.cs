@@ -6,8 +6,8 @@ using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The client's start (example/Scenes): the launcher's PLAY reaches the login window (A3), QUIT ends
-// the program (A4). Buttons are clicked as the typed command `click NAME` does.
+// The client's start (example/Scenes): the launcher's PLAY reaches the login window, QUIT ends
+// the program. Buttons are clicked as the typed command `click NAME` does.
 public class LauncherTests
 {
     static void StartLauncher()

@@ -10,7 +10,7 @@ using UnityEngine.Networking;
 using UnityEngine.SceneManagement;
 using Xunit;
 
-// The match (jobs D1, D2, G1, G2, G12, G22, G23). The game's singletons allow one match scene per process:
+// The match. The game's singletons allow one match scene per process:
 // the server-side tests build the master and the level as a game server in this process and join with a
 // UNet client like the game client's; the client-side test builds the master and the menu here and lets the
 // master's spawner start `example game-server` as a child process.
@@ -125,7 +125,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void G1_AJoiningGuestGetsACharacterACUIDAndTheAverageLevel()
+    public void AJoiningGuestGetsACharacterACUIDAndTheAverageLevel()
     {
         Fresh();
         int port = StartGameServer();
@@ -148,7 +148,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void G1_ARegisteredPlayerJoinsWithTheCharacterOfTheChosenSlot()
+    public void ARegisteredPlayerJoinsWithTheCharacterOfTheChosenSlot()
     {
         Fresh();
         int port = StartGameServer();
@@ -171,7 +171,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void G1_TwoPlayersGetTheirOwnCUIDsAndTheAverageOfTheirLevels()
+    public void TwoPlayersGetTheirOwnCUIDsAndTheAverageOfTheirLevels()
     {
         Fresh();
         int port = StartGameServer();
@@ -192,7 +192,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void G23_CashChangedInPlayIsSavedToTheMaster()
+    public void CashChangedInPlayIsSavedToTheMaster()
     {
         Fresh();
         int port = StartGameServer();
@@ -207,7 +207,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void G22_WhenTheLastPlayerLeavesTheServerSavesAndEnds()
+    public void WhenTheLastPlayerLeavesTheServerSavesAndEnds()
     {
         Fresh();
         int port = StartGameServer();
@@ -228,7 +228,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void G12_TheServerStreamsAJoiningPlayersPositionInChunks()
+    public void TheServerStreamsAJoiningPlayersPositionInChunks()
     {
         Fresh();
         int port = StartGameServer();
@@ -250,7 +250,7 @@ public class MatchTests
     }
 
     [Fact]
-    public void D1_PlayStartsAMatchServerAndTheClientEntersLevel0WithItsCharacter()
+    public void PlayStartsAMatchServerAndTheClientEntersLevel0WithItsCharacter()
     {
         Fresh();
         int masterPort = StartMaster();
@@ -271,19 +271,19 @@ public class MatchTests
         UnitPlayer local = UnitHuman.LocalPlayer;
         Assert.True(local.isLocalPlayer);
         Assert.Same(local, GameController.HumansByCUID[local.CUID]);
-        // G2: the set-up asked for the inventory and got it back; the camera follows the player.
+        // The set-up asked for the inventory and got it back; the camera follows the player.
         Assert.True(Run(() => UIInventory.Inventory.Count > 0));
         Assert.Contains(UIInventory.Inventory, item => item.hashID == 4301);
         Assert.Same(local.transform, CameraFollow.Target);
         Assert.Single(GameClient.CurrentProfile.characters);
-        // G22: logging out leaves the match for the menu.
+        // Logging out leaves the match for the menu.
         GameMenuLevel.Quit();
         Assert.True(Run(() => SceneManager.GetActiveScene().name == "Client"));
         Assert.Empty(GameClient.LiveControllers);
     }
 
     [Fact]
-    public void D2_TheServerBrowserOnlyGoesBackToTheMenu()
+    public void TheServerBrowserOnlyGoesBackToTheMenu()
     {
         Fresh();
         Example.Scenes.MasterPort = FreePort();

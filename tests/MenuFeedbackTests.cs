@@ -3,11 +3,11 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Jobs D6 (rotating hints and tips) and D7 (the UI's feedback: sounds, fades, loading, messages).
+// Rotating hints and tips, and the UI's feedback: sounds, fades, loading, messages.
 public class MenuFeedbackTests
 {
     [Fact]
-    public void D6_HintsAppearAfterThreeAndAHalfSecondsAndCycleBackToTheFirst()
+    public void HintsAppearAfterThreeAndAHalfSecondsAndCycleBackToTheFirst()
     {
         MenuParts.Fresh();
         MenuParts m = MenuParts.Build();
@@ -53,7 +53,7 @@ public class MenuFeedbackTests
     }
 
     [Fact]
-    public void D7_MessageOkCancelAndInputRunTheirActions()
+    public void MessageOkCancelAndInputRunTheirActions()
     {
         MenuParts.Fresh();
         MenuParts m = MenuParts.Build();
@@ -101,7 +101,7 @@ public class MenuFeedbackTests
     }
 
     [Fact]
-    public void D7_FadeAndLoadingShowAndHide()
+    public void FadeAndLoadingShowAndHide()
     {
         MenuParts.Fresh();
         MenuParts m = MenuParts.Build();

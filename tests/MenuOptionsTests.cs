@@ -1,7 +1,7 @@
 using UnityEngine;
 using Xunit;
 
-// Jobs D3 (change an option), D4 (saved options load at the start) and D5 (the menu's music).
+// Changing an option, saved options loaded at the start, and the menu's music.
 public class MenuOptionsTests
 {
     static MenuParts OpenOptions(out bool[] closed)
@@ -17,7 +17,7 @@ public class MenuOptionsTests
     }
 
     [Fact]
-    public void D3_ApplySavesTheChangedOptionsToPlayerPrefsAndAppliesThem()
+    public void ApplySavesTheChangedOptionsToPlayerPrefsAndAppliesThem()
     {
         string prefs = MenuParts.Fresh();
         MenuParts m = OpenOptions(out bool[] closed);
@@ -53,7 +53,7 @@ public class MenuOptionsTests
     }
 
     [Fact]
-    public void D4_SavedOptionsAreLoadedAndAppliedAtTheStartAndShownInTheWindow()
+    public void SavedOptionsAreLoadedAndAppliedAtTheStartAndShownInTheWindow()
     {
         MenuParts.Fresh();
         PlayerPrefs.SetFloat("soundMaster", 0.3f);
@@ -114,7 +114,7 @@ public class MenuOptionsTests
     }
 
     [Fact]
-    public void D5_TheMenuMusicPlaysTheChosenClipAtTheOptionsVolume()
+    public void TheMenuMusicPlaysTheChosenClipAtTheOptionsVolume()
     {
         MenuParts.Fresh();
         PlayerPrefs.SetFloat("soundMaster", 0.5f);

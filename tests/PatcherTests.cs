@@ -10,7 +10,7 @@ using TMPro;
 using UnityEngine;
 using Xunit;
 
-// Jobs A1, A2 and A5: the launcher's version, the patcher's update from a folder and its faults, the restart.
+// The launcher's version, the patcher's update from a folder and its faults, the restart.
 public class PatcherTests : IDisposable
 {
     readonly string root = Path.Combine(Path.GetTempPath(), "patcher-test-" + Guid.NewGuid().ToString("N"));

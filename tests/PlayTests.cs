@@ -3,12 +3,12 @@ using Barebones.MasterServer;
 using UnityEngine;
 using Xunit;
 
-// Play on the main menu (job D1) when no listed game can be joined: the menu scene against the master
+// Play on the main menu when no listed game can be joined: the menu scene against the master
 // scene in one process (MenuSession), whose spawner is pointed at a game server that is not there.
 public class PlayTests : MenuSession
 {
     [Fact]
-    public void D1_WithEveryListedGameFullPlayStartsAServer_AndAFailedStartOrARefusedAccessShowsTheError()
+    public void WithEveryListedGameFullPlayStartsAServer_AndAFailedStartOrARefusedAccessShowsTheError()
     {
         EngineLoop.Reset();
         Open();

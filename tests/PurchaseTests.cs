@@ -12,7 +12,7 @@ using Example;
 using UnityEngine;
 using Xunit;
 
-// Purchases (jobs C5, E1-E3, E5-E7, K1) and the rename that a bought credit allows (C3): the menu
+// Purchases and the rename that a bought credit allows: the menu
 // scene driven by typed commands against the master scene in one process (MenuSession). The PayPal
 // stand-in answers unpaid; a test marks its own transaction paid (PayPal.MarkPaid) and posts the
 // notification to the master's GameWWW listener as PayPal would.
@@ -76,7 +76,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void C5_UnlockOnALockedSlotBuysASlotThatThePaymentAdds()
+    public void UnlockOnALockedSlotBuysASlotThatThePaymentAdds()
     {
         Account("ann", "Annie");
         Do("click buttonNext");
@@ -97,7 +97,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void C5_UnlockOnALockedSkinBuysThatSkin()
+    public void UnlockOnALockedSkinBuysThatSkin()
     {
         Account("ben");
         Do("click buttonCreate");
@@ -115,7 +115,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void E1_RenameWithoutACreditAsksToBuyOne_E6_APaidOneAllowsTheRename()
+    public void RenameWithoutACreditAsksToBuyOne_APaidOneAllowsTheRename()
     {
         Account("cid", "Cidney");
         Do("click buttonRename");
@@ -137,7 +137,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void E1_AGuestIsRefused()
+    public void AGuestIsRefused()
     {
         Account(null);
         Do("link registerOrGuest 1");
@@ -153,7 +153,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void E2_TheMasterRefusesABlacklistedAddress()
+    public void TheMasterRefusesABlacklistedAddress()
     {
         Account("dee", "Deedee");
         GameWWW.PublicIP = "203.0.113.7";
@@ -166,7 +166,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void E3_K1_AnUnpaidNotificationChangesNothing()
+    public void AnUnpaidNotificationChangesNothing()
     {
         Account("eve", "Evie");
         Do("click buttonNext");
@@ -192,7 +192,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void E5_PaidCreditsInTheMenuAddCashOnce()
+    public void PaidCreditsInTheMenuAddCashOnce()
     {
         Account("fay");
         // What the match's "BuyCredits" asks for.
@@ -209,7 +209,7 @@ public class PurchaseTests : MenuSession
     }
 
     [Fact]
-    public void E7_TheGameServerVerifiesPaidCreditsOnceWithTheirAmount()
+    public void TheGameServerVerifiesPaidCreditsOnceWithTheirAmount()
     {
         Account(null);
         // A buyer's gateway connection, which leaves the confirmation to the game server.

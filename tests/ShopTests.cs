@@ -5,7 +5,7 @@ using UnityEngine.Networking;
 using UnityEngine.Networking.NetworkSystem;
 using Xunit;
 
-// The shop, inventory, equipment, drops and cash (jobs G9, G10, G11, G13, G14): the level runs as a game
+// The shop, inventory, equipment, drops and cash: the level runs as a game
 // server in this process and a UNet client sends the messages that the game's UI sends.
 public class ShopTests
 {
@@ -81,7 +81,7 @@ public class ShopTests
     int SlotOf(int hashID) => player.charLive.inventoryHashs.IndexOf(player.charLive.getFirstItem(hashID).UID);
 
     [Fact]
-    public void G9_TheShopListsTheTradersItemsWithCashOwnedWeaponsAndTheirFittedUpgrades()
+    public void TheShopListsTheTradersItemsWithCashOwnedWeaponsAndTheirFittedUpgrades()
     {
         EngineLoop.Reset();
         Start("Guest-70001");
@@ -101,7 +101,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void G10_G14_BuyingAnItemPaysItsCostAddsItAndSavesTheCash_WithoutEnoughCashItIsRefused()
+    public void BuyingAnItemPaysItsCostAddsItAndSavesTheCash_WithoutEnoughCashItIsRefused()
     {
         EngineLoop.Reset();
         Start("Guest-70002");
@@ -130,7 +130,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void G11_UpgradesAreFittedAndOnlyTheNewOnesArePaidFor_AndRefusedWithoutTheCash()
+    public void UpgradesAreFittedAndOnlyTheNewOnesArePaidFor_AndRefusedWithoutTheCash()
     {
         EngineLoop.Reset();
         Start("Guest-70003");
@@ -164,7 +164,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void G13_ItemsMoveBetweenSlotsGoOnAndOffTheQuickBarAndAreUsed()
+    public void ItemsMoveBetweenSlotsGoOnAndOffTheQuickBarAndAreUsed()
     {
         EngineLoop.Reset();
         Start("Guest-70004");
@@ -206,7 +206,7 @@ public class ShopTests
     }
 
     [Fact]
-    public void G13_ADroppedWeaponIsUnequippedLiesInTheWorldAndIsPickedUpWithItsUpgrades()
+    public void ADroppedWeaponIsUnequippedLiesInTheWorldAndIsPickedUpWithItsUpgrades()
     {
         EngineLoop.Reset();
         Start("Guest-70005");

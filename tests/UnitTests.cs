@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.Networking;
 using Xunit;
 
-// Units in the match (jobs G3, G4, G5, G18, G19, G20): the level runs as a game server in this process, a guest
+// Units in the match: the level runs as a game server in this process, a guest
 // joins over UNet and its input reaches UnitPlayer.recieveInputData as the 666 message would deliver it.
 public class UnitTests
 {
@@ -46,7 +46,7 @@ public class UnitTests
     }
 
     [Fact]
-    public void G3_APlayerWalksToTheClickedPointButNotWhileCrouched()
+    public void APlayerWalksToTheClickedPointButNotWhileCrouched()
     {
         Start("Guest-90001");
         Input(UnitPlayer.InputType.Move, new Vector3(6f, 0f, 8f), -1, true);
@@ -65,7 +65,7 @@ public class UnitTests
     }
 
     [Fact]
-    public void G4_APlayerShootsAnNPCUntilItDiesAndItDropsLootAndPaysXP()
+    public void APlayerShootsAnNPCUntilItDiesAndItDropsLootAndPaysXP()
     {
         Start("Guest-90002");
         GameLootHandler.instance.chanceOfNothing = 0f;
@@ -90,7 +90,7 @@ public class UnitTests
     }
 
     [Fact]
-    public void G4_AnEmptyMagazineReloadsFromTheAmmoInTheInventoryAndNotWithoutAmmo()
+    public void AnEmptyMagazineReloadsFromTheAmmoInTheInventoryAndNotWithoutAmmo()
     {
         Start("Guest-90003");
         WeaponLive pistol = Pistol();
@@ -114,7 +114,7 @@ public class UnitTests
     }
 
     [Fact]
-    public void G5_AGrenadeHurtsTheUnitsInItsReachOnly()
+    public void AGrenadeHurtsTheUnitsInItsReachOnly()
     {
         Start("Guest-90004");
         player.equipGrenade(new GrenadeLive((Grenade)GameController.DB.getItemByHash(1315)));
@@ -128,7 +128,7 @@ public class UnitTests
     }
 
     [Fact]
-    public void G18_ADeadPlayerRespawnsAtTheStartWithFullHealth()
+    public void ADeadPlayerRespawnsAtTheStartWithFullHealth()
     {
         Start("Guest-90005");
         player.setPosition(new Vector3(-30f, 0f, -30f));
@@ -145,7 +145,7 @@ public class UnitTests
     }
 
     [Fact]
-    public void G19_AnNPCNoticesAPlayerInSightFollowsAndHitsIt()
+    public void AnNPCNoticesAPlayerInSightFollowsAndHitsIt()
     {
         Start("Guest-90006");
         Assert.Equal(State.Paused, zombie.state);
@@ -176,7 +176,7 @@ public class UnitTests
     }
 
     [Fact]
-    public void G20_ASoundFromOneClientReachesTheOtherOnly()
+    public void ASoundFromOneClientReachesTheOtherOnly()
     {
         MatchTests.JoiningClient first = Start("Guest-90007");
         MatchTests.JoiningClient second = MatchTests.Join(first.networkPort, "Guest-90008");
