@@ -71,7 +71,7 @@ using Newtonsoft.Json;
             // On a successful response show profile data
             onProfileUpdate = UICharacter.Show;
 
-            GameClient.Client.Peer.SendMessage(0 /* Add Character */, msg, (status, response) =>
+            GameClient.Client.Peer.SendMessage(OpCodes.CharacterAdd, msg, (status, response) =>
             {
                 if (status == ResponseStatus.Failed)
                 {
@@ -90,7 +90,7 @@ using Newtonsoft.Json;
                 index = _index
             };
 
-            GameClient.Client.Peer.SendMessage(1 /* Rename Character */, msg);
+            GameClient.Client.Peer.SendMessage(OpCodes.CharacterRename, msg);
         }
 
         public void netDeleteCharacter(int _index)
@@ -101,7 +101,7 @@ using Newtonsoft.Json;
                 index = _index,
             };
 
-            GameClient.Client.Peer.SendMessage(2 /* Delete Character */, msg);
+            GameClient.Client.Peer.SendMessage(OpCodes.CharacterDelete, msg);
         }
 
         private void showLogin()
