@@ -114,21 +114,21 @@ public class GameMissions : MonoBehaviour
         }
     }
 
-    public static void DespawnMissionItems (ObjectiveCollect o_c)
+    public static void DespawnMissionItems (ObjectiveCollect collect)
     {
-        instance.despawnMissionItems(o_c);
+        instance.despawnMissionItems(collect);
     }
     /// <summary>
     /// Null entries are skipped, then the list is emptied so a later spawn starts fresh.
     /// </summary>
-    void despawnMissionItems (ObjectiveCollect o_c)
+    void despawnMissionItems (ObjectiveCollect collect)
     {
-        foreach (var i in o_c.liveItems)
+        foreach (var item in collect.liveItems)
         {
-            if (i != null)
-                i.destroy();
+            if (item != null)
+                item.destroy();
         }
-        o_c.liveItems.Clear();
+        collect.liveItems.Clear();
     }
 
     /// <summary>
@@ -143,7 +143,7 @@ public class GameMissions : MonoBehaviour
         {
             for (int i = 0; i < m.objectives.Count; i++)
             {
-                var objective = m.objectives[i] as ObjectiveBase;
+                var objective = m.objectives[i];
                 if (objective.state == ObjectiveBase.State.Active)
                 {
                     if (objective is ObjectiveCollect)
@@ -180,7 +180,7 @@ public class GameMissions : MonoBehaviour
         {
             for (int i = 0; i < m.objectives.Count; i++)
             {
-                var objective = m.objectives[i] as ObjectiveBase;
+                var objective = m.objectives[i];
                 if (objective.state == ObjectiveBase.State.Active)
                 {
                     if (objective is ObjectiveCollect)
@@ -211,7 +211,7 @@ public class GameMissions : MonoBehaviour
         {
             for (int i = 0; i < m.objectives.Count; i++)
             {
-                var objective = m.objectives[i] as ObjectiveBase;
+                var objective = m.objectives[i];
                 if (objective.state == ObjectiveBase.State.Active)
                 {
                     if (objective is ObjectiveCollect)
@@ -352,7 +352,7 @@ public class GameMissions : MonoBehaviour
         {
             for (int i = 0; i < m.objectives.Count; i++)
             {
-                var objective = m.objectives[i] as ObjectiveBase;
+                var objective = m.objectives[i];
                 if (objective.state == ObjectiveBase.State.Active)
                 {
                     if (objective is ObjectiveKill)
