@@ -51,57 +51,57 @@ public class GameNetworkManager : NetworkManager
     private void registerServerMessageHandlers()
     {
         // Game Server
-        NetworkServer.RegisterHandler(300, Server_OnGetInventory);
-        NetworkServer.RegisterHandler(302, Server_OnMoveInventory);
-        NetworkServer.RegisterHandler(310, Server_OnSetEquipment);
-        NetworkServer.RegisterHandler(311, Server_OnRemoveEquipment);
-        NetworkServer.RegisterHandler(330, Server_OnUseInventoryItem);
-        NetworkServer.RegisterHandler(309, Server_OnDropInventoryItem);
-        NetworkServer.RegisterHandler(104, Server_OnGetCUID);
-        NetworkServer.RegisterHandler(334, Server_OnGetCurrentWeapon);
-        NetworkServer.RegisterHandler(366, Server_OnGetItems);
-        NetworkServer.RegisterHandler(352, OnGetPlayerTile);
-        NetworkServer.RegisterHandler(411, Server_OnRecievedDialogAnswer);
-        NetworkServer.RegisterHandler(420, Server_OnRecievedSendAllMissions);
-        NetworkServer.RegisterHandler(500, Server_OnRecievedSFX);
-        NetworkServer.RegisterHandler(511, Server_OnBuyItem);
-        NetworkServer.RegisterHandler(512, Server_OnBuyUpgrade);
+        NetworkServer.RegisterHandler(CustomMessageType.GetInventory, Server_OnGetInventory);
+        NetworkServer.RegisterHandler(CustomMessageType.MoveInventory, Server_OnMoveInventory);
+        NetworkServer.RegisterHandler(CustomMessageType.SetEquipment, Server_OnSetEquipment);
+        NetworkServer.RegisterHandler(CustomMessageType.RemoveEquipment, Server_OnRemoveEquipment);
+        NetworkServer.RegisterHandler(CustomMessageType.UseInventoryItem, Server_OnUseInventoryItem);
+        NetworkServer.RegisterHandler(CustomMessageType.DropInventoryItem, Server_OnDropInventoryItem);
+        NetworkServer.RegisterHandler(CustomMessageType.GetCUID, Server_OnGetCUID);
+        NetworkServer.RegisterHandler(CustomMessageType.GetWeapon, Server_OnGetCurrentWeapon);
+        NetworkServer.RegisterHandler(CustomMessageType.GetItems, Server_OnGetItems);
+        NetworkServer.RegisterHandler(CustomMessageType.PlayerTileUpdate, OnGetPlayerTile);
+        NetworkServer.RegisterHandler(CustomMessageType.DialogueAnswer, Server_OnRecievedDialogAnswer);
+        NetworkServer.RegisterHandler(CustomMessageType.MissionUpdate, Server_OnRecievedSendAllMissions);
+        NetworkServer.RegisterHandler(CustomMessageType.SFX, Server_OnRecievedSFX);
+        NetworkServer.RegisterHandler(CustomMessageType.ShopBuy, Server_OnBuyItem);
+        NetworkServer.RegisterHandler(CustomMessageType.ShopBuyUpgrade, Server_OnBuyUpgrade);
         NetworkServer.RegisterHandler(600, Server_OnRecievedChatMessage);
-        NetworkServer.RegisterHandler(605, Server_OnRecievedUnlockExtraInventory);
-        NetworkServer.RegisterHandler(340, Server_OnGetStoredEquipped);
-        NetworkServer.RegisterHandler(105, Server_OnRecievedAppearanceRequest);
-        NetworkServer.RegisterHandler(341, Server_OnRecievedDamageBarRequest);
-        NetworkServer.RegisterHandler(666, Server_OnRecievedClientInputData);
+        NetworkServer.RegisterHandler(CustomMessageType.UnlockExtraInventory, Server_OnRecievedUnlockExtraInventory);
+        NetworkServer.RegisterHandler(CustomMessageType.GetEquipment, Server_OnGetStoredEquipped);
+        NetworkServer.RegisterHandler(CustomMessageType.GetAppearance, Server_OnRecievedAppearanceRequest);
+        NetworkServer.RegisterHandler(CustomMessageType.GetDamageBar, Server_OnRecievedDamageBarRequest);
+        NetworkServer.RegisterHandler(CustomMessageType.PlayerInput, Server_OnRecievedClientInputData);
         NetworkServer.RegisterHandler(999, Server_OnVerifyIAP);
     }
 
     public void registerClientMessageHandlers()
     {
         //// GameClient and unit specific messages are on the NetPlayer prefab
-        client.RegisterHandler(99, GameNetworkStreamer.RecieveChunk);
+        client.RegisterHandler(CustomMessageType.Stream, GameNetworkStreamer.RecieveChunk);
         //// Game Server
-        client.RegisterHandler(301, Client_OnSetInventory);
-        client.RegisterHandler(331, Client_EquipWeapon);
-        client.RegisterHandler(338, Client_SetWeaponAmmo);
-        client.RegisterHandler(332, Client_OnFireWeapon);
-        client.RegisterHandler(102, Client_OnAddCUID);
-        client.RegisterHandler(103, Client_OnRemoveCUID);
-        client.RegisterHandler(362, Client_OnConsumedItem);
-        client.RegisterHandler(363, Client_OnExpiredItem);
-        client.RegisterHandler(339, Client_SetGrenadeAmmo);
-        client.RegisterHandler(335, Client_EquipGrenade);
-        client.RegisterHandler(336, Client_OnFireGrenade);
-        client.RegisterHandler(410, Client_OnRecievedDialog);
-        client.RegisterHandler(420, Client_OnRecievedMissionUpdate);
-        client.RegisterHandler(421, Client_OnRecievedObjectiveUpdate);
-        client.RegisterHandler(422, Client_OnRecievedMissionRemove);
-        client.RegisterHandler(500, Client_OnRecievedSFX);
-        client.RegisterHandler(510, Client_OnRecievedShop);
-        client.RegisterHandler(611, Client_OnKnockdown);
-        client.RegisterHandler(610, Client_OnExplosion);
-        client.RegisterHandler(612, Client_StateChange);
-        client.RegisterHandler(606, Client_OnUnlockExtraInventoryFailed);
-        client.RegisterHandler(342, Client_UnequipWeapon);
+        client.RegisterHandler(CustomMessageType.SetInventory, Client_OnSetInventory);
+        client.RegisterHandler(CustomMessageType.EquipWeapon, Client_EquipWeapon);
+        client.RegisterHandler(CustomMessageType.SetWeaponAmmo, Client_SetWeaponAmmo);
+        client.RegisterHandler(CustomMessageType.FireWeapon, Client_OnFireWeapon);
+        client.RegisterHandler(CustomMessageType.AddCUID, Client_OnAddCUID);
+        client.RegisterHandler(CustomMessageType.RemoveCUID, Client_OnRemoveCUID);
+        client.RegisterHandler(CustomMessageType.ItemConsume, Client_OnConsumedItem);
+        client.RegisterHandler(CustomMessageType.ItemExpired, Client_OnExpiredItem);
+        client.RegisterHandler(CustomMessageType.SetGrenadeAmmo, Client_SetGrenadeAmmo);
+        client.RegisterHandler(CustomMessageType.EquipGrenade, Client_EquipGrenade);
+        client.RegisterHandler(CustomMessageType.FireGrenade, Client_OnFireGrenade);
+        client.RegisterHandler(CustomMessageType.Dialogue, Client_OnRecievedDialog);
+        client.RegisterHandler(CustomMessageType.MissionUpdate, Client_OnRecievedMissionUpdate);
+        client.RegisterHandler(CustomMessageType.MissionObjectiveUpdate, Client_OnRecievedObjectiveUpdate);
+        client.RegisterHandler(CustomMessageType.MissionRemove, Client_OnRecievedMissionRemove);
+        client.RegisterHandler(CustomMessageType.SFX, Client_OnRecievedSFX);
+        client.RegisterHandler(CustomMessageType.Shop, Client_OnRecievedShop);
+        client.RegisterHandler(CustomMessageType.DoKnockdown, Client_OnKnockdown);
+        client.RegisterHandler(CustomMessageType.DoExplosion, Client_OnExplosion);
+        client.RegisterHandler(CustomMessageType.State, Client_StateChange);
+        client.RegisterHandler(CustomMessageType.UnlockExtraInventoryFailed, Client_OnUnlockExtraInventoryFailed);
+        client.RegisterHandler(CustomMessageType.UnequipWeapon, Client_UnequipWeapon);
     }
 
     public void startGameServerMasterClientConnection()
@@ -209,7 +209,7 @@ public class GameNetworkManager : NetworkManager
             index1 = (int)cont.state,
         };
 
-        _SendMessageToAllInRange(cont.position, 612, msg);
+        _SendMessageToAllInRange(cont.position, CustomMessageType.State, msg);
     }
 
     public static void SendAllMissions(string _netID)
@@ -303,21 +303,21 @@ public class GameNetworkManager : NetworkManager
     {
         NetworkConnection conn = ConnectionsByNetID[netID];
         StringMessage msg = new StringMessage(mUID.ToString());
-        conn.Send(422, msg);
+        conn.Send(CustomMessageType.MissionRemove, msg);
     }
 
     public static void SendMission(string _netID, MissionBase _miss)
     {
         NetworkConnection conn = ConnectionsByNetID[_netID];
         CustomMessage.MissionClient msg = new CustomMessage.MissionClient(_miss);
-        conn.Send(420, msg);
+        conn.Send(CustomMessageType.MissionUpdate, msg);
     }
 
     public static void SendObjective(string _netID, ObjectiveBase _obj)
     {
         NetworkConnection conn = ConnectionsByNetID[_netID];
         CustomMessage.ObjectiveClient msg = new CustomMessage.ObjectiveClient(_obj);
-        conn.Send(421, msg);
+        conn.Send(CustomMessageType.MissionObjectiveUpdate, msg);
     }
 
     public static void SendShopList(string netID, int CUID)
@@ -372,13 +372,13 @@ public class GameNetworkManager : NetworkManager
             weapons = weaponUpgrades
         };
         NetworkConnection conn = ConnectionsByNetID[netID];
-        conn.Send(510, msg);
+        conn.Send(CustomMessageType.Shop, msg);
     }
 
     public static void SendDialogue(string netID, CustomMessage.Dialogue msg)
     {
         NetworkConnection conn = ConnectionsByNetID[netID];
-        conn.Send(410, msg);
+        conn.Send(CustomMessageType.Dialogue, msg);
     }
 
     public static void SendAllItems(string netID)
@@ -394,13 +394,13 @@ public class GameNetworkManager : NetworkManager
     public static void SendConsumeItem(int _itemUID, int _CUID)
     {
         CustomMessage.ItemConsume msg = new CustomMessage.ItemConsume() { CUID = _CUID, itemUID = _itemUID };
-        _SendMessageToAll(362, msg);
+        _SendMessageToAll(CustomMessageType.ItemConsume, msg);
     }
 
     public static void SendExpiredItem(int _itemUID)
     {
         IntegerMessage msg = new IntegerMessage(_itemUID);
-        _SendMessageToAll(363, msg);
+        _SendMessageToAll(CustomMessageType.ItemExpired, msg);
     }
 
     public static void SendPlayerTile(string _netID, int _CUID)
@@ -440,7 +440,7 @@ public class GameNetworkManager : NetworkManager
         UIInventory.Populate(charLive);
         CustomMessage.InventorySet msg = _GetInventoryFor(charLive);
         NetworkConnection conn = ConnectionsByNetID[netID];
-        conn.Send(301, msg);
+        conn.Send(CustomMessageType.SetInventory, msg);
     }
 
     private static void _SendMessageToAll(short msgID, MessageBase msg, int skipCUID = -1, int channel = Channels.DefaultReliable)
@@ -494,12 +494,12 @@ public class GameNetworkManager : NetworkManager
             }
 
             CustomMessage.StringTwoIntsAndAFloat msg = new CustomMessage.StringTwoIntsAndAFloat() { ID = CUID.ToString(), index1 = linkAmount, index2 = wep.magazine };
-            conn.Send(338, msg);
+            conn.Send(CustomMessageType.SetWeaponAmmo, msg);
         }
         else
         {
             CustomMessage.StringTwoIntsAndAFloat msg = new CustomMessage.StringTwoIntsAndAFloat() { ID = CUID.ToString(), index1 = -1, float1 = wep.wearLevelCur / wep.wearLevelMax };
-            conn.Send(338, msg);
+            conn.Send(CustomMessageType.SetWeaponAmmo, msg);
         }
     }
 
@@ -524,12 +524,12 @@ public class GameNetworkManager : NetworkManager
             CustomMessage.StringTwoIntsAndAFloat msg = new CustomMessage.StringTwoIntsAndAFloat() { ID = CUID.ToString(), index1 = -1 };
             charLive.cont.charLive.equippedSubItemHashID = -1;
             charLive.cont.equipGrenade(null);
-            conn.Send(335, msg);
+            conn.Send(CustomMessageType.EquipGrenade, msg);
         }
         else
         {
             CustomMessage.StringTwoIntsAndAFloat msg = new CustomMessage.StringTwoIntsAndAFloat() { ID = CUID.ToString(), index1 = linkAmount };
-            conn.Send(339, msg);
+            conn.Send(CustomMessageType.SetGrenadeAmmo, msg);
         }
     }
 
@@ -539,34 +539,34 @@ public class GameNetworkManager : NetworkManager
         {
             if (kvp.Key != msg.netID)
             {
-                kvp.Value.Send(500, msg);
+                kvp.Value.Send(CustomMessageType.SFX, msg);
             }
         }
     }
 
     public static void SendKnockdown(CustomMessage.ClientKnockdown msg)
     {
-        _SendMessageToAllInRange(msg.position, 611, msg);
+        _SendMessageToAllInRange(msg.position, CustomMessageType.DoKnockdown, msg);
     }
 
     public static void SendExplosion(CustomMessage.ClientExplosion msg)
     {
-        _SendMessageToAll(610, msg);
+        _SendMessageToAll(CustomMessageType.DoExplosion, msg);
     }
 
     public static void SendFireGrenade(CustomMessage.ClientFireGrenade msg)
     {
-        _SendMessageToAllInRange(msg.position, 336, msg, GameNetworkStreamer.Settings.GlobalNPCRange * 2);
+        _SendMessageToAllInRange(msg.position, CustomMessageType.FireGrenade, msg, GameNetworkStreamer.Settings.GlobalNPCRange * 2);
     }
 
     public static void SendFireWeapon(Vector3 pos, CustomMessage.ClientFireWeapon msg)
     {
-        _SendMessageToAllInRange(pos, 332, msg, GameNetworkStreamer.Settings.GlobalNPCRange * 2);
+        _SendMessageToAllInRange(pos, CustomMessageType.FireWeapon, msg, GameNetworkStreamer.Settings.GlobalNPCRange * 2);
     }
 
     public static void SendUnequipWeapon(int CUID)
     {
-        _SendMessageToAll(342, new StringMessage(CUID.ToString()));
+        _SendMessageToAll(CustomMessageType.UnequipWeapon, new StringMessage(CUID.ToString()));
     }
 #endregion
 #region Client Send
@@ -581,7 +581,7 @@ public class GameNetworkManager : NetworkManager
     public static void SendUnlockInventory()
     {
         StringMessage msg = new StringMessage(UnitHuman.LocalPlayer.netID);
-        Send(605, msg);
+        Send(CustomMessageType.UnlockExtraInventory, msg);
     }
 
     public static void SendGetDamageBar(string _netID, int _CUID)
@@ -591,7 +591,7 @@ public class GameNetworkManager : NetworkManager
             ID = _netID,
             index1 = _CUID
         };
-        Send(341, msg);
+        Send(CustomMessageType.GetDamageBar, msg);
     }
 
     public static void GetAppearance(string _netID, int _CUID)
@@ -601,13 +601,13 @@ public class GameNetworkManager : NetworkManager
             ID = _netID,
             index1 = _CUID
         };
-        Send(105, msg);
+        Send(CustomMessageType.GetAppearance, msg);
     }
 
     public static void SendGetCurrentlyEquipped(string netID)
     {
         StringMessage msg = new StringMessage(netID);
-        Send(340, msg);
+        Send(CustomMessageType.GetEquipment, msg);
     }
 
     public static void SendMessage(UnitPlayer cont, string tx, bool command = false)
@@ -627,12 +627,12 @@ public class GameNetworkManager : NetworkManager
 
     public static void SendShopBuyItem(CustomMessage.StringTwoIntsAndAFloat msg)
     {
-        Send(511, msg);
+        Send(CustomMessageType.ShopBuy, msg);
     }
 
     public static void SendShopBuyUpgrades(CustomMessage.Weapon msg)
     {
-        Send(512, msg);
+        Send(CustomMessageType.ShopBuyUpgrade, msg);
     }
 
     public static void SendDialogueAnswer(string _netID, int _CUID)
@@ -643,12 +643,12 @@ public class GameNetworkManager : NetworkManager
             CUID = _CUID,
             tx = string.Empty
         };
-        Send(411, msg);
+        Send(CustomMessageType.DialogueAnswer, msg);
     }
 
     public static void SendSFXClient(CustomMessage.SFX msg)
     {
-        Send(500, msg);
+        Send(CustomMessageType.SFX, msg);
     }
 
     public static void SendDialogueAnswer(string _netID, int _CUID, string _tx)
@@ -659,12 +659,12 @@ public class GameNetworkManager : NetworkManager
             CUID = _CUID,
             tx = _tx
         };
-        Send(411, msg);
+        Send(CustomMessageType.DialogueAnswer, msg);
     }
 
     public static void GetLiveMissions(string _netID)
     {
-        Send(420, new StringMessage(_netID));
+        Send(CustomMessageType.MissionUpdate, new StringMessage(_netID));
     }
 
     public static void NetPlay(int tID, int fID, float _vol, float _dist, Vector3 _pos, string netid = "")
@@ -690,7 +690,7 @@ public class GameNetworkManager : NetworkManager
 
     public static void GetAllLiveItems(string _netID)
     {
-        Send(366, new StringMessage(_netID));
+        Send(CustomMessageType.GetItems, new StringMessage(_netID));
     }
 
     public static void GetPlayerTile(string _netID, int CUID)
@@ -700,27 +700,27 @@ public class GameNetworkManager : NetworkManager
             ID = _netID,
             index1 = CUID
         };
-        Send(352, msg);
+        Send(CustomMessageType.PlayerTileUpdate, msg);
     }
 
     public static void GetCUID(string _netID)
     {
-        Send(104, new StringMessage(_netID));
+        Send(CustomMessageType.GetCUID, new StringMessage(_netID));
     }
 
     public static void GetInventory(string _netID)
     {
-        Send(300, new StringMessage(_netID));
+        Send(CustomMessageType.GetInventory, new StringMessage(_netID));
     }
 
     public static void ReloadWeapon(string _netID)
     {
-        Send(333, new UnityEngine.Networking.NetworkSystem.StringMessage(_netID));
+        Send(CustomMessageType.ReloadWeapon, new UnityEngine.Networking.NetworkSystem.StringMessage(_netID));
     }
 
     public static void GetCurrentWeapon(int _CUID)
     {
-        Send(334, new StringMessage(_CUID.ToString()));
+        Send(CustomMessageType.GetWeapon, new StringMessage(_CUID.ToString()));
     }
 
     public static void MoveInventoryItem(string _netID, int _frmIndex, int _toIndex)
@@ -731,7 +731,7 @@ public class GameNetworkManager : NetworkManager
             fromIndex = _frmIndex,
             toIndex = _toIndex
         };
-        Send(302, msg);
+        Send(CustomMessageType.MoveInventory, msg);
     }
 
     public static void MoveToEquipmentBar(string _netID, int _frmIndex, int _toIndex)
@@ -742,7 +742,7 @@ public class GameNetworkManager : NetworkManager
             fromIndex = _frmIndex,
             toIndex = _toIndex
         };
-        Send(310, msg);
+        Send(CustomMessageType.SetEquipment, msg);
     }
 
     public static void RemoveFromEquipmentBar(string _netID, int _frmIndex)
@@ -752,7 +752,7 @@ public class GameNetworkManager : NetworkManager
             netID = _netID,
             fromIndex = _frmIndex
         };
-        Send(311, msg);
+        Send(CustomMessageType.RemoveEquipment, msg);
     }
 
     public static void UseInventoryItem(string _netID, int _UID)
@@ -762,22 +762,22 @@ public class GameNetworkManager : NetworkManager
             ID = _netID,
             index1 = _UID
         };
-        Send(330, msg);
+        Send(CustomMessageType.UseInventoryItem, msg);
     }
 
     public static void FireMelee(string netID)
     {
-        Send(337, new StringMessage(netID));
+        Send(CustomMessageType.FireMelee, new StringMessage(netID));
     }
 
     public static void SendClientInputData(CustomMessage.ClientInputData _data)
     {
-        Send(666, _data);
+        Send(CustomMessageType.PlayerInput, _data);
     }
 
     public static void SendDropIventoryItem(CustomMessage.DropInventoryItem _msg)
     {
-        Send(309, _msg);
+        Send(CustomMessageType.DropInventoryItem, _msg);
     }
 #endregion
 #region Server Recv
@@ -917,7 +917,7 @@ public class GameNetworkManager : NetworkManager
         float cost = (charLive.inventorySlots - 5) * 50;
         if (!AdjustCash(netID, -cost))
         {
-            ConnectionsByNetID[netID].Send(606, new StringMessage());
+            ConnectionsByNetID[netID].Send(CustomMessageType.UnlockExtraInventoryFailed, new StringMessage());
             return;
         }
         charLive.inventorySlots += 1;
@@ -1061,7 +1061,7 @@ public class GameNetworkManager : NetworkManager
                 CustomMessage.StringTwoIntsAndAFloat cMsg = new CustomMessage.StringTwoIntsAndAFloat() { ID = charLive.cont.CUID.ToString(), index1 = item.hashID };
                 charLive.equippedSubItemHashID = item.hashID;
                 charLive.cont.equipGrenade(item);
-                ConnectionsByNetID[netID].Send(335, cMsg);
+                ConnectionsByNetID[netID].Send(CustomMessageType.EquipGrenade, cMsg);
                 SendGrenadeAmmo(netID);
             }
         }
@@ -1078,7 +1078,7 @@ public class GameNetworkManager : NetworkManager
             CustomMessage.WeaponSet wepMSG = GetSerializedWeapon(charLive, item);
             foreach (var kvp in ConnectionsByNetID)
             {
-                kvp.Value.Send(331, wepMSG);
+                kvp.Value.Send(CustomMessageType.EquipWeapon, wepMSG);
             }
             SendWeaponAmmo(netID);
         }
@@ -1107,7 +1107,7 @@ public class GameNetworkManager : NetworkManager
             CustomMessage.WeaponSet wepMSG = GetSerializedWeapon(charLive, wepitem);
             foreach (var kvp in ConnectionsByNetID)
             {
-                kvp.Value.Send(331, wepMSG);
+                kvp.Value.Send(CustomMessageType.EquipWeapon, wepMSG);
             }
             SendWeaponAmmo(msg.ID);
         }
@@ -1117,7 +1117,7 @@ public class GameNetworkManager : NetworkManager
             CustomMessage.StringTwoIntsAndAFloat cMsg = new CustomMessage.StringTwoIntsAndAFloat() { ID = charLive.cont.CUID.ToString(), index1 = grenadeItem.hashID };
             charLive.equippedSubItemHashID = grenadeItem.hashID;
             charLive.cont.equipGrenade(grenadeItem);
-            ConnectionsByNetID[msg.ID].Send(335, cMsg);
+            ConnectionsByNetID[msg.ID].Send(CustomMessageType.EquipGrenade, cMsg);
             SendGrenadeAmmo(msg.ID);
         }
         else if (item is QuestLive)
@@ -1187,7 +1187,7 @@ public class GameNetworkManager : NetworkManager
         WeaponLive invItem = charController.currentWeapon;
         if (invItem == null) return;
         CustomMessage.WeaponSet weaponSet = GetSerializedWeapon(charController.charLive, invItem);
-        netmsg.conn.Send(331, weaponSet);
+        netmsg.conn.Send(CustomMessageType.EquipWeapon, weaponSet);
     }
 
     public void Server_OnSetEquipment(NetworkMessage netmsg)
@@ -1209,7 +1209,7 @@ public class GameNetworkManager : NetworkManager
         UpdateProfile(msg.netID);
 
         CustomMessage.InventorySet resp = _GetInventoryFor(charLive);
-        netmsg.conn.Send(301, resp);
+        netmsg.conn.Send(CustomMessageType.SetInventory, resp);
     }
 
     public void Server_OnRemoveEquipment(NetworkMessage netmsg)
@@ -1225,7 +1225,7 @@ public class GameNetworkManager : NetworkManager
         UpdateProfile(msg.netID);
 
         CustomMessage.InventorySet resp = _GetInventoryFor(charLive);
-        netmsg.conn.Send(301, resp);
+        netmsg.conn.Send(CustomMessageType.SetInventory, resp);
     }
 
     public void Server_OnMoveInventory(NetworkMessage netmsg)
@@ -1244,7 +1244,7 @@ public class GameNetworkManager : NetworkManager
         UpdateProfile(msg.netID);
 
         CustomMessage.InventorySet resp = _GetInventoryFor(charLive);
-        netmsg.conn.Send(301, resp);
+        netmsg.conn.Send(CustomMessageType.SetInventory, resp);
     }
 
     public void Server_OnGetCUID(NetworkMessage netmsg)
@@ -1262,7 +1262,7 @@ public class GameNetworkManager : NetworkManager
             ID = netID,
             index1 = charLive.cont.CUID
         };
-        netmsg.conn.Send(102, resp);
+        netmsg.conn.Send(CustomMessageType.AddCUID, resp);
     }
 
     public void Server_OnGetInventory(NetworkMessage netmsg)
@@ -1671,7 +1671,7 @@ public class GameNetworkManager : NetworkManager
         };
         foreach (var kvp in ConnectionsByNetID)
         {
-            kvp.Value.Send(103, resp);
+            kvp.Value.Send(CustomMessageType.RemoveCUID, resp);
         }
         GameController.KillCharacter(charLive);
         GameController.HumansByCUID.Remove(profile.CUID);

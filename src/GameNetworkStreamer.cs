@@ -328,7 +328,7 @@ public class GameNetworkStreamer : MonoBehaviour
             // 30-character entry is sent at 120. Entries are never split across chunks.
             if (chunkString.Length > Settings.MaxChunkSize)
             {
-                _conn.Send(99, new StringMessage(chunkString.ToString()));
+                _conn.Send(CustomMessageType.Stream, new StringMessage(chunkString.ToString()));
                 chunkString.Length = 0;
 
                 chunks++;
@@ -349,7 +349,7 @@ public class GameNetworkStreamer : MonoBehaviour
         // Sends the remainder. An empty list sends nothing, so callers may pass an empty package.
         if (chunkString.Length > 0)
         {
-            _conn.Send(99, new StringMessage(chunkString.ToString()));
+            _conn.Send(CustomMessageType.Stream, new StringMessage(chunkString.ToString()));
         }
     }
     
