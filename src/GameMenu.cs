@@ -591,9 +591,7 @@ using Newtonsoft.Json;
                     disable(UIJoin.Show);                   
                     break;
                 case "Options":
-                    UIOptionsWindow.OnClose oc = UIOptionsWindow.OnCloseOptions;
-                    oc += Show;
-                    UIOptionsWindow.OnCloseOptions = oc;
+                    UIOptionsWindow.OnCloseOptions += Show;
                     hide(UIOptionsWindow.Show);
                     break;
                 case "Exit":

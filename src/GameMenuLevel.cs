@@ -35,9 +35,7 @@ using Barebones.MasterServer;
             switch (func)
             {
                 case "Options":
-                    UIOptionsWindow.OnClose oc = UIOptionsWindow.OnCloseOptions;
-                    oc += Show;                    
-                    UIOptionsWindow.OnCloseOptions = oc;
+                    UIOptionsWindow.OnCloseOptions += Show;
                     hide(UIOptionsWindow.Show);
                     break;
                 case "Exit":
