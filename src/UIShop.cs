@@ -79,10 +79,9 @@ public class UIShop : MonoBehaviour
     /// </summary>
     public void RunFunction(string func)
     {
-        string str = func;
-        if (str != null)
+        if (func != null)
         {
-            switch (str)
+            switch (func)
             {
                 case "BuyUpgrade":
                     this.buyUpgrade();
@@ -111,7 +110,7 @@ public class UIShop : MonoBehaviour
         }
     }
 
-    public static bool isVisible => (double) UIShop.instance.canvasShop.alpha > 0.0;
+    public static bool isVisible => UIShop.instance.canvasShop.alpha > 0f;
 
     public static void Show(CustomMessage.Shop msg) => UIShop.instance.show(msg);
 
@@ -125,16 +124,15 @@ public class UIShop : MonoBehaviour
     {
         this.ShopData = msg;
         this.Weapons = new List<WeaponLive>();
-        foreach (CustomMessage.Shop.Weapon weapon1 in (IEnumerable<CustomMessage.Shop.Weapon>) msg.weapons)
+        foreach (CustomMessage.Shop.Weapon weapon in msg.weapons)
         {
-            CustomMessage.Shop.Weapon weapon = weapon1;
-            WeaponLive element = new WeaponLive(GameController.DB.getItemByHash(weapon.hashID) as Weapon);
-            for (int index = 0; index < element.attachments.Count; ++index)
+            WeaponLive live = new WeaponLive(GameController.DB.getItemByHash(weapon.hashID) as Weapon);
+            for (int index = 0; index < live.attachments.Count; ++index)
             {
                 if (weapon.attachments.Contains(index))
-                    element.attachments[index].fitted = true;
+                    live.attachments[index].fitted = true;
             }
-            this.Weapons.Add(element);
+            this.Weapons.Add(live);
         }
     }
 
@@ -145,12 +143,12 @@ public class UIShop : MonoBehaviour
         this.itemCanvas.SetActive(true);
         // The item view is filled in only after the blur callback has stored actionOn and a later
         // Update has run it.
-        GameMenuLevel.ShowBlur((Action) (() => this.actionOn = (Action) (() =>
+        GameMenuLevel.ShowBlur(() => this.actionOn = () =>
         {
             this._setItemView(UIShop.currentIndex);
             this.desiredShopCanvasAlpha = 1f;
             GameUI.instance.showAllBuyButtons(true);
-        })));
+        });
         this.desiredMainCanvasAlpha = 0.0f;
     }
 
@@ -169,33 +167,33 @@ public class UIShop : MonoBehaviour
     private void buy()
     {
         // This only sends the request; no local state changes here.
-        CustomMessage.StringTwoIntsAndAFloat _StringTwoIntsAndAFloat = new CustomMessage.StringTwoIntsAndAFloat()
+        CustomMessage.StringTwoIntsAndAFloat request = new CustomMessage.StringTwoIntsAndAFloat()
         {
             ID = UnitHuman.LocalPlayer.netID,
             index1 = this.ShopData.items[UIShop.currentIndex],
             index2 = this.ShopData.CUID
         };
-        GameNetworkManager.SendShopBuyItem(_StringTwoIntsAndAFloat);
+        GameNetworkManager.SendShopBuyItem(request);
     }
 
     private void buyUpgrade()
     {
         // Sends every fitted attachment, including ones fitted before this visit, not only the new
         // ones.
-        List<int> intList = new List<int>();
+        List<int> fitted = new List<int>();
         for (int index = 0; index < this.currentWeapon.attachments.Count; ++index)
         {
             if (this.currentWeapon.attachments[index].fitted)
-                intList.Add(index);
+                fitted.Add(index);
         }
-        CustomMessage.Weapon _Weapon = new CustomMessage.Weapon()
+        CustomMessage.Weapon request = new CustomMessage.Weapon()
         {
             netID = UnitHuman.LocalPlayer.netID,
             CUID = this.ShopData.CUID,
             hashID = this.currentWeapon.hashID,
-            attachments = intList
+            attachments = fitted
         };
-        GameNetworkManager.SendShopBuyUpgrades(_Weapon);
+        GameNetworkManager.SendShopBuyUpgrades(request);
     }
 
     private void upgrade()
@@ -210,10 +208,10 @@ public class UIShop : MonoBehaviour
         foreach (WeaponAttachment attachment in this.currentWeapon.attachments)
         {
             // One UIMod row per attachment of the current weapon.
-            Transform transform = GameObject.Instantiate<Transform>(GameUI.instance.modRowPrefab);
-            UIMod component = transform.GetComponent<UIMod>();
-            transform.setParent(this.modParent);
-            component.setup(attachment);
+            Transform row = GameObject.Instantiate<Transform>(GameUI.instance.modRowPrefab);
+            UIMod mod = row.GetComponent<UIMod>();
+            row.setParent(this.modParent);
+            mod.setup(attachment);
         }
         this.desiredItemCanvasAlpha = 0.0f;
         this.desiredModCanvasAlpha = 1f;
@@ -225,8 +223,8 @@ public class UIShop : MonoBehaviour
         this.buttonPrevious.gameObject.SetActive(true);
         // Destroy takes effect at the end of the frame, so these rows still exist for the rest of
         // this frame.
-        foreach (Transform nested in this.modParent)
-            GameObject.Destroy((UnityEngine.Object) nested.gameObject);
+        foreach (Transform row in this.modParent)
+            GameObject.Destroy(row.gameObject);
         this.desiredItemCanvasAlpha = 1f;
         this.desiredModCanvasAlpha = 0.0f;
         this._setItemView(UIShop.currentIndex);
@@ -238,12 +236,12 @@ public class UIShop : MonoBehaviour
         // If the mod panel is open, rebuild its rows from the new data. exitUpgrade followed by
         // upgrade leaves the item canvas target at 0, so the item view below is refreshed only
         // when the panel was closed.
-        if ((double) this.desiredModCanvasAlpha == 1.0)
+        if (this.desiredModCanvasAlpha == 1f)
         {
             this.exitUpgrade();
             this.upgrade();
         }
-        if ((double) this.desiredItemCanvasAlpha != 1.0)
+        if (this.desiredItemCanvasAlpha != 1f)
             return;
         this._setItemView(UIShop.currentIndex);
     }
@@ -251,16 +249,16 @@ public class UIShop : MonoBehaviour
     public void hide()
     {
         // Data is cleared at once, but the preview model is destroyed only later, inside actionOn.
-        this.ShopData = (CustomMessage.Shop) null;
-        this.Weapons = (List<WeaponLive>) null;
+        this.ShopData = null;
+        this.Weapons = null;
         this.itemCanvas.SetActive(false);
-        GameMenuLevel.HideBlur((Action) (() => this.actionOn = (Action) (() =>
+        GameMenuLevel.HideBlur(() => this.actionOn = () =>
         {
             this.destroyItem();
             this.desiredMainCanvasAlpha = 1f;
             this.desiredShopCanvasAlpha = 0.0f;
             GameUI.instance.hideAllBuyButtons();
-        })));
+        });
         this.desiredItemScale = 0.0f;
     }
 
@@ -270,17 +268,16 @@ public class UIShop : MonoBehaviour
     /// </summary>
     private void _setItemView(int index)
     {
-        int num1 = ShopData.items[index];
-        Item itemByHash = GameController.DB.getItemByHash(num1);
+        Item itemByHash = GameController.DB.getItemByHash(ShopData.items[index]);
         this.textName.text = itemByHash.name;
-        this.textCost.text = itemByHash.cost.ToString("C0", (IFormatProvider) UIShop.Culture);
+        this.textCost.text = itemByHash.cost.ToString("C0", UIShop.Culture);
         this.buttonBuy.isDisabled = this.ShopData.dollars < itemByHash.cost;
         this._setItem(itemByHash);
         if (itemByHash is Weapon)
         {
             int minimumLevel = (itemByHash as Weapon).minimumLevel;
             this.textLevel.enabled = true;
-            this.textLevel.text = "Requires Level " + (object) minimumLevel;
+            this.textLevel.text = "Requires Level " + minimumLevel;
             // This is dereferenced without a null check, so every weapon offered needs an entry in
             // ShopData.
             CustomMessage.Shop.Weapon serializedWeapon = this.ShopData.getSerializedWeapon(itemByHash.hashID);
@@ -318,9 +315,9 @@ public class UIShop : MonoBehaviour
         foreach (WeaponLive weapon in this.Weapons)
         {
             if (weapon.hashID == hashID)
-                return (Weapon) weapon;
+                return weapon;
         }
-        return (Weapon) null;
+        return null;
     }
 
     public void addAttachment(WeaponAttachment a)
@@ -331,7 +328,7 @@ public class UIShop : MonoBehaviour
             this.currentItem.GetChild(a.transformIndex).gameObject.SetActive(true);
         this.addToUpgradeCost(a.cost);
         a.fitted = true;
-        this.buttonBuyUpgrade.isDisabled = this.ShopData.getSerializedWeapon(this.currentWeapon.hashID) == null || (double) this.upgradeCost > (double) ShopData.dollars;
+        this.buttonBuyUpgrade.isDisabled = this.ShopData.getSerializedWeapon(this.currentWeapon.hashID) == null || this.upgradeCost > ShopData.dollars;
     }
 
     public void removeAttachment(WeaponAttachment a)
@@ -342,7 +339,7 @@ public class UIShop : MonoBehaviour
         a.fitted = false;
         // The button stays disabled when nothing is left to pay for, or the total is still more
         // than the dollars.
-        this.buttonBuyUpgrade.isDisabled = this.ShopData.getSerializedWeapon(this.currentWeapon.hashID) == null || (double) this.upgradeCost == 0.0 || (double) this.upgradeCost > (double) ShopData.dollars;
+        this.buttonBuyUpgrade.isDisabled = this.ShopData.getSerializedWeapon(this.currentWeapon.hashID) == null || this.upgradeCost == 0f || this.upgradeCost > ShopData.dollars;
     }
 
     private void _setAttachments()
@@ -372,10 +369,10 @@ public class UIShop : MonoBehaviour
     private void destroyItem()
     {
         // Unity's bool conversion also treats an already destroyed object as missing.
-        if (!(bool) (UnityEngine.Object) this.currentItem)
+        if (!this.currentItem)
             return;
-        GameObject.Destroy((UnityEngine.Object) this.currentItem.gameObject);
-        this.currentItem = (Transform) null;
+        GameObject.Destroy(this.currentItem.gameObject);
+        this.currentItem = null;
     }
 
     private void Update()
@@ -384,35 +381,31 @@ public class UIShop : MonoBehaviour
         this.lerpCanvas(this.canvasMod, this.desiredModCanvasAlpha);
         this.lerpCanvas(this.canvasShop, this.desiredShopCanvasAlpha);
         this.lerpCanvas(this.canvasMain, this.desiredMainCanvasAlpha);
-        if ((bool) (UnityEngine.Object) this.currentItem)
+        if (this.currentItem)
         {
             if (Input.GetMouseButton(0))
                 this.currentItem.Rotate(0.0f, Input.GetAxis("Mouse X") * Time.deltaTime * this.rotationSpeed, 0.0f, Space.World);
-            float x1 = this.currentItem.localScale.x;
+            float scale = this.currentItem.localScale.x;
             // Within 0.01 the scale snaps to its target. Otherwise it closes 5×deltaTime of the
             // gap each frame, e.g. about 8% per frame at 60 fps.
-            if (x1.IsApprox(this.desiredItemScale, 0.01f))
+            if (scale.IsApprox(this.desiredItemScale, 0.01f))
             {
                 this.currentItem.localScale = Vector3.one * this.desiredItemScale;
                 if (this.actionOn != null)
                 {
                     this.actionOn();
-                    this.actionOn = (Action) null;
+                    this.actionOn = null;
                 }
             }
             else
             {
-                Transform currentItem = this.currentItem;
-                Vector3 one = Vector3.one;
-                double x2 = (double) currentItem.localScale.x;
-                double num = (double) Time.deltaTime * 5.0;
-                currentItem.localScale = one * Mathf.Lerp((float) x2, this.desiredItemScale, (float) num);
+                this.currentItem.localScale = Vector3.one * Mathf.Lerp(scale, this.desiredItemScale, Time.deltaTime * 5f);
             }
         }
         // The total is rounded and animated. Zero or less shows "$ -" in normal colour.
-        double val = (double) this.tickLerp();
-        if (val > 0.0)
-            this.textUpgradeCost.text = ((float) val).ToString("C0", (IFormatProvider) UIShop.Culture);
+        float shownCost = this.tickLerp();
+        if (shownCost > 0f)
+            this.textUpgradeCost.text = shownCost.ToString("C0", UIShop.Culture);
         else
         {
             this.textUpgradeCost.text = "$ -";
@@ -425,11 +418,11 @@ public class UIShop : MonoBehaviour
         // Snapping the alpha also runs any pending actionOn, whichever canvas is checked first.
         if (cg.alpha.IsApprox(alpha, 0.01f))
         {
-            cg.setEnabled((double) alpha == 1.0, new float?(alpha));
+            cg.setEnabled(alpha == 1f, new float?(alpha));
             if (this.actionOn == null)
                 return;
             this.actionOn();
-            this.actionOn = (Action) null;
+            this.actionOn = null;
         }
         else
             cg.alpha = Mathf.Lerp(cg.alpha, alpha, Time.deltaTime * UIWindow.FadeSpeed);
@@ -439,10 +432,10 @@ public class UIShop : MonoBehaviour
     /// The total turns red when it exceeds the player's dollars. The counter animation restarts
     /// from the value currently shown.
     /// </summary>
-    private void addToUpgradeCost(float a)
+    private void addToUpgradeCost(float amount)
     {
-        this.upgradeCost += a;
-        if ((double) this.upgradeCost > (double) ShopData.dollars)
+        this.upgradeCost += amount;
+        if (this.upgradeCost > ShopData.dollars)
             this.textUpgradeCost.color = GameUI.Colors[0];
         else
             this.textUpgradeCost.color = GameUI.instance.normalText;
@@ -457,12 +450,11 @@ public class UIShop : MonoBehaviour
     /// </summary>
     private float tickLerp()
     {
-        if ((double) this._currentAmount != (double) this._desiredAmount)
+        if (this._currentAmount != this._desiredAmount)
         {
-            double a = (double) Time.unscaledTime - (double) this._timeStartedLerping;
-            double timeTakenDuringLerp = (double) this.timeTakenDuringLerp;
-            double num = a / timeTakenDuringLerp;
-            this._currentAmount = Mathf.Lerp(this._startAmount, this._desiredAmount, (float) num);
+            double elapsed = (double) Time.unscaledTime - (double) this._timeStartedLerping;
+            double t = elapsed / (double) this.timeTakenDuringLerp;
+            this._currentAmount = Mathf.Lerp(this._startAmount, this._desiredAmount, (float) t);
         }
         return Mathf.Round(this._currentAmount);
     }
