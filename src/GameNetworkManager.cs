@@ -1720,7 +1720,7 @@ public class GameNetworkManager : NetworkManager
             // A negative amount is formatted with its own minus sign.
             GameNetworkStreamer.SendHeadText(null, tPlayer.CUID, printCash, (int)HeadType.Damage, 1f);
         }
-        NetPlay(14, -1, 1f, 150f, tPlayer.position);
+        NetPlay((int)GameSFX.Type.PickupCash, -1, 1f, 150f, tPlayer.position);
         return true;
     }
 
@@ -1786,22 +1786,22 @@ public class GameNetworkManager : NetworkManager
     {
         CustomMessage.CharacterRequestClient client_cr = netMsg.ReadMessage<CustomMessage.CharacterRequestClient>();
         Transform start = GameController.instance.START;
-        GameObject obj = Instantiate(playerPrefab, start.position, Quaternion.identity) as GameObject;
-        NetworkIdentity net = obj.GetComponent<NetworkIdentity>();
+        GameObject playerObject = Instantiate(playerPrefab, start.position, Quaternion.identity) as GameObject;
+        NetworkIdentity net = playerObject.GetComponent<NetworkIdentity>();
         FetchProfile(client_cr);
         StartCoroutine(WaitForFetch(client_cr.guid, () =>
             {
-                NetworkServer.AddPlayerForConnection(conn, obj, playerControllerId);
+                NetworkServer.AddPlayerForConnection(conn, playerObject, playerControllerId);
                 string netID = net.netId.ToString();
                 CharacterLive charLive = CharactersByGUID[client_cr.guid];
-                charLive.transform = obj.transform;
+                charLive.transform = playerObject.transform;
 
                 ConnectionsByNetID.Add(netID, conn);
                 CharactersByNetID.Add(netID, charLive);
                 GUIDsByID.Add(netID, client_cr.guid);
                 NetIDByConnID.Add(conn.connectionId.ToString(), netID);
 
-                UnitHuman cont = obj.GetComponent<UnitHuman>();
+                UnitHuman cont = playerObject.GetComponent<UnitHuman>();
                 ClientProfile profile = ProfilesByGUID[client_cr.guid];
                 cont.setCUID(GameController.GetCUID());
                 cont.setPosition(start.position);
