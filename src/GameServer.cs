@@ -43,7 +43,7 @@ public class GameServer : MonoBehaviour {
 		string serializedProfile = _GetSerializedProfile (new Profile (username));
 		print ("Server: Profile is " + serializedProfile.Length + " bytes");
 		ObservableServerProfile newProfile = new ObservableServerProfile (username, peer);		
-		newProfile.Add (new ObservableString (0, serializedProfile));
+		newProfile.Add (new ObservableString (CharactersProperty, serializedProfile));
 		return newProfile;
 	}
 	string getSerializedCharacter(string username, int index) {
