@@ -98,43 +98,43 @@ public class Database : ScriptableObject {
 	}
 	
 	/// <summary>
-	/// i indexes MissionDB.List and throws if out of range. c is matched against mID, and no match
-	/// returns null.
+	/// mapIndex indexes MissionDB.List and throws if out of range. mID is matched against each
+	/// mission's mID, and no match returns null.
 	/// </summary>
-	public MissionBase GetMission(int i,int c){
-		MissionMap mm = MissionDB.List[i];
+	public MissionBase GetMission(int mapIndex,int mID){
+		MissionMap mm = MissionDB.List[mapIndex];
 		foreach(MissionBase mb in mm.Missions){
-			if(mb.mID == c){
+			if(mb.mID == mID){
 				return mb;
 			}
 		}
 		return null;
 	}
 	
-	public Dialog.LanguageEntry GetDialogue(int i,int c){
-		Dialog dd = LocalisationDB.Dialog[i];
-		foreach(Dialog.LanguageEntry mb in  dd.table){
-			if(mb.lID == c){
-				return mb;
+	public Dialog.LanguageEntry GetDialogue(int dialogIndex,int lID){
+		Dialog dialog = LocalisationDB.Dialog[dialogIndex];
+		foreach(Dialog.LanguageEntry entry in  dialog.table){
+			if(entry.lID == lID){
+				return entry;
 			}
 		}
 		return null;
 	}
 	
-	public Answer GetAnswer(int i,int c){
-		Dialog dd = LocalisationDB.Dialog[i];
-		foreach(Answer a in dd.answers){
-			if(a.aID == c){
+	public Answer GetAnswer(int dialogIndex,int aID){
+		Dialog dialog = LocalisationDB.Dialog[dialogIndex];
+		foreach(Answer a in dialog.answers){
+			if(a.aID == aID){
 				return a;
 			}
 		}
 		return null;
 	}
 	
-	public MissionBase GetMission(int c){
+	public MissionBase GetMission(int mID){
 		foreach(MissionMap mm in MissionDB.List){
 			foreach(MissionBase mb in mm.Missions){
-				if(mb.mID == c){
+				if(mb.mID == mID){
 					return mb;
 				}
 			}
@@ -142,21 +142,21 @@ public class Database : ScriptableObject {
 		return null;
 	}
 	
-	public Dialog.LanguageEntry GetDialogue(int c){
-		foreach(Dialog dd in LocalisationDB.Dialog){
-			foreach(Dialog.LanguageEntry mb in dd.table){
-				if(mb.lID == c){
-					return mb;
+	public Dialog.LanguageEntry GetDialogue(int lID){
+		foreach(Dialog dialog in LocalisationDB.Dialog){
+			foreach(Dialog.LanguageEntry entry in dialog.table){
+				if(entry.lID == lID){
+					return entry;
 				}
 			}
 		}
 		return null;
 	}
 	
-	public Answer GetAnswer(int c){
-		foreach(Dialog dd in LocalisationDB.Dialog){
-			foreach(Answer a in dd.answers){
-				if(a.aID == c){
+	public Answer GetAnswer(int aID){
+		foreach(Dialog dialog in LocalisationDB.Dialog){
+			foreach(Answer a in dialog.answers){
+				if(a.aID == aID){
 					return a;
 				}
 			}
@@ -164,13 +164,13 @@ public class Database : ScriptableObject {
 		return null;
 	}
 	
-	public CharacterLive createNewCharacterInProfile(Profile p, int c, string name){
-		// c indexes Player and also becomes dbID. The new character joins team 0 and gets every
-		// element.
-		CharacterLive pc = new CharacterLive(Player[c], Skills, 0, Elements);
+	public CharacterLive createNewCharacterInProfile(Profile p, int dbID, string name){
+		// dbID indexes Player and is also kept as the character's dbID. The new character joins
+		// team 0 and gets every element.
+		CharacterLive pc = new CharacterLive(Player[dbID], Skills, 0, Elements);
 		pc.name = name;
-		pc.dbID = c;
-		pc.liveStats.dbID = c;
+		pc.dbID = dbID;
+		pc.liveStats.dbID = dbID;
 		p.characters.Add(pc);
 		return pc;
 	}
@@ -340,7 +340,7 @@ public class ItemLive : Item{
 	/// <summary>
 	/// UID is not copied. _addNewItem assigns a fresh one.
 	/// </summary>
-	public ItemLive(Item i, int c){
+	public ItemLive(Item i, int amount){
 		this.name = i.name;
 		this.hashID = i.hashID;
 		this.resourceID = i.resourceID;
@@ -348,7 +348,7 @@ public class ItemLive : Item{
 		this.maxAmount = i.maxAmount;
 		this.cashHeal = i.cashHeal;
 
-		this.amount = c;
+		this.amount = amount;
 	}
 	
 }
@@ -508,10 +508,10 @@ public class ElementLive : Element{
 
 	public ElementLive(){}
 
-	public ElementLive(Element e, int c, int oID){
+	public ElementLive(Element e, int quantity, int oID){
 		this.name = e.name;
 		this.type = e.type;
-		this.quantity = c;
+		this.quantity = quantity;
 	}
 }
 
@@ -647,7 +647,7 @@ public class AmmoLive : Ammo{
 		
 	}
 
-	public AmmoLive(Ammo a, int c){
+	public AmmoLive(Ammo a, int amount){
 		this.name = a.name;
 		this.chanceToFind = a.chanceToFind;
 		this.speed = a.speed;
@@ -656,7 +656,7 @@ public class AmmoLive : Ammo{
 		this.resourceID = a.resourceID;
 		this.maxAmount = a.maxAmount;
 
-		this.amount = c;
+		this.amount = amount;
 	}
 }
 
@@ -1360,8 +1360,8 @@ public class GrenadeLive : Grenade{
 	/// <summary>
 	/// The copy constructor runs first, and amount is set after it.
 	/// </summary>
-	public GrenadeLive(Grenade i, int c):this(i){
-		amount = c;
+	public GrenadeLive(Grenade i, int amount):this(i){
+		this.amount = amount;
 	}
 
 	public GrenadeLive(Grenade i){
