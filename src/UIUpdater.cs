@@ -32,7 +32,7 @@ public class UIUpdater : UIWindow
                 this.error();
                 break;
             }
-            yield return (object)new WaitForSeconds(1f);
+            yield return new WaitForSeconds(1f);
         }
         yield return null;
     }
@@ -61,23 +61,23 @@ public class UIUpdater : UIWindow
     public void play()
     {
         // 1.5 s wait, fade out, another 1.5 s wait, then scene build index 1 is loaded.
-        this.StartCoroutine(this.WaitForSeconds(1.5f, (Action)(() => UIFade.Hide((Action)(() => this.startLoading())))));
+        this.StartCoroutine(this.WaitForSeconds(1.5f, () => UIFade.Hide(() => this.startLoading())));
     }
 
     public void quit()
     {
-        UIFade.Hide((Action)(() => Application.Quit()));
+        UIFade.Hide(() => Application.Quit());
     }
 
     public void restart()
     {
-        print((object)"Restarting...");
-        this.StartCoroutine(this.WaitForSeconds(1.5f, (Action)(() => UIFade.Hide((Action)(() => this.restarter.GameWasUpdated())))));
+        print("Restarting...");
+        this.StartCoroutine(this.WaitForSeconds(1.5f, () => UIFade.Hide(() => this.restarter.GameWasUpdated())));
     }
 
     protected IEnumerator WaitForSeconds(float _seconds, Action _callback)
     {
-        yield return (object)new WaitForSeconds(_seconds);
+        yield return new WaitForSeconds(_seconds);
         _callback();
     }
 
@@ -87,8 +87,8 @@ public class UIUpdater : UIWindow
         // message. Builds go straight to the generic message.
         if (Application.isEditor)
         {
-            print((object)UIUpdater.MGError);
-            UIMessage.ShowMessage("Ooops!", UIUpdater.MGError, GameUISFX.Type.WindowOpen, new Action(this.serverError));
+            print(UIUpdater.MGError);
+            UIMessage.ShowMessage("Ooops!", UIUpdater.MGError, GameUISFX.Type.WindowOpen, this.serverError);
         }
         else
             this.serverError();
@@ -97,15 +97,15 @@ public class UIUpdater : UIWindow
     private void serverError()
     {
         // Both answers quit; the first opens the forum page before quitting.
-        UIMessage.ShowMessage("Ooops!", "Couldn't contact the update servers.\n\nWould you like to check the forums?", GameUISFX.Type.WindowOpen, (Action)(() =>
+        UIMessage.ShowMessage("Ooops!", "Couldn't contact the update servers.\n\nWould you like to check the forums?", GameUISFX.Type.WindowOpen, () =>
         {
             Application.OpenURL("http://forum.example");
             this.quit();
-        }), (Action)(() => this.quit()));
+        }, () => this.quit());
     }
 
     private void startLoading()
     {
-        this.StartCoroutine(this.WaitForSeconds(1.5f, (Action)(() => SceneManager.LoadScene(1))));
+        this.StartCoroutine(this.WaitForSeconds(1.5f, () => SceneManager.LoadScene(1)));
     }
 }
