@@ -22,7 +22,7 @@ public class Car : MonoBehaviour
     {
         get
         {
-            if ((Object) this._rb == (Object) null)
+            if (this._rb == null)
                 this._rb = this.GetComponent<Rigidbody>();
             return this._rb;
         }
@@ -61,8 +61,8 @@ public class Car : MonoBehaviour
             this.wheelsSteer[index].localEulerAngles = new Vector3(localEulerAngles.x, this.getCollider(this.wheelsSteer[index]).steerAngle - localEulerAngles.z + 90f, localEulerAngles.z);
         }
         for (int index = 0; index < this.wheels.Count; ++index)
-            this.wheels[index].Rotate(0.0f, (float) (-(double) this.getCollider(this.wheels[index]).rpm / 60.0 * 360.0) * Time.deltaTime, 0.0f);
-        if ((double) this.brake > 0.0)
+            this.wheels[index].Rotate(0.0f, (float) (-this.getCollider(this.wheels[index]).rpm / 60.0 * 360.0) * Time.deltaTime, 0.0f);
+        if (this.brake > 0.0)
         {
             for (int index = 0; index < this.wheels.Count; ++index)
                 this.getCollider(this.wheels[index]).brakeTorque = this.brake;

@@ -47,7 +47,7 @@ public class CarController : MonoBehaviour
     {
         get
         {
-            if ((Object) this._rb == (Object) null)
+            if (this._rb == null)
                 this._rb = this.GetComponent<Rigidbody>();
             return this._rb;
         }
@@ -56,15 +56,15 @@ public class CarController : MonoBehaviour
     public void Start()
     {
         // An RtsCamera must exist in the scene; it is set to follow behind this car.
-        RtsCamera objectOfType = FindObjectOfType<RtsCamera>();
-        objectOfType.Follow(this.gameObject, false);
-        objectOfType.FollowBehind = true;
+        RtsCamera rtsCamera = FindObjectOfType<RtsCamera>();
+        rtsCamera.Follow(this.gameObject, false);
+        rtsCamera.FollowBehind = true;
     }
 
     private void OnCollisionEnter(Collision col)
     {
         BodyColliderScript component = col.collider.GetComponent<BodyColliderScript>();
-        if (!(bool) (Object) component)
+        if (!component)
             return;
         int[] indices = new int[1] { component.index };
     }
@@ -82,11 +82,11 @@ public class CarController : MonoBehaviour
             this.velocity = this.transform.InverseTransformDirection(this.rigidbody.velocity).z;
             this.speed = Mathf.Abs(this.velocity);
             // Only the leading bumper is enabled, and both are off when the car is standing still.
-            this.frontBumper.isEnabled = (double) this.velocity > 0.0;
-            this.rearBumper.isEnabled = (double) this.velocity < 0.0;
+            this.frontBumper.isEnabled = this.velocity > 0.0;
+            this.rearBumper.isEnabled = this.velocity < 0.0;
             // Steering narrows with speed: maxSteeringAngle / (speed/100 × speedSensitiveSteering
             // + 1) × xAxis. With 42 and 7, speed 20 gives 42 / 2.4 = 17.5° at full lock.
-            double num = (double) this.maxSteeringAngle / ((double) this.speed / 100.0 * (double) this.speedSensitiveSteering + 1.0) * (double) this.xAxis;
+            double steerAngle = this.maxSteeringAngle / (this.speed / 100.0 * this.speedSensitiveSteering + 1.0) * this.xAxis;
             foreach (AxleInfo axleInfo in this.axleInfos)
             {
                 if (Input.GetKey(KeyCode.Space))
@@ -120,8 +120,8 @@ public class CarController : MonoBehaviour
                 }
                 if (axleInfo.steering)
                 {
-                    axleInfo.leftWheel.steerAngle = (float) num;
-                    axleInfo.rightWheel.steerAngle = (float) num;
+                    axleInfo.leftWheel.steerAngle = (float) steerAngle;
+                    axleInfo.rightWheel.steerAngle = (float) steerAngle;
                 }
             }
         }
