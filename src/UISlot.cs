@@ -57,7 +57,7 @@ public class UISlot : UIHighlight, IDropHandler
 
   private void Update()
   {
-    if ((double) this.desiredScale != (double) this.scale)
+    if (this.desiredScale != this.scale)
     {
       // Eases at 3×deltaTime and snaps within 0.03, so the loop stops changing the scale.
       this.scale = Mathf.Lerp(this.scale, this.desiredScale, Time.deltaTime * 3f);
@@ -74,11 +74,11 @@ public class UISlot : UIHighlight, IDropHandler
     this.icon = dIcon;
     if (!this.isEquipmentSlot)
     {
-      if ((bool) (Object) this.icon.slot && (Object) this.icon.slot != (Object) this)
+      if (this.icon.slot && this.icon.slot != this)
       {
         if (!this.icon.slot.isEquipmentSlot)
           GameNetworkManager.MoveInventoryItem(netID, this.icon.slot.index, this.index);
-        this.icon.slot.icon = (UIIcon) null;
+        this.icon.slot.icon = null;
       }
     }
     else
@@ -101,7 +101,7 @@ public class UISlot : UIHighlight, IDropHandler
   public void OnDrop(PointerEventData eventData)
   {
     // Only an empty, unlocked slot accepts an icon that is being dragged.
-    if ((bool) (Object) this.icon || this.isLockedSlot || !(bool) (Object) UIIcon.IconBeingDragged)
+    if (this.icon || this.isLockedSlot || !UIIcon.IconBeingDragged)
       return;
     GameUISFX.Play(GameUISFX.Type.DropItem);
     if (this.isEquipmentSlot)

@@ -24,7 +24,7 @@ public class UIWindow : MonoBehaviour, IDragHandler, IEventSystemHandler
   {
     get
     {
-      return (double) this.desiredAlpha == 1.0;
+      return this.desiredAlpha == 1f;
     }
   }
 
@@ -32,7 +32,7 @@ public class UIWindow : MonoBehaviour, IDragHandler, IEventSystemHandler
   {
     get
     {
-      if (!(bool) (UnityEngine.Object) this._cg)
+      if (!this._cg)
         this._cg = this.GetComponent<CanvasGroup>();
       return this._cg;
     }
@@ -42,7 +42,7 @@ public class UIWindow : MonoBehaviour, IDragHandler, IEventSystemHandler
   {
     get
     {
-      if (!(bool) (UnityEngine.Object) this._rt)
+      if (!this._rt)
         this._rt = this.GetComponent<RectTransform>();
       return this._rt;
     }
@@ -52,8 +52,7 @@ public class UIWindow : MonoBehaviour, IDragHandler, IEventSystemHandler
   {
     if (!this.isDraggable)
       return;
-    RectTransform rt = this.rt;
-    rt.position = rt.position + new Vector3(eventData.delta.x, eventData.delta.y);
+    this.rt.position += new Vector3(eventData.delta.x, eventData.delta.y);
   }
 
   protected void show(
@@ -77,9 +76,9 @@ public class UIWindow : MonoBehaviour, IDragHandler, IEventSystemHandler
     // The canvas group is disabled at once while the alpha fades out afterwards.
     this.cg.setEnabled(false);
     // FocusedWindow is cleared only if this window holds it.
-    if ((UnityEngine.Object) UIWindow.FocusedWindow != (UnityEngine.Object) this)
+    if (UIWindow.FocusedWindow != this)
       return;
-    UIWindow.FocusedWindow = (UIWindow) null;
+    UIWindow.FocusedWindow = null;
   }
 
   public void forceHide()
@@ -100,16 +99,15 @@ public class UIWindow : MonoBehaviour, IDragHandler, IEventSystemHandler
     if (this.cg.alpha.IsApprox(this.desiredAlpha, 0.01f))
     {
       this.cg.alpha = this.desiredAlpha;
-      GameUISFX.Type? sfx = this.sfx;
-      if (sfx.HasValue)
+      if (this.sfx.HasValue)
       {
-        GameUISFX.Play(this.sfx.GetValueOrDefault());
-        this.sfx = new GameUISFX.Type?();
+        GameUISFX.Play(this.sfx.Value);
+        this.sfx = null;
       }
       if (this.actionOn == null)
         return;
       this.actionOn();
-      this.actionOn = (Action) null;
+      this.actionOn = null;
     }
     else
       this.cg.alpha = Mathf.Lerp(this.cg.alpha, this.desiredAlpha, Time.deltaTime * UIWindow.FadeSpeed);
