@@ -793,9 +793,9 @@ public class CharacterLive : Character{
 	
 	public bool addItem(Item item, int amount=1, bool test = false){
 		
-		bool r = _addItem (item, amount, test);
+		bool added = _addItem (item, amount, test);
 		if(!test){
-			if(r && cont){
+			if(added && cont){
 				if(cont is UnitPlayer){
 					String playerNetID = (cont as UnitPlayer).netID;
 					if(item is Weapon){
@@ -814,7 +814,7 @@ public class CharacterLive : Character{
 			}
 		
 		}
-		return r;
+		return added;
 	}
 	
 	/// <summary>
@@ -835,8 +835,8 @@ public class CharacterLive : Character{
 
 		
 		foreach (Item currenctItem in invList) {
-			int diff = currenctItem.amount + amount;
-			if( diff <= spaceInPerItem){
+			int total = currenctItem.amount + amount;
+			if( total <= spaceInPerItem){
 				if(!test){
 					currenctItem.amount += amount; 
 				}
@@ -914,9 +914,9 @@ public class CharacterLive : Character{
 	}
 
 	public MissionBase getMissionByUID(int uID){
-		foreach (MissionBase i in liveMissions) {
-			if(i.mUID == uID){
-				return i;
+		foreach (MissionBase m in liveMissions) {
+			if(m.mUID == uID){
+				return m;
 			}
 		}
 		return null;
@@ -924,9 +924,9 @@ public class CharacterLive : Character{
 
 
 	public Item getItemByUID(int uID){
-		foreach (Item i in inventory) {
-			if(i.UID == uID){
-				return i;
+		foreach (Item item in inventory) {
+			if(item.UID == uID){
+				return item;
 			}
 		}
 		return null;
@@ -948,14 +948,14 @@ public class CharacterLive : Character{
 	/// Counts both active and completed missions, so a finished mission is never offered again.
 	/// </summary>
 	public bool hasMission(int ID){
-		foreach (MissionBase i in liveMissions) {
-			if(i.mID == ID){
+		foreach (MissionBase m in liveMissions) {
+			if(m.mID == ID){
 				return true;
 			}
 		}
 
-		foreach (int i in completedMissions) {
-			if(i == ID){
+		foreach (int completedID in completedMissions) {
+			if(completedID == ID){
 				return true;
 			}
 		}
@@ -987,10 +987,10 @@ public class CharacterLive : Character{
 	public WeaponLive getFavouriteWeapon(){
 		int previousMax = 0;
 		int mostUsedWeaponHash = -1;
-		foreach(KeyValuePair<int, KillTracker> kk in killTracker){
-			if(kk.Value.shotsFired > previousMax){
-				previousMax = kk.Value.shotsFired;
-				mostUsedWeaponHash = kk.Key;
+		foreach(KeyValuePair<int, KillTracker> entry in killTracker){
+			if(entry.Value.shotsFired > previousMax){
+				previousMax = entry.Value.shotsFired;
+				mostUsedWeaponHash = entry.Key;
 			}
 		}
 
@@ -1006,7 +1006,7 @@ public class CharacterLive : Character{
 					// Weapons with the Explosives skill are listed by liveGrenades instead, so the
 					// two lists never overlap.
 					if(w.skill != SkillType.Explosives){
-						l.Add(inventory[i] as WeaponLive);
+						l.Add(w);
 					}
 				}
 			}
@@ -1022,7 +1022,7 @@ public class CharacterLive : Character{
 				if(inventory[i] is WeaponLive){
 					WeaponLive w = inventory[i] as WeaponLive;
 					if(w.skill == SkillType.Explosives){
-						l.Add(inventory[i] as WeaponLive);
+						l.Add(w);
 					}
 				}
 			}
@@ -1097,22 +1097,22 @@ public class CharacterLive : Character{
 		liveStats.CurrentHealth = Mathf.Clamp(liveStats.CurrentHealth,0, liveStats.MaxHealth);
 	}
 
-	public void adjustArmor(float hp){
+	public void adjustArmor(float armor){
 		if(invunerable){
 			return;
 		}
 		
-		liveStats.CurrentArmor += hp;
+		liveStats.CurrentArmor += armor;
 		liveStats.CurrentArmor = Mathf.Clamp(liveStats.CurrentArmor,0, liveStats.MaxArmor);
 	}
 
-	public bool adjustElement(int oID, float a){
+	public bool adjustElement(int oID, float amount){
 		ElementLive e = liveElements[oID];
-		if(e.quantity+a < 0){
+		if(e.quantity+amount < 0){
 			return false;
 		}
 
-		e.quantity += Mathf.RoundToInt(a);
+		e.quantity += Mathf.RoundToInt(amount);
 		return true;
 	}
 
@@ -1144,14 +1144,14 @@ public class CharacterLive : Character{
 	/// Returns the highest skill level, not the lowest. Throws if liveSkills is empty.
 	/// </summary>
 	int getLevel(){
-		int minLvl = liveSkills[0].getLevel();
+		int maxLvl = liveSkills[0].getLevel();
 		for(int i=1; i<liveSkills.Count; i++){
 			int l = liveSkills[i].getLevel();
-			if(l > minLvl){
-				minLvl = l;
+			if(l > maxLvl){
+				maxLvl = l;
 			}
 		}
-		return minLvl;
+		return maxLvl;
 	}
 	
 	/// <summary>
@@ -1217,20 +1217,20 @@ public class CharacterLive : Character{
 	}
 
 	public float getDamage(SkillType skill, Vector2 damage){
-		float smallDamge = UnityEngine.Random.Range(damage.x, damage.y);
+		float baseDamage = UnityEngine.Random.Range(damage.x, damage.y);
 		// The skill multiplier is added on top of the roll. A roll of 10 with multiplier 0.2 gives
 		// 12.
-		return smallDamge + smallDamge*getDamageMult(skill);
+		return baseDamage + baseDamage*getDamageMult(skill);
 	}
 
 	public float getDamage(WeaponLive weapon, Vector2 damage){
-		float smallDamge = UnityEngine.Random.Range(damage.x, damage.y)*weapon.damageMult;
-		return smallDamge + smallDamge*getDamageMult(weapon.skill);
+		float baseDamage = UnityEngine.Random.Range(damage.x, damage.y)*weapon.damageMult;
+		return baseDamage + baseDamage*getDamageMult(weapon.skill);
 	}
 
 	public float getDamage(WeaponLive weapon, float damage){
-		float smallDamge = damage*weapon.damageMult;
-		return smallDamge + smallDamge*getDamageMult(weapon.skill);
+		float baseDamage = damage*weapon.damageMult;
+		return baseDamage + baseDamage*getDamageMult(weapon.skill);
 	}
 
 	public bool addSkillExperience(SkillType type, float xp){
