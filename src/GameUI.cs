@@ -100,7 +100,7 @@ public class GameUI : MonoBehaviour
     }
     public static UIIcon SpawnInventoryIcon(int hashID, int quant, bool isEquipment = false, bool isLocked = false)
     {
-        Transform t = Instantiate(instance.iconUIPrefab) as Transform;
+        Transform t = Instantiate(instance.iconUIPrefab);
         UIIcon i = t.GetComponent<UIIcon>();
         CharacterLive myPlayer = GameController.Player;
         i.setupIcon(hashID, quant);
@@ -216,7 +216,7 @@ public class GameUI : MonoBehaviour
         wearBar.setCurrentFill(1);
         refreshAmmo();
         if (weapon == null || weapon.resourceID == -1) { weaponImage.enabled = false; return; }
-        ResourceHolder rh = GameResources.Prefabs[weapon.resourceID] as ResourceHolder;
+        ResourceHolder rh = GameResources.Prefabs[weapon.resourceID];
         weaponImage.enabled = true;
         weaponImage.sprite = rh.sprite;
     }
@@ -225,7 +225,7 @@ public class GameUI : MonoBehaviour
         grenade = g;
         refreshAmmo();
         if (grenade == null) { grenadeImage.enabled = false; grenadeText.enabled = false; return; }
-        ResourceHolder rh = GameResources.Prefabs[grenade.resourceID] as ResourceHolder;
+        ResourceHolder rh = GameResources.Prefabs[grenade.resourceID];
         grenadeImage.sprite = rh.sprite;
         grenadeImage.enabled = true;
         grenadeText.enabled = true;
