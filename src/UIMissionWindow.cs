@@ -91,23 +91,23 @@ public class UIMissionWindow : MonoBehaviour
 			}
 
 			var gob = Instantiate<Transform>(prefabObjective);
-			var obj = gob.GetComponent<UIObjective>();
+			var objective = gob.GetComponent<UIObjective>();
 
-			obj.setup(o);
+			objective.setup(o);
 			Missions[o.mUID].addObjective(gob);
 
 			if(Objectives.ContainsKey(o.mUID))
 			{
-				Objectives[o.mUID].Add(o.oUID, obj);
+				Objectives[o.mUID].Add(o.oUID, objective);
 			}
 			else
 			{
 				var mObjectives = new Dictionary<int, UIObjective>();
-				mObjectives.Add(o.oUID, obj);
+				mObjectives.Add(o.oUID, objective);
 				Objectives.Add(o.mUID, mObjectives);
 			}
 
-			obj.anim.animate(0,1);
+			objective.anim.animate(0,1);
 		}
 
 	}
