@@ -74,11 +74,11 @@ public class UIDialogueWindow : UIWindow
         reset();
 
         CharacterLive cl = GameController.HumansByCUID[msg.CUID].charLive;
-        ResourceHolder h = GameResources.Prefabs[msg.resourceID];
+        ResourceHolder resource = GameResources.Prefabs[msg.resourceID];
 
         title.text = "Dialogue with " + msg.name;
         dialog.text = msg.dialog;
-        portrait.sprite = h.sprite;
+        portrait.sprite = resource.sprite;
         // Reward icons are always cleared, and the reward objects are shown again only when the
         // message carries rewards.
         hideRewards();
@@ -87,18 +87,18 @@ public class UIDialogueWindow : UIWindow
             showRewards(msg);
         }
 
-        foreach (CustomMessage.Dialogue.Answer ansString in msg.answers) {
+        foreach (CustomMessage.Dialogue.Answer answer in msg.answers) {
             Transform ansObj = Instantiate(prefabAnswer);
             UIAnswer ans = ansObj.GetComponent<UIAnswer>();
-            ans.tx.text = ansString.answerText;
+            ans.tx.text = answer.answerText;
             ans.CUID = msg.CUID;
             // An answerMID of -1 means the answer links to no further dialogue, so it carries a
             // function reference instead.
-            if (ansString.answerMID != -1) {
-                ans.linkedDialog = ansString.answerMID;
+            if (answer.answerMID != -1) {
+                ans.linkedDialog = answer.answerMID;
             }
             else {
-                ans.function = ansString.answerRef;
+                ans.function = answer.answerRef;
             }
 
             // Answers are added in message order under parentAnswers.
