@@ -547,8 +547,7 @@ public class GameController : MonoBehaviour
 		// Items with no resource are not spawned, and callers get null.
 		if (item.resourceID == -1)
 			return null;
-		var prefab = prefabElementCube;
-		var itemT = Instantiate(prefab) as Transform;
+		var itemT = Instantiate(prefabElementCube);
 		var v = itemT.gameObject.AddComponent<ItemIcon>();
 		var colorID = 1;
 		var materialID = 6;
@@ -563,9 +562,7 @@ public class GameController : MonoBehaviour
 
 	ItemIcon client_spawnItem(int itemID, int itemUID, Vector3 pos, int colorID, float scale) {
 		var item = DB.getItemByHash(itemID);
-		var res = GameResources.Prefabs[item.resourceID];
-		var prefab = res.prefab;
-		var itemT = Instantiate(prefab) as Transform;
+		var itemT = Instantiate(GameResources.Prefabs[item.resourceID].prefab);
 		var v = itemT.gameObject.AddComponent<ItemIcon>();
 		v.setupItem(colorID, scale, itemUID);
 		itemT.position = pos;
@@ -659,7 +656,7 @@ public class GameController : MonoBehaviour
 	}
 
 	UnitHuman spawnNPCClient(int _CUID, Vector3 _position, float _rotationY, int _state, int _dbID, int _bColorID, int _appearanceID) {
-		var clone = Instantiate(prefabClientAI) as Transform;
+		var clone = Instantiate(prefabClientAI);
 		var cont = clone.GetComponent<UnitHuman>();
 		var rotation = Quaternion.Euler(new Vector3(0, _rotationY, 0));
 		clone.name = "ZB_DumbClient_" + _CUID;
@@ -679,7 +676,7 @@ public class GameController : MonoBehaviour
 	}
 
 	UnitAI spawnNPCServer(CharacterLive charLive) {
-		var clone = Instantiate(prefabNetworkAI, charLive.position, charLive.rotation) as Transform;
+		var clone = Instantiate(prefabNetworkAI, charLive.position, charLive.rotation);
 		var NetAI = clone.GetComponent<UnitAI>();
 		NetAI.charLive = charLive;
         NetAI.charLive.cont = NetAI;

@@ -62,7 +62,7 @@ public class GameFX : MonoBehaviour
 			prefab = GameResources.Prefabs[ammo.resourceID].prefab;
 		}
 
-		Transform t = Instantiate(prefab) as Transform;
+		Transform t = Instantiate(prefab);
 		Rigidbody r = t.GetComponent<Rigidbody>();
 		t.position = start;
 		r.isKinematic = false;
@@ -72,7 +72,7 @@ public class GameFX : MonoBehaviour
 
 	public static Transform SpawnBurnFX(BurnType t, float scale)
 	{
-		Transform fx = Instantiate(instance.prefabBurnFX[(int)t - 1] as Transform);
+		Transform fx = Instantiate(instance.prefabBurnFX[(int)t - 1]);
 		ParticleFX c = fx.GetComponent<ParticleFX>();
 		c.scaleTo(scale);
 		return fx;
@@ -105,7 +105,7 @@ public class GameFX : MonoBehaviour
 	{
 		// The prefab lists start at enum value 1, so value 1 maps to index 0 and a value of 0 has
 		// no entry.
-		Transform fx = Instantiate(instance.prefabFX[(int)t - 1]) as Transform;
+		Transform fx = Instantiate(instance.prefabFX[(int)t - 1]);
 		fx.position = pos;
 		return fx;
 	}
@@ -158,7 +158,7 @@ public class GameFX : MonoBehaviour
 
 			if (!p.projectile)
 			{
-				p.projectile = Instantiate(p.prefab) as Transform;
+				p.projectile = Instantiate(p.prefab);
 				p.projectile.position = p.start;
 				p.projectile.rotation = p.rot;
 
