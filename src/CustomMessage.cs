@@ -899,7 +899,7 @@ public class CustomMessage : MonoBehaviour
             for (int i = 0; i < objectives.Count; i++)
             {
                 data.Append(objectives[i].ToString());
-                if (i < (objectives.Count - 1)) { data.Append('|'); }
+                if (i < (objectives.Count - 1)) { data.Append(__SplitChunk); }
             }
             writer.Write(data.ToString());
         }
@@ -910,7 +910,7 @@ public class CustomMessage : MonoBehaviour
             name = reader.ReadString();
             txt = reader.ReadString();
             // An empty string is a mission with no objectives.
-            string[] chunk = reader.ReadString().Split(new[] { '|' }, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] chunk = reader.ReadString().Split(new[] { __SplitChunk }, System.StringSplitOptions.RemoveEmptyEntries);
             for (int i = 0; i < chunk.Length; i++)
             {
                 objectives.Add(new ObjectiveClient(chunk[i]));
@@ -932,12 +932,12 @@ public class CustomMessage : MonoBehaviour
         /// </summary>
         public ObjectiveClient(string data)
         {
-            string[] d = data.Split('^');
-            this.mUID = int.Parse(d[0]);
-            this.oUID = int.Parse(d[1]);
-            this.txt = d[2];
-            this.watched = bool.Parse(d[3]);
-            this.state = int.Parse(d[4]);
+            string[] fields = data.Split(__SplitAttributes);
+            this.mUID = int.Parse(fields[0]);
+            this.oUID = int.Parse(fields[1]);
+            this.txt = fields[2];
+            this.watched = bool.Parse(fields[3]);
+            this.state = int.Parse(fields[4]);
         }
         /// <summary>
         /// state is stored as its integer value so the message carries a plain int.
@@ -964,9 +964,9 @@ public class CustomMessage : MonoBehaviour
             {
                 // Integer division drops the remainder, so 119 seconds counts as 1 minute and
                 // keeps the singular.
-                int min = o.timer / 60;
+                int minutes = o.timer / 60;
                 time = "in " + Mathf.Round(o.timer / 60) + " minute";
-                if (min > 1)
+                if (minutes > 1)
                 {
                     time += 's';
                 }
@@ -988,18 +988,18 @@ public class CustomMessage : MonoBehaviour
             // is it collection or kill?
             if (o is ObjectiveCollect)
             {
-                ObjectiveCollect o_ = o as ObjectiveCollect;
-                maxQuantity = o_.maxQuantity;
-                curQuantity = o_.curQuantity;
+                ObjectiveCollect collect = o as ObjectiveCollect;
+                maxQuantity = collect.maxQuantity;
+                curQuantity = collect.curQuantity;
             }
 
             // Both checks run, so a value matching both types takes its quantities from this
             // second check.
             if (o is ObjectiveKill)
             {
-                ObjectiveKill o_ = o as ObjectiveKill;
-                maxQuantity = o_.maxQuantity;
-                curQuantity = o_.curQuantity;
+                ObjectiveKill kill = o as ObjectiveKill;
+                maxQuantity = kill.maxQuantity;
+                curQuantity = kill.curQuantity;
             }
 
             // we need to check if the text has quantities in then or not
@@ -1007,9 +1007,9 @@ public class CustomMessage : MonoBehaviour
             {
                 // Amount still needed; maxQuantity 10 and curQuantity 3 give 7. At zero or below,
                 // both placeholders are filled with empty strings.
-                int qua = maxQuantity - curQuantity;
+                int remaining = maxQuantity - curQuantity;
                 // the objective supports quantity, is it complete?
-                if (qua > 0)
+                if (remaining > 0)
                 {
                     txt = string.Format(o.name, maxQuantity - curQuantity, time);
                 }
@@ -1033,13 +1033,13 @@ public class CustomMessage : MonoBehaviour
         {
             StringBuilder data = new StringBuilder();
             data.Append(mUID);
-            data.Append('^');
+            data.Append(__SplitAttributes);
             data.Append(oUID);
-            data.Append('^');
+            data.Append(__SplitAttributes);
             data.Append(txt);
-            data.Append('^');
+            data.Append(__SplitAttributes);
             data.Append(watched);
-            data.Append('^');
+            data.Append(__SplitAttributes);
             data.Append(state);
             return data.ToString();
         }
