@@ -66,7 +66,7 @@ public class GameNetworkManager : NetworkManager
         NetworkServer.RegisterHandler(CustomMessageType.SFX, Server_OnRecievedSFX);
         NetworkServer.RegisterHandler(CustomMessageType.ShopBuy, Server_OnBuyItem);
         NetworkServer.RegisterHandler(CustomMessageType.ShopBuyUpgrade, Server_OnBuyUpgrade);
-        NetworkServer.RegisterHandler(600, Server_OnRecievedChatMessage);
+        NetworkServer.RegisterHandler(CustomMessageType.MessageClient, Server_OnRecievedChatMessage);
         NetworkServer.RegisterHandler(CustomMessageType.UnlockExtraInventory, Server_OnRecievedUnlockExtraInventory);
         NetworkServer.RegisterHandler(CustomMessageType.GetEquipment, Server_OnGetStoredEquipped);
         NetworkServer.RegisterHandler(CustomMessageType.GetAppearance, Server_OnRecievedAppearanceRequest);
@@ -622,7 +622,7 @@ public class GameNetworkManager : NetworkManager
         {
             msg.uid = SystemInfo.deviceUniqueIdentifier;
         }
-        Send(600, msg);
+        Send(CustomMessageType.MessageClient, msg);
     }
 
     public static void SendShopBuyItem(CustomMessage.StringTwoIntsAndAFloat msg)
@@ -1786,7 +1786,7 @@ public class GameNetworkManager : NetworkManager
     {
         CustomMessage.CharacterRequestClient client_cr = netMsg.ReadMessage<CustomMessage.CharacterRequestClient>();
         Transform start = GameController.instance.START;
-        GameObject playerObject = Instantiate(playerPrefab, start.position, Quaternion.identity) as GameObject;
+        GameObject playerObject = Instantiate(playerPrefab, start.position, Quaternion.identity);
         NetworkIdentity net = playerObject.GetComponent<NetworkIdentity>();
         FetchProfile(client_cr);
         StartCoroutine(WaitForFetch(client_cr.guid, () =>
