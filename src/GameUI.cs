@@ -80,9 +80,9 @@ public class GameUI : MonoBehaviour
             case "BuyCredits": GameClient.SendIAPRequest(PayProvider.Paypal, "2WubJF3y"); break;
         }
     }
-    public static UIBlip SpawnMinimapIcon(UIBlip.Type ty, Transform ta)
+    public static UIBlip SpawnMinimapIcon(UIBlip.Type type, Transform target)
     {
-        return instance.spawnMinimapIcon(ty, ta);
+        return instance.spawnMinimapIcon(type, target);
     }
     //allows external sources to throw up world-text
     public static TextScrolling SpawnText(string tx, float sc, Color c, System.Object tr, Vector3 o = new Vector3(), Transform par = null)
@@ -94,9 +94,9 @@ public class GameUI : MonoBehaviour
     {
         return instance.spawnEnergyBar(fl, tr, col, o, t, sz, tx, par);
     }
-    public static TDIcon SpawnIndicatorIcon(int t, Transform p)
+    public static TDIcon SpawnIndicatorIcon(int type, Transform p)
     {
-        return instance.spawnIndicatorIcon(t, p);
+        return instance.spawnIndicatorIcon(type, p);
     }
     public static UIIcon SpawnInventoryIcon(int hashID, int quant, bool isEquipment = false, bool isLocked = false)
     {
