@@ -133,15 +133,15 @@ public class GameController : MonoBehaviour
 	}
 
 	public static void CalculateAveragePlayerLevel() {
-		var a = PlayersByCUID.Count;
-		var b = 0;
-		foreach (var e in PlayersByCUID)
-			b += e.Value.charLive.lvl;
+		var playerCount = PlayersByCUID.Count;
+		var levelSum = 0;
+		foreach (var player in PlayersByCUID)
+			levelSum += player.Value.charLive.lvl;
 		// Integer division truncates: levels 3 and 4 give 7/2 = 3. With no players registered the
 		// average stays as it was.
-		if (a == 0)
+		if (playerCount == 0)
 			return;
-		AveragePlayerLevel = b / a;
+		AveragePlayerLevel = levelSum / playerCount;
 	}
 
 	public static void Detonation(Gren gren) {
@@ -251,9 +251,9 @@ public class GameController : MonoBehaviour
 	}
 
 	public static GameArea GetGameArea(int id) {
-		foreach (var a in GameAreas) {
-			if (a.cHash == id)
-				return a;
+		foreach (var area in GameAreas) {
+			if (area.cHash == id)
+				return area;
 		}
 		return null;
 	}
@@ -292,9 +292,9 @@ public class GameController : MonoBehaviour
     }
 
     public static void RefreshZombies() {
-        foreach (var a in GameAreas)
+        foreach (var area in GameAreas)
         {
-            a.createZombies();
+            area.createZombies();
         }
     }
 
@@ -326,8 +326,8 @@ public class GameController : MonoBehaviour
 
 		// Equality makes NPC placements init exactly once, when the last counted area registers.
 		if (allGameAreas.Count == gameAreaCount) {
-			var d = FindObjectsOfType<NPCPlacement>();
-			foreach (var p in d) {
+			var placements = FindObjectsOfType<NPCPlacement>();
+			foreach (var p in placements) {
 				p.init();
 			}
 		}
@@ -399,24 +399,24 @@ public class GameController : MonoBehaviour
 			print("No loot this time!");
 			return;
 		}
-		var v3 = Player.cont.position + UnityEngine.Random.insideUnitSphere * 5;
-		v3.y = Player.cont.position.y;
-		spawnItem(item, v3, -1f, 1.25f, Player.cont.teamID);
+		var pos = Player.cont.position + UnityEngine.Random.insideUnitSphere * 5;
+		pos.y = Player.cont.position.y;
+		spawnItem(item, pos, -1f, 1.25f, Player.cont.teamID);
 	}
 
     void SpawnTestItems2()
     {
         for (int i = 0; i < 30; i++)
         {
-            var k = DB.Grenades[0];
-            spawnItem(k, getRandomItemPosition(100f), 900, 1.5f);
+            var grenade = DB.Grenades[0];
+            spawnItem(grenade, getRandomItemPosition(100f), 900, 1.5f);
         }
 
         for (int i = 0; i < 30; i++)
         {
-            var k = DB.Ammo[Random.Range(0, DB.Ammo.Count)];
-            var a = Random.Range(1, k.maxAmount);
-            spawnItem(k, getRandomItemPosition(100f), 900, 1.5f);
+            var ammo = DB.Ammo[Random.Range(0, DB.Ammo.Count)];
+            var amount = Random.Range(1, ammo.maxAmount);
+            spawnItem(ammo, getRandomItemPosition(100f), 900, 1.5f);
         }
     }
 
@@ -426,23 +426,23 @@ public class GameController : MonoBehaviour
 
     Vector3 getRandomItemPosition(int aHash, int saID = -1) {
 		var clGameArea = getGameArea(aHash);
-		var b = clGameArea.bounds;
+		var bounds = clGameArea.bounds;
 		if (saID != -1) {
-			b = clGameArea.subGameAreas[saID].bounds;
+			bounds = clGameArea.subGameAreas[saID].bounds;
 		}
-		var vec = b.Random().OnlyXZ(-1);
+		var vec = bounds.Random().OnlyXZ(-1);
 		vec.y = 100f;
 		// Draws again while a static obstacle lies under the point. An area fully covered by
 		// obstacles never yields a point.
 		while (Physics.Raycast(vec, -Vector3.up, Mathf.Infinity, staticObstacles.value)) {
-			vec = b.Random().OnlyXZ(-1);
+			vec = bounds.Random().OnlyXZ(-1);
 			vec.y = 100f;
 		}
-		RaycastHit a;
-		// If this ray misses every item-drop layer, a.point stays Vector3.zero.
-		Physics.Raycast(vec, -Vector3.up, out a, Mathf.Infinity, itemDropLayers.value);
+		RaycastHit hit;
+		// If this ray misses every item-drop layer, hit.point stays Vector3.zero.
+		Physics.Raycast(vec, -Vector3.up, out hit, Mathf.Infinity, itemDropLayers.value);
 
-		return a.point;
+		return hit.point;
 	}
 
     /// <summary>
@@ -452,9 +452,9 @@ public class GameController : MonoBehaviour
     {
         pos += (Random.insideUnitSphere * range);
         pos.y = 100f;
-        RaycastHit a;
-        Physics.Raycast(pos, -Vector3.up, out a, Mathf.Infinity, itemDropLayers.value);
-        return a.point;
+        RaycastHit hit;
+        Physics.Raycast(pos, -Vector3.up, out hit, Mathf.Infinity, itemDropLayers.value);
+        return hit.point;
     }
 
 	public static float GetCharacterScale(int lvlA, int lvlB) {
@@ -511,9 +511,9 @@ public class GameController : MonoBehaviour
 		// areaID -1 marks a character not bound to an area. Otherwise subAreaID must be a valid
 		// index into subGameAreas.
 		if (charLive.areaID != -1) {
-			var a = GetGameArea(charLive.areaID);
-			a.NPC.Remove(charLive);
-			a.subGameAreas[charLive.subAreaID].totalCount--;
+			var area = GetGameArea(charLive.areaID);
+			area.NPC.Remove(charLive);
+			area.subGameAreas[charLive.subAreaID].totalCount--;
 		}
 		foreach (var con in HumansByCUID) {
 			// Every human gets the chance to earn XP from this death. applyXP receives the
@@ -548,25 +548,25 @@ public class GameController : MonoBehaviour
 		if (item.resourceID == -1)
 			return null;
 		var itemT = Instantiate(prefabElementCube);
-		var v = itemT.gameObject.AddComponent<ItemIcon>();
+		var icon = itemT.gameObject.AddComponent<ItemIcon>();
 		var colorID = 1;
 		var materialID = 6;
-		v.server_setupItem(item, materialID, teamID, netID, scale, colorID, timer);
+		icon.server_setupItem(item, materialID, teamID, netID, scale, colorID, timer);
 		// Raised by 70% of the item's height so it rests above the ground. The network message
 		// carries the unraised pos.
-		itemT.position = (pos + Vector3.up * (v.size.y * 0.7f));
+		itemT.position = (pos + Vector3.up * (icon.size.y * 0.7f));
 
-        GameNetworkStreamer.SendItem(null, v.UID, v.server_item.hashID, v.colorID, pos);
-        return v;
+        GameNetworkStreamer.SendItem(null, icon.UID, icon.server_item.hashID, icon.colorID, pos);
+        return icon;
 	}
 
 	ItemIcon client_spawnItem(int itemID, int itemUID, Vector3 pos, int colorID, float scale) {
 		var item = DB.getItemByHash(itemID);
 		var itemT = Instantiate(GameResources.Prefabs[item.resourceID].prefab);
-		var v = itemT.gameObject.AddComponent<ItemIcon>();
-		v.setupItem(colorID, scale, itemUID);
+		var icon = itemT.gameObject.AddComponent<ItemIcon>();
+		icon.setupItem(colorID, scale, itemUID);
 		itemT.position = pos;
-		return v;
+		return icon;
 	}
 
 	public static CharacterLive CreateNPC(int DBID, int teamID) {
@@ -700,9 +700,9 @@ public class GameController : MonoBehaviour
 	}
 
 	CharacterLive spawnPlayer(CharacterLive charLive) {
-		var t = charLive.transform.gameObject;
+		var playerObject = charLive.transform.gameObject;
 		// code to Initalize player controller
-		charLive.cont = t.GetComponent<UnitPlayer>();
+		charLive.cont = playerObject.GetComponent<UnitPlayer>();
         charLive.cont.charLive = charLive;
 		charLive.cont.liveStats = charLive.liveStats;
 		charLive.cont.setCharacter(charLive.dbID, charLive.appearanceIndex, 1);
@@ -756,10 +756,10 @@ public class GameController : MonoBehaviour
 		if (!HumansByCUID.TryGetValue(gren.fromCUID, out fromCont)) {
 			return;
 		}
-        CustomMessage.ClientExplosion eM = new CustomMessage.ClientExplosion();
-        eM.vfx = gren.explosionFX;
-        eM.scale = 0.75f;
-        eM.position = gren.position;
+        CustomMessage.ClientExplosion explosion = new CustomMessage.ClientExplosion();
+        explosion.vfx = gren.explosionFX;
+        explosion.scale = 0.75f;
+        explosion.position = gren.position;
 
         foreach (var human in HumansByCUID) {
 			// Damage is rolled separately for each target. The thrower is in HumansByCUID too, so
@@ -790,9 +790,9 @@ public class GameController : MonoBehaviour
 			if (con.state == State.Dead)
 				gibbed = true;
 			con.doRagdoll(force, 0, gibbed);
-            eM.addCandidate(con.CUID, con.position, force, gibbed);
+            explosion.addCandidate(con.CUID, con.position, force, gibbed);
         }
-        GameNetworkManager.SendExplosion(eM);
+        GameNetworkManager.SendExplosion(explosion);
     }
 
     public static void SetLevel(CharacterLive cl, int lvl) {
@@ -800,13 +800,12 @@ public class GameController : MonoBehaviour
 	}
 
     void setLevel(CharacterLive cl, int lvl) {
-        CharacterType clT = (CharacterType)cl.type;
-		switch (clT) {
+		switch (cl.type) {
 			case CharacterType.Zombie:
 				// Melee level is round(random*lvl + 1), so 1..lvl+1. For example, lvl 4 gives
 				// 1..5.
-				var d = Mathf.RoundToInt((UnityEngine.Random.value * lvl) + 1);
-				setLevel(cl, SkillType.Melee, d);
+				var meleeLevel = Mathf.RoundToInt((UnityEngine.Random.value * lvl) + 1);
+				setLevel(cl, SkillType.Melee, meleeLevel);
 				break;
 			case CharacterType.Male:
 			case CharacterType.Female:
