@@ -151,16 +151,16 @@ public class UnitAI : UnitHuman {
     // gets the visible target for command controller only
     protected void lookForVisibleTargetController() {
         for (int i = 0; i < team.enemies.Count; i++) {
-            CharacterLive til = team.enemies[i];
-            if (!til.cont) {
+            CharacterLive enemyLive = team.enemies[i];
+            if (!enemyLive.cont) {
                 continue;
             }
 
-            if (!til.transform) {
+            if (!enemyLive.transform) {
                 continue;
             }
 
-            UnitHuman enemy = til.cont;
+            UnitHuman enemy = enemyLive.cont;
             if (isVisible(enemy, liveStats.SeeRange)) {
                 // Every visible enemy is passed in list order, not only the first.
                 server_attack(enemy);

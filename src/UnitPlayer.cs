@@ -426,8 +426,8 @@ public class UnitPlayer : UnitHuman
                 clientData.targetCUID = -1;
                 if (hit.transform.GetComponent<UnitHuman>())
                 {
-                    UnitHuman x = hit.transform.root.GetComponent<UnitHuman>();
-                    clientData.targetCUID = x.CUID;
+                    UnitHuman target = hit.transform.root.GetComponent<UnitHuman>();
+                    clientData.targetCUID = target.CUID;
                 }
             }
         }
@@ -439,8 +439,8 @@ public class UnitPlayer : UnitHuman
 
     private Reticle spawnReticle(Vector3 _position, int _materialID, float _seconds = -1)
     {
-        Transform t3 = Instantiate(prefabReticle);
-        Reticle r = t3.GetComponent<Reticle>();
+        Transform reticleTransform = Instantiate(prefabReticle);
+        Reticle r = reticleTransform.GetComponent<Reticle>();
 
         // raised off the ground a little
         Vector3 raiseOffGround = Vector3.up;
@@ -496,14 +496,14 @@ public class UnitPlayer : UnitHuman
 
     private void doGameAreaCheck()
     {
-        GameArea tar = GameController.GetGameArea(position);
-        if (currentGameArea != tar)
+        GameArea area = GameController.GetGameArea(position);
+        if (currentGameArea != area)
         {
-            currentGameArea = tar;
-            if (tar != null && isLocalPlayer)
+            currentGameArea = area;
+            if (area != null && isLocalPlayer)
             {
                 GameMusic.Play(currentGameArea.musicAreaID);
-                GameUI.Announce(tar.name);
+                GameUI.Announce(area.name);
             }
         }
     }
