@@ -102,9 +102,9 @@ public class GameDialogue : MonoBehaviour
 						{
 							mb = null; // we don't want to remove the quest
 
-							Dialog.LanguageEntry e2 = GameController.DB.GetDialogue(dialogRewardFullID);
-							CustomMessage.Dialogue msg2 = getDialogue(_netID, e2, charLiveTo, new List<Answer>() { standardAnswers[3] });
-							GameNetworkManager.SendDialogue(_netID, msg2);
+							Dialog.LanguageEntry e = GameController.DB.GetDialogue(dialogRewardFullID);
+							CustomMessage.Dialogue msg = getDialogue(_netID, e, charLiveTo, new List<Answer>() { standardAnswers[3] });
+							GameNetworkManager.SendDialogue(_netID, msg);
 							return;
 						}
 						else
@@ -233,16 +233,16 @@ public class GameDialogue : MonoBehaviour
                     {
                         if (o is ObjectiveSpeakTo)
                         {
-                            ObjectiveSpeakTo o2 = o as ObjectiveSpeakTo;
-                            if (o2.state != ObjectiveBase.State.Active)
+                            ObjectiveSpeakTo speakTo = o as ObjectiveSpeakTo;
+                            if (speakTo.state != ObjectiveBase.State.Active)
                                 continue;
 
-                            if (o2.charID == placement.charID)
+                            if (speakTo.charID == placement.charID)
                             {
-                                Dialog.LanguageEntry e = GameController.DB.GetDialogue(o2.dialogID);
+                                Dialog.LanguageEntry e = GameController.DB.GetDialogue(speakTo.dialogID);
 
                                 setRewardMission(_netID, mb);
-                                setRewardObjective(_netID, o2);                       
+                                setRewardObjective(_netID, speakTo);                       
 
                                 CustomMessage.Dialogue msg = getDialogue(_netID, e, charLive);
 
