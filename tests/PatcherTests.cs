@@ -141,7 +141,7 @@ public class PatcherTests : IDisposable
         BuildLauncher();
 
         launcher.RunFunction("UPDATE");
-        Assert.True(EngineLoop.RunUntil(() => launcher.textUpdate.text == LanguageControll.language.UpdateNR));
+        Assert.True(EngineLoop.RunUntil(() => launcher.textUpdate.text == LanguageControll.language.UpdateNotRequired));
         EngineLoop.RunUntil(() => false, 0.02f, 250);
 
         Assert.False(Application.quitRequested);

@@ -97,10 +97,10 @@ namespace MGPatcherClient.ClientLanguages
         }
 
         /// <summary>
-        /// UpdateNR, UpdateR and CheckVersion have no trailing space, unlike the prefix texts
+        /// UpdateNotRequired, UpdateRequired and CheckVersion have no trailing space, unlike the prefix texts
         /// around them.
         /// </summary>
-        public override string UpdateNR
+        public override string UpdateNotRequired
         {
             get
             {
@@ -108,7 +108,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateR
+        public override string UpdateRequired
         {
             get
             {

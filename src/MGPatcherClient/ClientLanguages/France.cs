@@ -29,7 +29,7 @@ namespace MGPatcherClient.ClientLanguages
         {
             get
             {
-                // This is a whole message with no trailing space, like UpdateNR and UpdateR in
+                // This is a whole message with no trailing space, like UpdateNotRequired and UpdateRequired in
                 // every language class.
                 return "Vérification de la version";
             }
@@ -102,7 +102,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateNR
+        public override string UpdateNotRequired
         {
             get
             {
@@ -110,7 +110,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateR
+        public override string UpdateRequired
         {
             get
             {

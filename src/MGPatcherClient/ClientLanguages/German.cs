@@ -102,7 +102,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateNR
+        public override string UpdateNotRequired
         {
             get
             {
@@ -110,7 +110,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateR
+        public override string UpdateRequired
         {
             get
             {

@@ -25,9 +25,9 @@ namespace MGPatcherClient.ClientLanguages
         public abstract string ExtractFile { get; }
         public abstract string UpdateDone { get; }
 
-        public abstract string UpdateNR { get; }
+        public abstract string UpdateNotRequired { get; }
 
-        public abstract string UpdateR { get; }
+        public abstract string UpdateRequired { get; }
         public abstract string InvalidPatchFile { get; }
 
         public abstract string PatcherBrokeClient { get; }

@@ -22,7 +22,7 @@ namespace MGPatcherClient.ClientLanguages
         }
 
         /// <summary>
-        /// This is a whole message with no trailing space, like UpdateNR and UpdateR.
+        /// This is a whole message with no trailing space, like UpdateNotRequired and UpdateRequired.
         /// </summary>
         public override string CheckVersion
         {
@@ -106,7 +106,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateNR
+        public override string UpdateNotRequired
         {
             get
             {
@@ -114,7 +114,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateR
+        public override string UpdateRequired
         {
             get
             {

@@ -91,7 +91,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateNR
+        public override string UpdateNotRequired
         {
             get
             {
@@ -99,7 +99,7 @@ namespace MGPatcherClient.ClientLanguages
             }
         }
 
-        public override string UpdateR
+        public override string UpdateRequired
         {
             get
             {

@@ -86,10 +86,10 @@ namespace MGPatcherClient.Core
             }
             if (lacking.Count == 0)
             {
-                Report(LanguageControll.language.UpdateNR);
+                Report(LanguageControll.language.UpdateNotRequired);
                 yield break;
             }
-            Report(LanguageControll.language.UpdateR);
+            Report(LanguageControll.language.UpdateRequired);
 
             foreach (string[] fields in lacking)
             {
