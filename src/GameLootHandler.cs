@@ -30,7 +30,7 @@ public class GameLootHandler : MonoBehaviour {
 		return instance.getLoot(charL, enemyLvl);
 	}
 	
-	Item getLoot(CharacterLive cl, int el)
+	Item getLoot(CharacterLive cl, int enemyLvl)
 	{
 		choices = new List<Item>();
 		
@@ -41,7 +41,7 @@ public class GameLootHandler : MonoBehaviour {
 		
 		// The enemy must be more than three levels above the player to offer one ranged and one
 		// melee weapon. Enemy 9 against player 5 qualifies. Otherwise both picks are melee.
-		if (el - 3 > cl.lvl)
+		if (enemyLvl - 3 > cl.lvl)
 		{
 			addRelevantWeapon(cl, 1, false, choices);
 			addRelevantWeapon(cl, 1, true, choices);
@@ -103,7 +103,7 @@ public class GameLootHandler : MonoBehaviour {
 				
 		  	if (wC.type == it)
 			{
-				working.Add((Item)wC);
+				working.Add(wC);
 			} 	
 		}	
 		
